@@ -1,0 +1,17 @@
+using System.Resources;
+using Modelos;
+using CrystalDecisions.CrystalReports.Engine;
+using CrystalDecisions.Shared;
+using CrystalDecisions.ReportSource;
+namespace JalveTia.DORVOTIA.ALSAREX
+{
+    public partial class VallaTro
+    {
+        /// <summary>
+        /// Performs no initialisation, so fields keep their C# default values.
+        /// </summary>
+        public VallaTro()
+        {
+        }
+    }
+}

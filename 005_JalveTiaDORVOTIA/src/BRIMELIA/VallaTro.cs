@@ -1,0 +1,16 @@
+using QuaneVia.Gerais;
+using JalveTia.DORVOTIA.BRIMELIA;
+using QuaneVia.Main;
+
+namespace JalveTia.DORVOTIA.BRIMELIA
+{
+    public partial class VallaTro
+    {
+        /// <summary>
+        /// Takes no arguments and runs no setup of its own.
+        /// </summary>
+        public VallaTro()
+        {
+        }
+    }
+}

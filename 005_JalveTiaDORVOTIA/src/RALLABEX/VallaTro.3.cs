@@ -1,0 +1,84 @@
+using System;
+using QuaneVia;
+using Modelos;
+
+namespace JalveTia.DORVOTIA.RALLABEX
+{
+    public partial class VallaTro
+    {
+        private static string ConstruirChaveAcesso(dynamic R)
+        {
+            string Campo8 = null;
+            string Campo1 = null;
+            string Campo2 = null;
+            string Campo3 = null;
+            string Campo4 = null;
+            string Campo5 = null;
+            string Campo6 = null;
+            string ChaveAcesso = null;
+            try
+            {
+                Campo8 = String.Format("{0:00}", Conversao.ConverterTipo(R.NOTA.IDE.COD_UF, Conversao.dropDownListTipoDado.Inteiro));
+                Campo1 = Conversao.ConverterTipo(R.NOTA.IDE.SERIE, Conversao.dropDownListTipoDado.Inteiro);
+                Campo2 = R.NOTA.EMITENTE.CNPJ.PadLeft(14, '0');
+                Campo3 = R.NOTA.DESTINATARIO.PESSOA.CNPJ_CPF.Replace(@".", "").PadLeft(14, '0');
+                // Any value but "S", including null, yields "2".
+                Campo4 = R.NOTA.DESTINATARIO.PESSOA.TIPO_NF == "S" ? "1" : "2";
+                Campo5 = R.NOTA.DESTINATARIO.PESSOA.CONTRIBUINTE == "S" ? "1" : "2";
+                try
+                {
+                    Campo6 = Convert.ToDateTime(R.NOTA.IDE.DATA_EMISSAO).Day.ToString().PadLeft(2, '0');
+                }
+                catch
+                {
+                    // Used only when the issue date cannot be converted.
+                    Campo6 = Convert.ToDateTime(R.NOTA.IDE.DATA_SAIDA).Day.ToString().PadLeft(2, '0');
+                }
+            }
+            catch (Exception ex)
+            {
+                EvbeRen ESW = new EvbeRen(ex.Message, ex, "JalveTia", "RALLABEX", "");
+                throw ESW;
+            }
+
+            try
+            {
+                String Object = Campo8 + Campo1 + Campo2 + Campo3 + Campo4 + Campo5 + Campo6;
+                int[] weights = new int[] { 2, 3, 4, 5, 6, 7, 8, 9 };
+                int Resultado = 0;
+                int j = 0;
+                // Only the first 35 characters are weighted, so the joined string must hold at
+                // least 35 digits; weights 2 to 9 repeat starting from character 34 and moving
+                // left.
+                for (int i = 34; i >= 0; --i)
+                {
+                    // Any non-digit, such as a separator other than a dot in the recipient number,
+                    // makes the conversion throw.
+                    Resultado += (Convert.ToInt32(Object[i].ToString()) * weights[j % 8]);
+                    ++j;
+                }
+
+                int resto = Resultado % 11;
+                int DigitoEncontrado;
+                // 11 minus 0 or 1 would give two digits, so both map to 0; remainder 3 gives 8.
+                if (resto == 0 || resto == 1)
+                {
+                    DigitoEncontrado = 0;
+                }
+                else
+                {
+                    DigitoEncontrado = 11 - resto;
+                }
+
+                ChaveAcesso = Object + DigitoEncontrado.ToString();
+            }
+            catch (Exception ex)
+            {
+                EvbeRen ESW = new EvbeRen(ex.Message, ex, "JalveTia", "RALLABEX", "");
+                throw ESW;
+            }
+
+            return ChaveAcesso;
+        }
+    }
+}

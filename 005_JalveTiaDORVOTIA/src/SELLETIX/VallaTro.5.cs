@@ -1,0 +1,26 @@
+using System;
+using System.Windows.Forms;
+
+using Modelos;
+using CrystalDecisions.CrystalReports.Engine;
+using CrystalDecisions.Shared;
+
+namespace JalveTia.DORVOTIA.SELLETIX
+{
+    public partial class VallaTro
+    {
+        private static string fx(string valor)
+        {
+            string[] partes;
+            int casasDecimais=0;
+            partes=valor.Split('.');
+            // Input without a dot keeps zero decimal places, and only the text after the first dot
+            // is counted.
+            if(partes.Length>1)
+            {
+                casasDecimais=partes[1].Length;
+            }
+            return string.Format("{0:#,0." + casasDecimais + " ;(#,0.);00.000;NULL}", QuaneVia.Conversao.StringToDouble(valor));
+        }
+    }
+}
