@@ -30,6 +30,26 @@ namespace QuaneVia
             sInformacaoSuporte = informacaoSuporte;
         }
 
+        public static EvbeRen getEvbeRenMensagemStackTrace(string mensagem)
+        {
+            return new EvbeRen("", null, "", "", mensagem);
+        }
+
+        public string getTypeExceptionError()
+        {
+            return this.sOqueAconteceu;
+        }
+
+        public string getTypeException()
+        {
+            return this.sAcaoUsuario;
+        }
+
+        public string getException()
+        {
+            return this.sInformacaoSuporte;
+        }
+
         public string OqueAconteceu
         {
             get

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+
+// Example host: creates a public class of the product by its full name, calls one of its public
+// methods with the arguments given and prints the result.
+//   Host.exe [-o file] Namespace.Class Method [arg ...]
+// An argument "@path" passes the file's text (its bytes for a byte[] parameter); "null" passes null;
+// "new:Namespace.Class" passes a new object of that class; bool, int and enums are parsed.
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        string output = null;
+        if (args.Length > 1 && args[0] == "-o") { output = args[1]; args = args.Skip(2).ToArray(); }
+        if (args.Length < 2) { Console.Error.WriteLine("Host.exe [-o file] Namespace.Class Method [arg ...]"); return 2; }
+        string dir = AppDomain.CurrentDomain.BaseDirectory;
+        foreach (string dll in Directory.GetFiles(dir, "*.dll"))
+            try { Assembly.LoadFrom(dll); } catch { }
+        Type type = FindType(args[0]);
+        if (type == null) { Console.Error.WriteLine("type not found: " + args[0]); return 2; }
+        string[] values = args.Skip(2).ToArray();
+        foreach (MethodInfo method in type.GetMethods().Where(m => m.Name == args[1] && m.GetParameters().Length == values.Length))
+        {
+            object[] call;
+            try { call = method.GetParameters().Select((p, i) => Convert(values[i], p.ParameterType)).ToArray(); }
+            catch { continue; }
+            object target = method.IsStatic ? null : Activator.CreateInstance(type);
+            object result;
+            try { result = method.Invoke(target, call); }
+            catch (TargetInvocationException e)
+            {
+                Console.Error.WriteLine(e.InnerException.GetType().FullName + ": " + e.InnerException.Message);
+                return 1;
+            }
+            if (output != null && result is byte[]) File.WriteAllBytes(output, (byte[])result);
+            else if (output != null) File.WriteAllText(output, System.Convert.ToString(result));
+            else Console.WriteLine(result is byte[] ? System.Convert.ToBase64String((byte[])result) : result ?? "(null)");
+            return 0;
+        }
+        Console.Error.WriteLine("no method " + args[1] + " taking these " + values.Length + " arguments");
+        return 2;
+    }
+
+    static Type FindType(string name)
+    {
+        return AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
+    }
+
+    static object Convert(string value, Type type)
+    {
+        if (value == "null") return null;
+        if (value.StartsWith("new:")) return Activator.CreateInstance(FindType(value.Substring(4)));
+        if (value.StartsWith("@"))
+            return type == typeof(byte[]) ? (object)File.ReadAllBytes(value.Substring(1)) : File.ReadAllText(value.Substring(1));
+        if (type == typeof(string) || type == typeof(object)) return value;
+        if (type.IsEnum) return Enum.Parse(type, value);
+        if (type == typeof(byte[])) return System.Convert.FromBase64String(value);
+        return System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+    }
+}
