@@ -8,6 +8,7 @@ using Core;
 using QuaneVia;
 using Modelos;
 using SWEnotaClasses;
+using CriptografiaSW;
 
 namespace GalmeVel
 {
@@ -37,9 +38,9 @@ namespace GalmeVel
 
             try
             {
-                nfeEnotaSwGeral.nfeEnotaSwGeral Envio = new nfeEnotaSwGeral.nfeEnotaSwGeral();
+                nfeObrarixSwGeral.nfeObrarixSwGeral Envio = new nfeObrarixSwGeral.nfeObrarixSwGeral();
                 // recupera o certificado digital
-                System.Security.Cryptography.X509Certificates.X509Certificate2 oX509 = Criptografia.RecuperarCertificado(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, _thumbAssinatura);
+                System.Security.Cryptography.X509Certificates.X509Certificate2 oX509 = CspSW.GetCertificateByThumprint2(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, _thumbAssinatura);
                 // Adiciona o certificado digital ao cliente do serviço
                 int intId = Envio.ClientCertificates.Add(oX509);
 
@@ -89,7 +90,7 @@ namespace GalmeVel
                     throw new EvbeRen("Nao foi possivel realizar o cancelamento. Origem de envio indicado nao suportado.");
 
                 // recupera o certificado digital
-                oX509 = Criptografia.RecuperarCertificado(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, _thumbAssinatura);
+                oX509 = CspSW.GetCertificateByThumprint2(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, _thumbAssinatura);
             }
             catch (EvbeRen exsw)
             {
@@ -143,7 +144,7 @@ namespace GalmeVel
                 }
 
                 // recupera o certificado digital
-                oX509 = Criptografia.RecuperarCertificado(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, _thumbAssinatura);
+                oX509 = CspSW.GetCertificateByThumprint2(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, _thumbAssinatura);
             }
             catch (EvbeRen exsw)
             {
@@ -192,7 +193,7 @@ namespace GalmeVel
                     throw new EvbeRen("");
                 }
                 // recupera o certificado digital
-                oX509 = Criptografia.RecuperarCertificado(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, _thumbAssinatura);
+                oX509 = CspSW.GetCertificateByThumprint2(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, _thumbAssinatura);
             }
             catch (EvbeRen exsw)
             {
@@ -258,7 +259,7 @@ namespace GalmeVel
             try
             {
                 // recupera o certificado digital
-                oX509 = Criptografia.RecuperarCertificado(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, _thumbAssinatura);
+                oX509 = CspSW.GetCertificateByThumprint2(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, _thumbAssinatura);
             }
             catch (EvbeRen exsw)
             {
@@ -269,7 +270,7 @@ namespace GalmeVel
                 return Erro.Novo().ApresentarRetornoERRO(ex.Message, ex);
             }
 
-            var consultaCadastro = new nfeEnotaSwConsultaCadastro.nfeEnotaSwConsultaCadastro();
+            var consultaCadastro = new nfeObrarixSwConsultaCadastro.nfeObrarixSwConsultaCadastro();
 
             int intId = consultaCadastro.ClientCertificates.Add(oX509);
 
@@ -308,7 +309,7 @@ namespace GalmeVel
             try
             {
                 // recupera o certificado digital
-                oX509 = Criptografia.RecuperarCertificado(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, _thumbAssinatura);
+                oX509 = CspSW.GetCertificateByThumprint2(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, _thumbAssinatura);
             }
             catch (EvbeRen exsw)
             {
@@ -319,7 +320,7 @@ namespace GalmeVel
                 return Erro.Novo().ApresentarRetornoERRO(ex.Message, ex);
             }
 
-            var consultaStatus = new nfeEnotaSwConsultaStatus.nfeEnotaSwConsultaStatus();
+            var consultaStatus = new nfeObrarixSwConsultaStatus.nfeObrarixSwConsultaStatus();
 
             int intId = consultaStatus.ClientCertificates.Add(oX509);
 
@@ -608,7 +609,7 @@ namespace GalmeVel
                         xmldoc.XmlResolver = null;
                         xmldoc.LoadXml(XMLConteudo);
                         // Chamada para validar a versão informada no XML
-                        if (!(Funcoes.Novo().UltimasDuasCasasDecimais(Funcoes.Novo().ConverterStringParaDecimal(xmldoc.SelectNodes("//MDFe/infMDFe")[0].Attributes["versao"].Value.Trim())) >= 47))
+                        if (!(Funcoes.Novo().UltimasDuasCasasDecimais(Conversao.StringToDecimal(xmldoc.SelectNodes("//MDFe/infMDFe")[0].Attributes["versao"].Value.Trim())) >= 47))
                         {
                             ErroDAMDFE = Erro.Novo().ApresentarRetornoERRO("Erro Interno DLL", null, "Versão do MDFe não suportado para impressão", "", "");
                             return null;
@@ -720,12 +721,12 @@ namespace GalmeVel
                 {
                     throw new EvbeRen("");
                 }
-                nfeEnotaSwGeral.nfeEnotaSwGeral Envio = new nfeEnotaSwGeral.nfeEnotaSwGeral();
+                nfeObrarixSwGeral.nfeObrarixSwGeral Envio = new nfeObrarixSwGeral.nfeObrarixSwGeral();
 
                 System.Security.Cryptography.X509Certificates.X509Certificate2 oX509;
 
                 // recupera o certificado digital
-                oX509 = Criptografia.RecuperarCertificado(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, _thumbAssinatura);
+                oX509 = CspSW.GetCertificateByThumprint2(System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, _thumbAssinatura);
 
                 // Adiciona o certificado digital ao cliente do serviço
                 int intId = Envio.ClientCertificates.Add(oX509);
@@ -748,7 +749,7 @@ namespace GalmeVel
 
                 byte[] clienteBytes = Convert.FromBase64String(retorno);
 
-                return Funcoes.Novo().ConverterBytesParaObjeto(clienteBytes);
+                return SerializacaoBinario.Deserializa(clienteBytes);
             }
             catch (EvbeRen exsw)
             {

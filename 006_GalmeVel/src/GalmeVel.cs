@@ -12,6 +12,8 @@ using System.Runtime.Serialization.Formatters.Binary;
 using Modelos;
 using QuaneVia;
 using Core;
+using CriptografiaSW;
+using yException = QuaneVia.EvbeRen;
 using System.Runtime.InteropServices;
 using System.Net.Security;
 using System.Diagnostics;
@@ -40,7 +42,7 @@ namespace GalmeVel
             {
                 nfeObrarixSwGeral.nfeObrarixSwGeral nfe = new nfeObrarixSwGeral.nfeObrarixSwGeral();
 
-                int r = nfe.ClientCertificates.Add(procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate));
+                int r = nfe.ClientCertificates.Add(CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate));
                 if (UsarIp)
                 {
                     nfe.Url = nfe.Url.Replace("servidor.example", ipRetoudecima02);
@@ -132,7 +134,7 @@ namespace GalmeVel
                         throw new Exception("Conteúdo não reconhecido pela biblioteca");
                 }
 
-                certificado = procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
+                certificado = CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
             }
             catch (EvbeRen ex)
             {
@@ -243,7 +245,7 @@ namespace GalmeVel
                         throw new Exception("Conteúdo não reconhecido pela biblioteca");
                 }
 
-                certificado = procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
+                certificado = CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
             }
             catch (EvbeRen ex)
             {
@@ -295,7 +297,7 @@ namespace GalmeVel
             {
                 if (string.IsNullOrEmpty(_subjectCertificate))
                     throw new Exception("Certificado digital não foi carregado na biblioteca");
-                certificado = procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
+                certificado = CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
             }
             catch (EvbeRen ex)
             {
@@ -360,7 +362,7 @@ namespace GalmeVel
             {
                 if (string.IsNullOrEmpty(_subjectCertificate))
                     throw new Exception("Certificado digital não foi carregado na biblioteca");
-                certificado = procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
+                certificado = CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
             }
             catch (EvbeRen ex)
             {
@@ -413,7 +415,7 @@ namespace GalmeVel
             {
                 if (string.IsNullOrEmpty(_subjectCertificate))
                     throw new Exception("Certificado digital não foi carregado na biblioteca");
-                certificado = procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
+                certificado = CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
             }
             catch (EvbeRen ex)
             {
@@ -462,7 +464,7 @@ namespace GalmeVel
             {
                 if (string.IsNullOrEmpty(_subjectCertificate))
                     throw new Exception("Certificado digital não foi carregado na biblioteca");
-                certificado = procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
+                certificado = CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
             }
             catch (EvbeRen ex)
             {
@@ -513,7 +515,7 @@ namespace GalmeVel
             {
                 if (string.IsNullOrEmpty(_subjectCertificate))
                     throw new Exception("Certificado digital não foi carregado na biblioteca");
-                certificado = procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
+                certificado = CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
             }
             catch (EvbeRen ex)
             {
@@ -564,7 +566,7 @@ namespace GalmeVel
             {
                 if (string.IsNullOrEmpty(_subjectCertificate))
                     throw new Exception("Certificado digital não foi carregado na biblioteca");
-                certificado = procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
+                certificado = CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
             }
             catch (EvbeRen ex)
             {
@@ -575,7 +577,7 @@ namespace GalmeVel
                 return retornoErro(adicionarInfoException(tratarExeption(ex), ex));
             }
 
-            nfeObrarixSwManifestacaoDestinatario.nfeObrarixSwManifestacaoDestinatario nfeMD = new nfeObrarixSwManifestacaoDestinatario.nfeObrarixSwManifestacaoDestinatario();
+            nfeEnotaSwManifestacaoDestinatario.nfeEnotaSwManifestacaoDestinatario nfeMD = new nfeEnotaSwManifestacaoDestinatario.nfeEnotaSwManifestacaoDestinatario();
             int retdef = nfeMD.ClientCertificates.Add(certificado);
 
             string retorno = "";
@@ -593,7 +595,7 @@ namespace GalmeVel
                 if (UsarIp)
                     nfeMD.Url = nfeMD.Url.Replace("servidor.example", ipRetoudecima02);
                 forcarProtocoloSslTls12(UsarIp);
-                retorno = nfeMD.manifestarDestinatario(Conteudo);
+                retorno = nfeMD.ManifestacaoDestinatario(Conteudo);
 
                 return retorno;
             }
@@ -615,7 +617,7 @@ namespace GalmeVel
             {
                 if (string.IsNullOrEmpty(_subjectCertificate))
                     throw new Exception("Certificado digital não foi carregado na biblioteca");
-                certificado = procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
+                certificado = CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
             }
             catch (EvbeRen ex)
             {
@@ -666,7 +668,7 @@ namespace GalmeVel
             {
                 if (string.IsNullOrEmpty(_subjectCertificate))
                     throw new Exception("Certificado digital não foi carregado na biblioteca");
-                certificado = procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
+                certificado = CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
             }
             catch (EvbeRen ex)
             {
@@ -741,7 +743,7 @@ namespace GalmeVel
 
             try
             {
-                certificado = procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
+                certificado = CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
             }
             catch (EvbeRen ex)
             {
@@ -781,7 +783,7 @@ namespace GalmeVel
 
             try
             {
-                certificado = procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
+                certificado = CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
             }
             catch (EvbeRen ex)
             {
@@ -822,7 +824,7 @@ namespace GalmeVel
             {
                 if (string.IsNullOrEmpty(_subjectCertificate))
                     throw new Exception("Certificado digital não foi carregado na biblioteca");
-                certificado = procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
+                certificado = CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
             }
             catch (EvbeRen ex)
             {
@@ -1390,7 +1392,7 @@ namespace GalmeVel
         {
             try
             {
-                X509Certificate2 cert = procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
+                X509Certificate2 cert = CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate);
                 if (cert != null)
                     return cert.Thumbprint;
             }
@@ -1444,7 +1446,7 @@ namespace GalmeVel
 
                 nfeObrarixSwGeral.nfeObrarixSwGeral nfe = new nfeObrarixSwGeral.nfeObrarixSwGeral();
 
-                int r = nfe.ClientCertificates.Add(procuraCertificado(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate));
+                int r = nfe.ClientCertificates.Add(CspSW.GetCertificate2(StoreName.My, StoreLocation.CurrentUser, _subjectCertificate));
                 if (UsarIp)
                 {
                     nfe.Url = nfe.Url.Replace("servidor.example", ipRetoudecima02);

@@ -28,6 +28,9 @@ namespace GalmeVel
         [DispId(6)]
         string consultaStatusServico(string XMLConsStat, bool UsarIp);
 
+        [DispId(7)]
+        string cteCC(string Conteudo, string Origem, bool UsarIp);
+
         [DispId(8)]
         string cteConsultar(string Conteudo, string Origem, bool UsarIp);
 

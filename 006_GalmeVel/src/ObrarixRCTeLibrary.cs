@@ -5,12 +5,13 @@ using QuaneVia;
 using ObrarixCTe;
 using ObrarixCTe.Auxiliares;
 using ObrarixCTe.Modelos.MSW;
+using CriptografiaSW;
 
 namespace GalmeVel
 {
     [ComVisible(true)]
     [ClassInterface(ClassInterfaceType.None)]
-    public class ObrarixRCTeLibrary : IObrarixRCTeLibrary
+    public class ObrarixRCTeLibrary : IEnotaRCTeLibrary
     {
 
         /*****************************Síncronos******************************************************************/
@@ -45,7 +46,7 @@ namespace GalmeVel
             try
             {
                 var config = new nfeObrarixSwGeral.nfeObrarixSwGeral();
-                var certificado = Certificado.RecuperarCertificado(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
+                var certificado = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
                 int intRetorno = config.ClientCertificates.Add(certificado);
 
                 if (UsarIp)
@@ -99,7 +100,7 @@ namespace GalmeVel
                 }
                 
                 v_ArquivoParaEnviar = Conteudo;// retorna conteúdo
-                l_Certificado = Certificado.RecuperarCertificado(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
+                l_Certificado = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
 
             }
             catch (QuaneVia.EvbeRen erroSW)
@@ -155,7 +156,7 @@ namespace GalmeVel
 
                 // The certificate is fetched only after the content has been validated, so bad
                 // input fails without touching the certificate store.
-                l_Certificado = Certificado.RecuperarCertificado(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
+                l_Certificado = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
             }
             catch (QuaneVia.EvbeRen erroSW)
             {
@@ -203,7 +204,7 @@ namespace GalmeVel
                 // Here the empty-thumbprint check is inside the try block, so it comes back as
                 // error XML.
                 if (String.IsNullOrWhiteSpace(m_Thumbprint)) throw EvbeRen.criarExceptionC("Thumbprint não pode estar vazio.");
-                l_Certificado = Certificado.RecuperarCertificado(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
+                l_Certificado = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
             }
             catch (QuaneVia.EvbeRen erroSW)
             {
@@ -275,7 +276,7 @@ namespace GalmeVel
             try
             {
                 if (String.IsNullOrWhiteSpace(m_Thumbprint)) throw EvbeRen.criarExceptionC("Thumbprint não pode estar vazio.");
-                l_Certificado = Certificado.RecuperarCertificado(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
+                l_Certificado = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
             }
             catch (QuaneVia.EvbeRen erroSW)
             {
@@ -333,7 +334,7 @@ namespace GalmeVel
             try
             {
                 if (String.IsNullOrWhiteSpace(m_Thumbprint)) throw EvbeRen.criarExceptionC("Thumbprint não pode estar vazio.");
-                l_Certificado = Certificado.RecuperarCertificado(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
+                l_Certificado = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
             }
             catch (QuaneVia.EvbeRen erroSW)
             {
@@ -393,7 +394,7 @@ namespace GalmeVel
                 // There is no empty-thumbprint check here. Whatever is in m_Thumbprint, including
                 // null, goes straight to the certificate lookup, and any failure comes back as
                 // error XML.
-                l_Certificado = Certificado.RecuperarCertificado(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
+                l_Certificado = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
             }
             catch (QuaneVia.EvbeRen erroSW)
             {
@@ -439,7 +440,7 @@ namespace GalmeVel
             {
                 // Like consultaCadastro, this relies on the certificate lookup to reject a missing
                 // thumbprint.
-                l_Certificado = Certificado.RecuperarCertificado(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
+                l_Certificado = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
             }
             catch (QuaneVia.EvbeRen erroSW)
             {
@@ -837,7 +838,7 @@ namespace GalmeVel
                 else
                 {
                     ms = null;
-                    throw QuaneVia.Extensoes.EvbeRen.criarException("A extensão da imagem não é uma extensão que pode estar sendo carregada!");
+                    throw EvbeRen.criarExceptionC("A extensão da imagem não é uma extensão que pode estar sendo carregada!");
                 }
 
                 var arquivoBuffer = QuaneVia.Extensoes.ExtensoesSW.Utilidades.Streaming.converterMsParaBuffer(ms);
@@ -872,7 +873,7 @@ namespace GalmeVel
 
                 var l_Geral = new nfeObrarixSwGeral.nfeObrarixSwGeral();
 
-                l_Certificado = Certificado.RecuperarCertificado(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
+                l_Certificado = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, m_Thumbprint);
                 int intRetorno = l_Geral.ClientCertificates.Add(l_Certificado);
 
                 if (UsarIp)
@@ -892,7 +893,7 @@ namespace GalmeVel
                 }
 
                 byte[] l_Bytes = Convert.FromBase64String(resposta);
-                return QuaneVia.Extensoes.Serializacao.desserializar(l_Bytes);
+                return QuaneVia.SerializacaoBinario.Deserializa(l_Bytes);
             }
             catch (QuaneVia.EvbeRen erroSW)
             {

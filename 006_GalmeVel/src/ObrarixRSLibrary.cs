@@ -17,6 +17,7 @@ using Modelos;
 using ImpressaoRpsSW;
 
 using QuaneVia;
+using CriptografiaSW;
 
 namespace GalmeVel
 {
@@ -62,7 +63,7 @@ namespace GalmeVel
             try
             {
                 nfeObrarixSwGeral.nfeObrarixSwGeral nfe = new nfeObrarixSwGeral.nfeObrarixSwGeral();
-                X509Certificate2 cert = Certificacao.DefinirCertificadoSeguranca(StoreName.My, StoreLocation.CurrentUser, _thumbCertificado);
+                X509Certificate2 cert = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, _thumbCertificado);
                 int habilitado;
 
                 habilitado = nfe.ClientCertificates.Add(cert);
@@ -92,20 +93,20 @@ namespace GalmeVel
             {
                 if (Util.StrVazia(Conteudo))
                     throw new EvbeRen(ESTR.FONTE_SEFAZR_VAZIA);
-                else if (Strings.Igual(Origem.ToLower().Trim(),ESTR.FONTE_SEFAZR_VARIAVEL))
-                    Conteudo = LerTexto(Conteudo);
                 else if (Strings.Igual(Origem.ToLower().Trim(),ESTR.FONTE_SEFAZR_ARQUIVO))
+                    Conteudo = LerTexto(Conteudo);
+                else if (Strings.Igual(Origem.ToLower().Trim(),ESTR.FONTE_SEFAZR_VARIAVEL))
                 { }              
                 else
                     throw new EvbeRen(ESTR.FONTE_SEFAZR_INVALIDA);
 
                 ConteudoXML = Conteudo;
-                cert = Certificacao.DefinirCertificadoSeguranca(StoreName.My, StoreLocation.CurrentUser, _thumbCertificado);
+                cert = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, _thumbCertificado);
             }
             catch (EvbeRen ex) { return Excecoes.AvaliarExcecao(ex); }
             catch (Exception ex) { return Excecoes.AvaliarExcecao(new EvbeRen(ESTR.ARQUIVO_LOTE + ex.Message, ex)); }
 
-            var nfse = new nfseObrarixSwConsulta.nfseObrarixSwConsulta();
+            var nfse = new nfseEnotaSwConsulta.nfseEnotaSwConsulta();
 
             int habilitado = nfse.ClientCertificates.Add(cert);
             string retorno = "";
@@ -115,7 +116,7 @@ namespace GalmeVel
                 if (UsarIp) nfse.Url = nfse.Url.Replace(ESTR.ENDERECO_HOST, ESTR.ENDERECO_IP);
                 SSLCheck(UsarIp);
 
-                retorno = nfse.ConsultarAliquota(ConteudoXML);
+                retorno = nfse.ConsultarNFSe(ConteudoXML);
             }
             catch (EvbeRen ex) { return Excecoes.AvaliarExcecao(ex); }
             catch (Exception ex) { return Excecoes.AvaliarExcecao(new EvbeRen(ex.Message, ex)); }
@@ -136,19 +137,19 @@ namespace GalmeVel
             {
                 if (Util.StrVazia(Conteudo))
                     throw new EvbeRen(ESTR.FONTE_SEFAZR_VAZIA);
-                else if (Strings.Igual(Origem.ToLower().Trim(),ESTR.FONTE_SEFAZR_VARIAVEL))
-                    Conteudo = LerTexto(Conteudo);
                 else if (Strings.Igual(Origem.ToLower().Trim(),ESTR.FONTE_SEFAZR_ARQUIVO))
+                    Conteudo = LerTexto(Conteudo);
+                else if (Strings.Igual(Origem.ToLower().Trim(),ESTR.FONTE_SEFAZR_VARIAVEL))
                 { }              
                 else
                     throw new EvbeRen(ESTR.FONTE_SEFAZR_INVALIDA);
                 ConteudoXML = Conteudo;
-                cert = Certificacao.DefinirCertificadoSeguranca(StoreName.My, StoreLocation.CurrentUser, _thumbCertificado);
+                cert = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, _thumbCertificado);
             }
             catch (EvbeRen ex) { return Excecoes.AvaliarExcecao(ex); }
             catch (Exception ex) { return Excecoes.AvaliarExcecao(new EvbeRen(ESTR.ARQUIVO_LOTE_EMISSAO + ex.Message, ex)); }
 
-            nfseObrarixSwEmissao.nfseObrarixSwEmissao nfse = new nfseObrarixSwEmissao.nfseObrarixSwEmissao();
+            nfseEnotaSwEmissao.nfseEnotaSwEmissao nfse = new nfseEnotaSwEmissao.nfseEnotaSwEmissao();
 
             int habilitado = nfse.ClientCertificates.Add(cert);
             string retorno = "";
@@ -158,7 +159,7 @@ namespace GalmeVel
                 if (UsarIp) nfse.Url = nfse.Url.Replace(ESTR.ENDERECO_HOST, ESTR.ENDERECO_IP);
                 SSLCheck(UsarIp);
 
-                retorno = nfse.EnviarLoteRpsSincrono(ConteudoXML);
+                retorno = nfse.EmitirNFSe(ConteudoXML);
             }
             catch (EvbeRen ex) { return Excecoes.AvaliarExcecao(ex); }
             catch (Exception ex) { return Excecoes.AvaliarExcecao(new EvbeRen(ex.Message, ex)); }
@@ -177,12 +178,12 @@ namespace GalmeVel
                 if (Util.StrVazia(_thumbCertificado))
                     throw new EvbeRen(ESTR.ERRO_CERTIFICADO_NAO_SELECIONADO);
 
-                cert = Certificacao.DefinirCertificadoSeguranca(StoreName.My, StoreLocation.CurrentUser, _thumbCertificado);
+                cert = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, _thumbCertificado);
             }
             catch (EvbeRen ex) { return Excecoes.AvaliarExcecao(ex); }
             catch (Exception ex) { return Excecoes.AvaliarExcecao(new EvbeRen(ex.Message, ex)); }
 
-            var nfse = new nfseObrarixSwCancelar.nfseObrarixSwCancelar();
+            var nfse = new nfseEnotaSwCancelar.nfseEnotaSwCancelar();
             int habilitado = nfse.ClientCertificates.Add(cert);
             string retorno = "";
 
@@ -190,9 +191,9 @@ namespace GalmeVel
             {
                 if (Util.StrVazia(Conteudo))
                     throw new EvbeRen(ESTR.FONTE_SEFAZR_VAZIA);
-                else if (Strings.Igual(Origem.ToLower().Trim(), ESTR.FONTE_SEFAZR_VARIAVEL))
-                    Conteudo = LerTexto(Conteudo);
                 else if (Strings.Igual(Origem.ToLower().Trim(), ESTR.FONTE_SEFAZR_ARQUIVO))
+                    Conteudo = LerTexto(Conteudo);
+                else if (Strings.Igual(Origem.ToLower().Trim(), ESTR.FONTE_SEFAZR_VARIAVEL))
                 { }
                 else
                     throw new EvbeRen(ESTR.FONTE_SEFAZR_INVALIDA);
@@ -200,7 +201,7 @@ namespace GalmeVel
                 if (UsarIp) nfse.Url = nfse.Url.Replace(ESTR.ENDERECO_HOST, ESTR.ENDERECO_IP); 
                 SSLCheck(UsarIp);
 
-                retorno = nfse.CancelarNfse(Conteudo);
+                retorno = nfse.CancelarNFSe(Conteudo);
             }
             catch (EvbeRen ex) { return Excecoes.AvaliarExcecao(ex); }
             catch (Exception ex) { return Excecoes.AvaliarExcecao(new EvbeRen(ex.Message, ex)); }
@@ -220,7 +221,7 @@ namespace GalmeVel
             X509Certificate2 cert;
             try
             {
-                cert = Certificacao.DefinirCertificadoSeguranca(StoreName.My, StoreLocation.CurrentUser, _thumbCertificado);
+                cert = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, _thumbCertificado);
             }
             catch (EvbeRen ex) { return Excecoes.AvaliarExcecao(ex); }
             catch (Exception ex) { return Excecoes.AvaliarExcecao(new EvbeRen(ex.Message, ex)); }
@@ -250,7 +251,7 @@ namespace GalmeVel
             X509Certificate2 cert;
             try
             {
-                cert = Certificacao.DefinirCertificadoSeguranca(StoreName.My, StoreLocation.CurrentUser, _thumbCertificado);
+                cert = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, _thumbCertificado);
             }
             catch (EvbeRen ex) { return Excecoes.AvaliarExcecao(ex); }
             catch (Exception ex) { return Excecoes.AvaliarExcecao(new EvbeRen(ex.Message, ex)); }
@@ -344,7 +345,7 @@ namespace GalmeVel
                         if (!Util.StrVazia(cwSer))
                         {
                             byte[] dadosCliente = Convert.FromBase64String(cwSer);
-                            var retorno = (TClienteWebR)Serializacao.Deserializar(dadosCliente);
+                            var retorno = (TClienteWebR)SerializacaoBinario.Deserializa(dadosCliente);
                             if (retorno != null)
                             {
                                 if (!Util.StrVazia(retorno.Perfil))
@@ -423,7 +424,7 @@ namespace GalmeVel
 
                 nfeObrarixSwGeral.nfeObrarixSwGeral perfilWS = new nfeObrarixSwGeral.nfeObrarixSwGeral();
 
-                X509Certificate2 cert = Certificacao.DefinirCertificadoSeguranca(StoreName.My, StoreLocation.CurrentUser, _thumbCertificado);
+                X509Certificate2 cert = CspSW.GetCertificateByThumprint2(StoreName.My, StoreLocation.CurrentUser, _thumbCertificado);
                 int habilitado = perfilWS.ClientCertificates.Add(cert);
 
                 if (usarIP)
@@ -436,7 +437,7 @@ namespace GalmeVel
                     throw new Exception(WDados);
 
                 byte[] dados = Convert.FromBase64String(WDados);
-                return Serializacao.Deserializar(dados);
+                return SerializacaoBinario.Deserializa(dados);
             }
             catch (EvbeRen ex) { throw ex; }
             catch (Exception ex) { throw ex; }

@@ -4,7 +4,7 @@ using System.Xml;
 namespace QuaneVia
 {
     [Serializable]
-    public class EvbeRen : Exception
+    public partial class EvbeRen : Exception
     {
         private string sOqueAconteceu = "";
         private string sAcaoUsuario = "";

@@ -192,7 +192,6 @@ result = ((Core.UriPortGetter.ddx(uri) < 1024)
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
     public delegate void ConsultarNFSeAntigoCompletedEventHandler(object sender, ConsultarNFSeAntigoCompletedEventArgs e);
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
@@ -215,7 +214,6 @@ result = ((Core.UriPortGetter.ddx(uri) < 1024)
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
     public delegate void ConsultarNFSeCompletedEventHandler(object sender, ConsultarNFSeCompletedEventArgs e);
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]

@@ -191,7 +191,6 @@ result = ((Core.UriPortGetter.ddx(uri) < 1024)
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
     public delegate void EmitirNFSeGenericoCompletedEventHandler(object sender, EmitirNFSeGenericoCompletedEventArgs e);
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
@@ -214,7 +213,6 @@ result = ((Core.UriPortGetter.ddx(uri) < 1024)
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
     public delegate void EmitirNFSeCompletedEventHandler(object sender, EmitirNFSeCompletedEventArgs e);
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
