@@ -958,7 +958,7 @@ namespace QuaneVia
             if (strCpfCnpj.Length <= 11)
             {
 
-                MaskedTextProvider strCpfCnpjFinal = new MaskedTextProvider("000.000.000-00");
+                MaskedTextProvider strCpfCnpjFinal = new MaskedTextProvider("000\\.000\\.000-00");
                 // MaskedTextProvider fills the mask positions in order. Set reports false when
                 // characters do not fit the mask.
                 bool blnRetorno = strCpfCnpjFinal.Set(strCpfCnpj.Substring(0, 11));
@@ -968,7 +968,7 @@ namespace QuaneVia
             else
             {
 
-                MaskedTextProvider strCpfCnpjFinal = new MaskedTextProvider("00.000.000/0000-00");
+                MaskedTextProvider strCpfCnpjFinal = new MaskedTextProvider("00\\.000\\.000/0000-00");
                 bool blnRetorno = strCpfCnpjFinal.Set(strCpfCnpj.Substring(0, 14));
                 return strCpfCnpjFinal.ToString();
 
@@ -1615,9 +1615,9 @@ namespace QuaneVia
 
             // The limit of 36 matches the 36 symbols 0-9 and A-Z in the digit table.
             if (BaseOrigem < 2 || BaseOrigem > 36)
-                throw new ArgumentException("from base", "O valor deve ser entre 2 -36");
+                throw new ArgumentException("O valor deve ser entre 2 -36", "from base");
             if (BaseDestino < 2 || BaseDestino > 36)
-                throw new ArgumentException("to base", "O valor deve ser entre 2 -36");
+                throw new ArgumentException("O valor deve ser entre 2 -36", "to base");
 
             // Only upper-case digits are recognised, so "ff" in base 16 is rejected. For example,
             // "FF" from 16 to 2 gives 255, then "11111111".
@@ -1683,9 +1683,9 @@ namespace QuaneVia
                 // The search is case-sensitive against the table.
                 int posicao = Array.IndexOf(caracteres.ToCharArray(), sbValor[sbValor.Length - 1]);
                 if (posicao < 0)
-                    throw new ArgumentOutOfRangeException("O caracter não esta correto.");
+                    throw new ArgumentOutOfRangeException("valor", "O caracter não esta correto.");
                 if (posicao >= limite)
-                    throw new ArgumentOutOfRangeException("O caracter não esta correto para base ínformada.");
+                    throw new ArgumentOutOfRangeException("valor", "O caracter não esta correto para base ínformada.");
 
                 // The power is computed as a double and then cast, so very large exponents lose
                 // precision before the overflow check.

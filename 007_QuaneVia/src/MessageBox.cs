@@ -85,8 +85,6 @@ namespace QuaneVia
 
         public void montaPagina(PlaceHolder ph)
         {
-            ph.Controls.Add(new LiteralControl("<"));
-
             if (this.strTipo.Equals("Erro"))
             {
                 ph.Controls.Add(new LiteralControl("<img hspace=\"5\" src=\"" + 

@@ -332,7 +332,7 @@ namespace QuaneVia
 
                 case "PR":
 
-                    type = 15;
+                    type = 17;
                     break;
 
                 case "PE":
@@ -342,7 +342,7 @@ namespace QuaneVia
 
                 case "PI":
 
-                    type = 17;
+                    type = 16;
                     break;
 
                 case "RJ":
@@ -357,17 +357,17 @@ namespace QuaneVia
 
                 case "RS":
 
-                    type = 20;
+                    type = 22;
                     break;
 
                 case "RO":
 
-                    type = 21;
+                    type = 20;
                     break;
 
                 case "RR":
 
-                    type = 22;
+                    type = 21;
                     break;
 
                 case "SC":
@@ -377,12 +377,12 @@ namespace QuaneVia
 
                 case "SP":
 
-                    type = 24;
+                    type = 25;
                     break;
 
                 case "SE":
 
-                    type = 25;
+                    type = 24;
                     break;
 
                 case "TO":
@@ -705,7 +705,7 @@ namespace QuaneVia
 
                     _resultado = _numero.Substring(0, 13);
 
-                    if ((_resultado.Substring(0, 3).Equals("07"))) 
+                    if ((_resultado.Substring(0, 2).Equals("07"))) 
                     {
                         int intCont = 2;
 
@@ -1058,7 +1058,7 @@ namespace QuaneVia
 
                     _resultado = _numero.Substring(0, 9);
 
-                    if ((_resultado.Substring(0, 2).Equals("29")))
+                    if ((_resultado.Substring(0, 2).Equals("15")))
                     {
                         for (int i = 1; i <= 8; i++)
                         {
@@ -1125,7 +1125,7 @@ namespace QuaneVia
 
                     intFator = 2;
 
-                    // PR: the first 13 digits are weighted 2..9 from the right, cycling. A digit
+                    // PE (former 14-digit layout): the first 13 digits are weighted 2..9 from the right, cycling. A digit
                     // of 10 or 11 is reduced by 10, so 11 - 0 gives 1 and 11 - 1 gives 0.
                     for (int i = 13; i >= 1; i--)
                     {
@@ -1313,7 +1313,7 @@ namespace QuaneVia
 
                     _resultado = _numero.Substring(0, 9);
                    
-                    if ((_resultado.Substring(0, 2).Equals("30")))
+                    if ((_resultado.Substring(0, 2).Equals("20")))
                     {
                         for (int i = 1; i <= 8; i++)
                         {
@@ -1346,7 +1346,7 @@ namespace QuaneVia
                 case 20:
 
                     _resultado = _numero.Substring(0, 9);
-                    // RS: only digits 4 to 8 are weighted, 6 down to 2. The first three digits are
+                    // RO: only digits 4 to 8 are weighted, 6 down to 2. The first three digits are
                     // not part of the sum.
                     _numero = _resultado.Substring(3, 5); 
 
@@ -1388,11 +1388,11 @@ namespace QuaneVia
                         for (int i = 1; i <= 8; i++)
                         {
                             intFator = Convert.ToInt32(_resultado.Substring(i - 1, 1));
-                            intFator = intFator * (10 - i);
+                            intFator = intFator * i;
                             intFatorB = intFatorB + intFator;
                         }
 
-                        // The code mapped to RO uses modulus 9, so the check digit is the
+                        // RR: weights 1..8 and modulus 9, so the check digit is the
                         // remainder itself, 0–8.
                         int ii = intFatorB % 9;
            
@@ -1416,15 +1416,15 @@ namespace QuaneVia
                     _resultado = _numero.Substring(0, 10);
                     int number = Convert.ToInt32(_resultado.Substring(0, 3));
 
-                     // RR: the first three digits must form a number from 1 to 467. Otherwise the
+                     // RS: the first three digits must form a number from 1 to 467. Otherwise the
                      // result stays false.
                      if (number > 0 && number < 468) 
                             {
                                 intFator = 2;
 
-                                // Eight digits, positions 9 down to 2, weighted 2..9 from the
-                                // right. The first digit is not weighted.
-                                for (int i = 9; i > 1; i--)
+                                // Nine digits, positions 9 down to 1, weighted 2..9 from the
+                                // right, cycling back to 2 after 9.
+                                for (int i = 9; i >= 1; i--)
                                 {
                                     intFatorB = Convert.ToInt32(_resultado.Substring(i - 1, 1));
                                     intFatorB = intFatorB * intFator;
@@ -1506,7 +1506,7 @@ namespace QuaneVia
                         intFatorB = intFatorB + intFator;
                     }
 
-                    // SP: the same rule applies. A remainder of 0 or 1 yields 11 or 10, both
+                    // SE: the same rule applies. A remainder of 0 or 1 yields 11 or 10, both
                     // mapped to 0.
                     intFatorB  = intFatorB % 11;
                     intControleB = 11 - intFatorB;
@@ -1528,11 +1528,11 @@ namespace QuaneVia
 
                 case 25:
 
-                    // Reached for UF "SE". The first character of the raw input selects the
+                    // Reached for UF "SP". A leading "P" (rural producer) in the raw input selects the
                     // layout: 13 digits with one check digit in position 9 followed by three more
                     // digits, or 12 digits with a check digit in position 9 and a second one at
                     // the end.
-                    if (("1357").IndexOf(strIE.Substring(0, 1), StringComparison.OrdinalIgnoreCase) + 1 > 0)
+                    if (("P").IndexOf(strIE.Substring(0, 1), StringComparison.OrdinalIgnoreCase) + 1 > 0)
                     {
                         _resultado = _numero.Substring(0, 13);
                         // The weights skip 2 and 9, so the eight digits are weighted
@@ -1630,9 +1630,9 @@ namespace QuaneVia
                 case 26:
 
                     _resultado = _numero.Substring(0, 11);
-                    // TO: positions 3–4 must be "11". They are dropped before weighting, so the
+                    // TO: positions 3–4 must be 01, 02, 03 or 99. They are dropped before weighting, so the
                     // sum covers digits 1–2 and 5–10 with weights 9..2.
-                    if ((_resultado.Substring(2, 2).Equals("11", StringComparison.OrdinalIgnoreCase)))
+                    if (("01 02 03 99".Contains(_resultado.Substring(2, 2))))
                     {
                         _numero = _resultado.Substring(0, 2) + _resultado.Substring(4, 6);
 
@@ -1720,7 +1720,7 @@ namespace QuaneVia
         public static bool isInteiroPositivo(string strValor)
         {
             Regex reg = new Regex("[0-9]{1,9}");
-            return reg.IsMatch(strValor) ? false : true;
+            return reg.IsMatch(strValor) ? true : false;
         }
 
         /// <summary>
@@ -1764,7 +1764,7 @@ namespace QuaneVia
         {
             // Only a code that this replace leaves unchanged goes on to the length check. After
             // padding, every character must parse as a digit, or int.Parse throws.
-            if (!code.Equals(Regex.Replace(code, "[0-9]{1,9}", "")))
+            if (!code.Equals(Regex.Replace(code, "[^0-9]", "")))
             {
                 return false;
             }
