@@ -6,7 +6,9 @@ using System.Reflection;
 // Example host: creates a public class of the product by its full name, calls one of its public
 // methods with the arguments given and prints the result.
 //   Host.exe [-o file] Namespace.Class Method [arg ...]
-// An argument "@path" passes the file's text (its bytes for a byte[] parameter); "null" passes null;
+// An argument "@path" passes the file's text (its bytes for a byte[] parameter, the loaded document
+// for an XmlDocument, new Type(path) for a type built from a path such as X509Certificate2);
+// "Namespace.Enum.Member" passes that value to an Enum or object parameter; "null" passes null;
 // "new:Namespace.Class" passes a new object of that class; bool, int and enums are parsed.
 public static class Program
 {
@@ -52,8 +54,14 @@ public static class Program
     {
         if (value == "null") return null;
         if (value.StartsWith("new:")) return Activator.CreateInstance(FindType(value.Substring(4)));
+        if (value.StartsWith("@") && type == typeof(System.Xml.XmlDocument))
+        { var doc = new System.Xml.XmlDocument(); doc.Load(value.Substring(1)); return doc; }
+        if (value.StartsWith("@") && type.GetConstructor(new[] { typeof(string) }) != null)
+            return Activator.CreateInstance(type, value.Substring(1));
         if (value.StartsWith("@"))
             return type == typeof(byte[]) ? (object)File.ReadAllBytes(value.Substring(1)) : File.ReadAllText(value.Substring(1));
+        Type e = (type == typeof(Enum) || type == typeof(object)) && value.Contains(".") ? FindType(value.Substring(0, value.LastIndexOf('.'))) : null;
+        if (e != null && e.IsEnum) return Enum.Parse(e, value.Substring(value.LastIndexOf('.') + 1));
         if (type == typeof(string) || type == typeof(object)) return value;
         if (type.IsEnum) return Enum.Parse(type, value);
         if (type == typeof(byte[])) return System.Convert.FromBase64String(value);
