@@ -11,7 +11,21 @@ namespace EnotaNFe.Modelos.MSEFAZ.PL_006s
     {
         public TNFe NFe { get; set; }
         public TProtNFe protNFe { get; set; }
+        /// <summary>Evento da nota; o DanfeIF o lê no ramo de evento (só cancelamento).</summary>
+        public TEvento evento { get; set; }
         [XmlAttribute] public string versao { get; set; }
+    }
+
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/nfe")]
+    public class TEvento
+    {
+        public TEventoInfEvento infEvento { get; set; }
+    }
+
+    [XmlType(Namespace = "http://www.portalfiscal.inf.br/nfe")]
+    public class TEventoInfEvento
+    {
+        public string tpEvento { get; set; }
     }
 
     [XmlType(Namespace = "http://www.portalfiscal.inf.br/nfe")]
