@@ -7,6 +7,7 @@ using System.Xml;
 using System.IO;
 using System.Data;
 using EnotaCTe.Modelos.MSW;
+using EnotaNFe;
 using Modelos;
 using System.ComponentModel;
 
@@ -64,7 +65,7 @@ namespace ZentaLio.CIF
                 CTeConsultasSW config = new CTeConsultasSW(schemaVersion, TipoEvento.Nenhum);
                 // The model type depends on the chosen schema version, so the config must exist
                 // before deserializing into its Objeto.
-                config.Objeto = SerializacaoXml.Deserializar(xmlNota, config.Objeto);
+                config.Objeto = SerializacaoXml.Deserializa(xmlNota, config.Objeto);
 
                 Assembly a = Assembly.GetExecutingAssembly();
                 Type t = null;
@@ -72,7 +73,7 @@ namespace ZentaLio.CIF
 
                 string local = "";
                 t = a.GetType("SWRelatorio" + local);
-                tDSCidade = a.GetType("SWConfig.DSCidade");
+                tDSCidade = a.GetType("ZentaLio.DORVOTIA.Padrao.DacteNG");
                 Type tipo = a.GetType("SWConfig.ParametrosRelatorioSW");
 
                 ReportDocument report_document = (ReportDocument)Activator.CreateInstance(t);
@@ -113,9 +114,9 @@ namespace ZentaLio.CIF
 
         public string getVersaoSchemaXML(XmlDocument xml)
         {
-            // Reads the first infCTe element only; a document without it, or without a versao
+            // Reads the first infCte element only; a document without it, or without a versao
             // attribute, throws, and the caller wraps that as error 101.
-            return xml.GetElementsByTagName("infCTe")[0].Attributes["versao"].Value;
+            return xml.GetElementsByTagName("infCte")[0].Attributes["versao"].Value;
         }
 
         /// <summary>

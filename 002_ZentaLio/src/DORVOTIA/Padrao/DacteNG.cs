@@ -1,12 +1,90 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Reflection;
 using QuaneVia;
+using Modelos;
 
 namespace ZentaLio.DORVOTIA.Padrao
 {
     class DacteNG
     {
+        /// <summary>
+        /// Fills dsDacte from a cteProc of either layout: the header row (issuer, numbering, key,
+        /// protocol, service value, ICMS and cargo) and a row per party present.
+        /// </summary>
+        public static DataSet monta(object objeto, byte[] logotipo, TClienteWebR cliente)
+        {
+            dsDacte ds = new dsDacte();
+            dynamic cteProc = objeto;
+            dynamic infCte = cteProc.CTe.infCte;
+
+            DataRow drCab = ds.Tables["Cabecalho"].NewRow();
+            drCab["logotipo"] = logotipo;
+            drCab["emit_nome"] = infCte.emit.xNome;
+            drCab["emit_cnpj"] = Conversao.StringToCNPJ(infCte.emit.CNPJ);
+            drCab["emit_ie"] = infCte.emit.IE;
+            drCab["emit_endereco"] = GetProperty(infCte.emit, "enderEmit.xLgr") + ", " + GetProperty(infCte.emit, "enderEmit.nro") + " - " + GetProperty(infCte.emit, "enderEmit.xBairro");
+            drCab["emit_municipio"] = GetProperty(infCte.emit, "enderEmit.xMun") + " - " + GetProperty(infCte.emit, "enderEmit.UF");
+            drCab["emit_cep"] = Conversao.StringToCEP(GetProperty(infCte.emit, "enderEmit.CEP"));
+            drCab["modelo"] = infCte.ide.mod;
+            drCab["serie"] = infCte.ide.serie;
+            drCab["numero"] = infCte.ide.nCT;
+            drCab["dhEmi"] = Convert.ToDateTime(infCte.ide.dhEmi).ToString("dd/MM/yyyy HH:mm:ss");
+            drCab["CFOP"] = infCte.ide.CFOP + " - " + infCte.ide.natOp;
+            drCab["inicio"] = infCte.ide.xMunIni + " - " + infCte.ide.UFIni;
+            drCab["termino"] = infCte.ide.xMunFim + " - " + infCte.ide.UFFim;
+
+            // The key without "CTe", in groups of four: "3514 0512 ...".
+            string chave = infCte.Id.Replace("CTe", "");
+            for (int i = 4; i < chave.Length; i = i + 5)
+                chave = chave.Insert(i, " ");
+            drCab["chave"] = chave;
+            drCab["protocolo"] = cteProc.protCTe.infProt.nProt + " " + Convert.ToDateTime(cteProc.protCTe.infProt.dhRecbto).ToString("dd/MM/yyyy HH:mm:ss");
+
+            drCab["vTPrest"] = valor(infCte.vPrest.vTPrest);
+            drCab["vRec"] = valor(infCte.vPrest.vRec);
+            drCab["ICMS"] = CST(infCte.imp.ICMS.Item);
+            drCab["vBC"] = valor(GetProperty(infCte.imp.ICMS, "Item.vBC"));
+            drCab["pICMS"] = valor(GetProperty(infCte.imp.ICMS, "Item.pICMS"));
+            drCab["vICMS"] = valor(GetProperty(infCte.imp.ICMS, "Item.vICMS"));
+
+            if (infCte.infCTeNorm != null && infCte.infCTeNorm.infCarga != null)
+            {
+                drCab["proPred"] = infCte.infCTeNorm.infCarga.proPred;
+                drCab["vCarga"] = valor(infCte.infCTeNorm.infCarga.vCarga);
+                if (infCte.infCTeNorm.infCarga.infQ != null)
+                    foreach (dynamic infQ in infCte.infCTeNorm.infCarga.infQ)
+                        drCab["quantidades"] = drCab["quantidades"] + infQ.tpMed + ": " + infQ.qCarga + " | ";
+            }
+            ds.Tables["Cabecalho"].Rows.Add(drCab);
+
+            parte(ds, "Remetente", infCte.rem, "enderReme");
+            parte(ds, "Destinatário", infCte.dest, "enderDest");
+            parte(ds, "Expedidor", infCte.exped, "enderExped");
+            parte(ds, "Recebedor", infCte.receb, "enderReceb");
+            parte(ds, "Tomador", infCte.ide.toma4, "enderToma");
+
+            return ds;
+        }
+
+        // One Participante row for a party present in the CT-e.
+        private static void parte(DataSet ds, string tipo, object obj, string field)
+        {
+            if (obj == null)
+                return;
+            DataRow row = ds.Tables["Participante"].NewRow();
+            row["tipo"] = tipo;
+            atribui(obj, ref row, field);
+            ds.Tables["Participante"].Rows.Add(row);
+        }
+
+        // XML decimals use '.', so they are parsed invariant and shown as "1.234,50".
+        private static string valor(string xml)
+        {
+            return string.IsNullOrEmpty(xml) ? "" : string.Format("{0:N2}", Convert.ToDecimal(xml, CultureInfo.InvariantCulture));
+        }
+
         /// <summary>
         /// Turns the ICMS group into printout text: simple-national, 00, 20, 90 and other-state
         /// groups give "Exibir impostos", group 45 gives its exempt, non-taxed or deferred label,
@@ -95,11 +173,11 @@ namespace ZentaLio.DORVOTIA.Padrao
 
             row["municipio"] = GetProperty(obj, field + ".xMun");
             row["uf"] = GetProperty(obj, field + ".UF");
-            row["cep"] = Conversao.FormataCEP(GetProperty(obj, field + ".CEP"));
+            row["cep"] = Conversao.StringToCEP(GetProperty(obj, field + ".CEP"));
 
             // Fourteen or more characters are formatted as a company number, anything shorter as a
             // personal one; a null CNPJ throws here, since this line has no catch.
-            row["cnpj"] = obj.CNPJ.ToString().Length >= 14 ? Conversao.FormataCNPJ(obj.CNPJ) : Conversao.FormataCPF(obj.CNPJ);
+            row["cnpj"] = obj.CNPJ.ToString().Length >= 14 ? Conversao.StringToCNPJ(obj.CNPJ) : Conversao.StringToCPF(obj.CNPJ);
 
             row["IE"] = obj.IE;
             row["pais"] = GetProperty(obj, field + ".xPais");
