@@ -22,6 +22,11 @@ namespace QuaneVia
         {
         }
 
+        public EvbeRen(string message, Exception inner, string oqueAconteceu)
+            : this(message, inner, oqueAconteceu, "", "")
+        {
+        }
+
         public EvbeRen(string message, Exception inner, string oqueAconteceu, 
             string acaoUsuario, string informacaoSuporte) : base(message, inner)
         {

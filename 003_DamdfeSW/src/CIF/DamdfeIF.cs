@@ -29,7 +29,7 @@ namespace DamdfeSW.CIF
             try
             {
                 TClienteWebR ClienteR = new TClienteWebR();
-                ClienteR.ClienteAplicacoes = cliente.ClienteAplicacoes;
+                ClienteR.ListaAplicacoes = cliente.ListaAplicacoes;
 
                 ClienteR.MDFe = cliente.tcwMDFe();
                 // Runs before delegation, so any failure here is wrapped as EvbeRen like other
@@ -63,7 +63,7 @@ namespace DamdfeSW.CIF
                 // document is not used further.
                 ArquivoNotaDocument.LoadXml(xmlNota);
 
-                var MDFeProc = (EnotaMDFe.Modelos.MSEFAZ.PL_MDFe_100a.mdfeProc)SerializacaoXml.CarregarDeXmlStr(xmlNota, typeof(EnotaMDFe.Modelos.MSEFAZ.PL_MDFe_100a.mdfeProc));
+                var MDFeProc = (EnotaMDFe.Modelos.MSEFAZ.PL_MDFe_100a.mdfeProc)SerializacaoXml.Deserializa(xmlNota, new EnotaMDFe.Modelos.MSEFAZ.PL_MDFe_100a.mdfeProc());
 
                 //Obtm o assembly com a classe do relatório
                 Assembly GeraNotaAssembly = Assembly.GetExecutingAssembly();
@@ -89,7 +89,7 @@ namespace DamdfeSW.CIF
 
                 // The stream is read after the report is disposed, so the PDF bytes must already
                 // be held in memory.
-                byte[] Bytes = Utils.StreamUtil.StreamToByte(oStream);
+                byte[] Bytes = oStream.ToArray();
 
                 return Convert.ToBase64String(Bytes);
             }
@@ -100,8 +100,8 @@ namespace DamdfeSW.CIF
             catch (TargetInvocationException e)
             {
                 // Errors raised inside reflected constructors arrive wrapped in
-                // TargetInvocationException and are handed to CApp for conversion.
-                throw CApp.ThrowTargetInvocationException(e);
+                // TargetInvocationException; the inner exception is rethrown.
+                throw e.InnerException;
             }
             catch (Exception e)
             {

@@ -40,7 +40,7 @@ namespace DamdfeSW.DORVOTIA.Padrao
 
             drIde["INCONDMDF"] = "1";
             drIde["emit_nome"] = MDFeProc.MDFe.infMDFe.emit.xNome;
-            drIde["emit_cnpj"] = Utils.StrUtils.FormatarCnpj(MDFeProc.MDFe.infMDFe.emit.CNPJ);
+            drIde["emit_cnpj"] = Conversao.StringToCNPJ(MDFeProc.MDFe.infMDFe.emit.CNPJ);
             drIde["emit_ie"] = MDFeProc.MDFe.infMDFe.emit.IE;
             drIde["emit_xLgr"] = MDFeProc.MDFe.infMDFe.emit.enderEmit.xLgr;
             drIde["emit_nro"] = MDFeProc.MDFe.infMDFe.emit.enderEmit.nro;
@@ -114,9 +114,9 @@ namespace DamdfeSW.DORVOTIA.Padrao
             drTotais["EmitenteEnderecoCompleto"] = !string.IsNullOrEmpty(MDFeProc.MDFe.infMDFe.tot.qCT) ? MDFeProc.MDFe.infMDFe.tot.qCT : "NÃO INFORMADO";
             drTotais["EmitenteEnderecoBairro"] = !string.IsNullOrEmpty(MDFeProc.MDFe.infMDFe.tot.qNFe) ? MDFeProc.MDFe.infMDFe.tot.qNFe : "NÃO INFORMADO";
             drTotais["EmitenteEnderecoMunicipio"] = !string.IsNullOrEmpty(MDFeProc.MDFe.infMDFe.tot.qNF) ? MDFeProc.MDFe.infMDFe.tot.qNF : "NÃO INFORMADO";
-            // N2 under pt-BR gives a dot for thousands and a comma for decimals, for example
-            // 1234.5 becomes "1.234,50".
-            drTotais["EmitenteEnderecoCEP"] = string.Format("{0:N2}", Convert.ToDecimal(MDFeProc.MDFe.infMDFe.tot.vCarga));
+            // The XML decimal uses '.', so it is parsed invariant; N2 under pt-BR gives a dot for
+            // thousands and a comma for decimals, for example 1234.5 becomes "1.234,50".
+            drTotais["EmitenteEnderecoCEP"] = string.Format("{0:N2}", Convert.ToDecimal(MDFeProc.MDFe.infMDFe.tot.vCarga, CultureInfo.InvariantCulture));
             // Any unit code other than these two leaves the unit column unset.
             switch (MDFeProc.MDFe.infMDFe.tot.cUnid)
             {
@@ -133,7 +133,7 @@ namespace DamdfeSW.DORVOTIA.Padrao
             XmlDocument docModal = new XmlDocument();
             // Re-serializes the modal item and stores it back as an XmlElement so that OuterXml
             // can be read below.
-            docModal.LoadXml(SerializacaoXml.CarregarDeObjeto((dynamic)MDFeProc.MDFe.infMDFe.infModal.Item));
+            docModal.LoadXml(SerializacaoXml.Serializa((dynamic)MDFeProc.MDFe.infMDFe.infModal.Item));
             XmlElement element = docModal.DocumentElement;
             MDFeProc.MDFe.infMDFe.infModal.Item = element;
 
@@ -144,8 +144,8 @@ namespace DamdfeSW.DORVOTIA.Padrao
                 case TModalMD.Item01:
                     EnotaMDFe.Modelos.MSEFAZ.PL_MDFe_100a.Modal.rodo modalRodo =
                         (EnotaMDFe.Modelos.MSEFAZ.PL_MDFe_100a.Modal.rodo)
-                        SerializacaoXml.CarregarDeXmlStr(
-                        ((dynamic)MDFeProc.MDFe.infMDFe.infModal.Item).OuterXml, typeof(EnotaMDFe.Modelos.MSEFAZ.PL_MDFe_100a.Modal.rodo));
+                        SerializacaoXml.Deserializa(
+                        ((dynamic)MDFeProc.MDFe.infMDFe.infModal.Item).OuterXml, new EnotaMDFe.Modelos.MSEFAZ.PL_MDFe_100a.Modal.rodo());
 
                     // Modal
                     DataRow drModal = ds.Tables["dadosModal"].NewRow();
@@ -167,10 +167,10 @@ namespace DamdfeSW.DORVOTIA.Padrao
                             foreach (var item in modalRodo.disp)
                             {
                                 drModal["RodoVeicTracaoPlaca"] = string.Concat(drModal["RodoVeicTracaoPlaca"],
-                                        Utils.StrUtils.FormatarCnpj(item.CNPJForn), " | ");
+                                        Conversao.StringToCNPJ(item.CNPJForn), " | ");
 
                                 drModal["RodoVeicTracaoRenavam"] = string.Concat(drModal["RodoVeicTracaoRenavam"],
-                                        Utils.StrUtils.FormatarCnpj(item.CNPJPg), " | ");
+                                        Conversao.StringToCNPJ(item.CNPJPg), " | ");
 
                                 drModal["RodoVeicTracaoTara"] = string.Concat(drModal["RodoVeicTracaoTara"],
                                         item.nCompra, " | ");
@@ -188,7 +188,7 @@ namespace DamdfeSW.DORVOTIA.Padrao
                                 {
                                     drModal["emit_nome"] = drModal["emit_nome"] + condutor.xNome + " | ";
 
-                                    drModal["RodoCondutorCPF"] = drModal["RodoCondutorCPF"] + Utils.StrUtils.FormatarCpf(condutor.CPF) + " | ";
+                                    drModal["RodoCondutorCPF"] = drModal["RodoCondutorCPF"] + Conversao.StringToCPF(condutor.CPF) + " | ";
                                 }
                             }
                         }
