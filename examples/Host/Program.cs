@@ -53,7 +53,12 @@ public static class Program
     static object Convert(string value, Type type)
     {
         if (value == "null") return null;
-        if (value.StartsWith("new:")) return Activator.CreateInstance(FindType(value.Substring(4)));
+        if (value.StartsWith("new:"))
+        {
+            object created = Activator.CreateInstance(FindType(value.Substring(4)));
+            if (!type.IsInstanceOfType(created)) throw new ArgumentException(value);
+            return created;
+        }
         if (value.StartsWith("@") && type == typeof(System.Xml.XmlDocument))
         { var doc = new System.Xml.XmlDocument(); doc.Load(value.Substring(1)); return doc; }
         if (value.StartsWith("@") && type.GetConstructor(new[] { typeof(string) }) != null)
