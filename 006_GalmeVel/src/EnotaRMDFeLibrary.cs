@@ -635,7 +635,7 @@ namespace GalmeVel
                     damdfe = new DamdfeSW.CIF.DamdfeIF();
                     Caminho = null;
 
-                    retorno = damdfe.Dummy(XMLConteudo, Logo, Caminho, clienteWebR);
+                    retorno = damdfe.GeraDamdfe(XMLConteudo, Logo, Caminho, clienteWebR);
                     return Convert.FromBase64String(retorno);
                 }
                 catch (EvbeRen exsw)

@@ -765,7 +765,7 @@ namespace GalmeVel
 
                     string xmlProtocolo = null;
 
-                    string l_PdfBase64 = l_Dacte.gerarDactePdf(ConteudoXml, Logo, xmlProtocolo, l_ClienteWeb);
+                    string l_PdfBase64 = l_Dacte.GeraDACTE(ConteudoXml, Logo, xmlProtocolo, l_ClienteWeb);
 
                     // The generator returns Base64 text, and it is decoded here into the raw PDF
                     // bytes.
