@@ -5,7 +5,7 @@ using System.Reflection;
 
 // Example host: creates a public class of the product by its full name, calls one of its public
 // methods with the arguments given and prints the result.
-//   Host.exe [-o file] Namespace.Class Method [arg ...]
+//   Host.exe [-o file] Namespace.Class Method [arg ...] [+ Method [arg ...] ...]
 // An argument "@path" passes the file's text (its bytes for a byte[] parameter, the loaded document
 // for an XmlDocument, new Type(path) for a type built from a path such as X509Certificate2);
 // "Namespace.Enum.Member" passes that value to an Enum or object parameter; "null" passes null;
@@ -22,15 +22,29 @@ public static class Program
             try { Assembly.LoadFrom(dll); } catch { }
         Type type = FindType(args[0]);
         if (type == null) { Console.Error.WriteLine("type not found: " + args[0]); return 2; }
-        string[] values = args.Skip(2).ToArray();
-        foreach (MethodInfo method in type.GetMethods().Where(m => m.Name == args[1] && m.GetParameters().Length == values.Length))
+        // "+" between calls calls the next method on the same object (e.g. definirCertificadoUsuario, then a job).
+        object target = null;
+        int inicio = 1;
+        for (int fim = 1; fim <= args.Length; fim++)
+        {
+            if (fim < args.Length && args[fim] != "+") continue;
+            int rc = Call(type, ref target, args[inicio], args.Skip(inicio + 1).Take(fim - inicio - 1).ToArray(), output);
+            if (rc != 0 || fim == args.Length) return rc;
+            inicio = fim + 1;
+        }
+        return 0;
+    }
+
+    static int Call(Type type, ref object target, string name, string[] values, string output)
+    {
+        foreach (MethodInfo method in type.GetMethods().Where(m => m.Name == name && m.GetParameters().Length == values.Length))
         {
             object[] call;
             try { call = method.GetParameters().Select((p, i) => Convert(values[i], p.ParameterType)).ToArray(); }
             catch { continue; }
-            object target = method.IsStatic ? null : Activator.CreateInstance(type);
+            if (!method.IsStatic && target == null) target = Activator.CreateInstance(type);
             object result;
-            try { result = method.Invoke(target, call); }
+            try { result = method.Invoke(method.IsStatic ? null : target, call); }
             catch (TargetInvocationException e)
             {
                 Console.Error.WriteLine(e.InnerException.GetType().FullName + ": " + e.InnerException.Message);
@@ -41,7 +55,7 @@ public static class Program
             else Console.WriteLine(result is byte[] ? System.Convert.ToBase64String((byte[])result) : result ?? "(null)");
             return 0;
         }
-        Console.Error.WriteLine("no method " + args[1] + " taking these " + values.Length + " arguments");
+        Console.Error.WriteLine("no method " + name + " taking these " + values.Length + " arguments");
         return 2;
     }
 
