@@ -27,13 +27,13 @@ namespace SefazServer
         /// <summary>Dados de cada documento fiscal (NF-e/NFC-e, CT-e, MDF-e).</summary>
         class Tipo
         {
-            public string Sigla, Raiz, Inf, Prefixo, Ch, Num, Prot, Proc, Envi, RetEnvi, Evento, RetEvento, Canc, RetCanc, Inut, RetInut, NumIni, NumFin, StatServ, RetStatServ;
+            public string Sigla, Da, Ao, A, Uma, Raiz, Inf, Prefixo, Ch, Num, Prot, Proc, Envi, RetEnvi, Evento, RetEvento, Canc, RetCanc, Inut, RetInut, NumIni, NumFin, StatServ, RetStatServ;
             public XNamespace Ns;
         }
 
-        static readonly Tipo NFe = new Tipo { Sigla = "NF-e", Ns = "http://www.portalfiscal.inf.br/nfe", Raiz = "NFe", Inf = "infNFe", Prefixo = "NFe", Ch = "chNFe", Num = "nNF", Prot = "protNFe", Proc = "nfeProc", Envi = "enviNFe", RetEnvi = "retEnviNFe", Evento = "envEvento", RetEvento = "retEnvEvento", Canc = "cancNFe", RetCanc = "retCancNFe", Inut = "inutNFe", RetInut = "retInutNFe", NumIni = "nNFIni", NumFin = "nNFFin", StatServ = "consStatServ", RetStatServ = "retConsStatServ" };
-        static readonly Tipo CTe = new Tipo { Sigla = "CT-e", Ns = "http://www.portalfiscal.inf.br/cte", Raiz = "CTe", Inf = "infCte", Prefixo = "CTe", Ch = "chCTe", Num = "nCT", Prot = "protCTe", Proc = "cteProc", Envi = "enviCTe", RetEnvi = "retEnviCte", Evento = "eventoCTe", RetEvento = "retEventoCTe", Canc = "cancCTe", RetCanc = "retCancCTe", Inut = "inutCTe", RetInut = "retInutCTe", NumIni = "nCTIni", NumFin = "nCTFin", StatServ = "consStatServCte", RetStatServ = "retConsStatServCte" };
-        static readonly Tipo MDFe = new Tipo { Sigla = "MDF-e", Ns = "http://www.portalfiscal.inf.br/mdfe", Raiz = "MDFe", Inf = "infMDFe", Prefixo = "MDFe", Ch = "chMDFe", Num = "nMDF", Prot = "protMDFe", Proc = "mdfeProc", Envi = "enviMDFe", RetEnvi = "retEnviMDFe", Evento = "eventoMDFe", RetEvento = "retEventoMDFe", Canc = null, RetCanc = null, Inut = null, RetInut = null, StatServ = "consStatServMDFe", RetStatServ = "retConsStatServMDFe" };
+        static readonly Tipo NFe = new Tipo { Sigla = "NF-e", Da = "da", Ao = "a", A = "a", Uma = "Uma", Ns = "http://www.portalfiscal.inf.br/nfe", Raiz = "NFe", Inf = "infNFe", Prefixo = "NFe", Ch = "chNFe", Num = "nNF", Prot = "protNFe", Proc = "nfeProc", Envi = "enviNFe", RetEnvi = "retEnviNFe", Evento = "envEvento", RetEvento = "retEnvEvento", Canc = "cancNFe", RetCanc = "retCancNFe", Inut = "inutNFe", RetInut = "retInutNFe", NumIni = "nNFIni", NumFin = "nNFFin", StatServ = "consStatServ", RetStatServ = "retConsStatServ" };
+        static readonly Tipo CTe = new Tipo { Sigla = "CT-e", Da = "do", Ao = "ao", A = "o", Uma = "Um", Ns = "http://www.portalfiscal.inf.br/cte", Raiz = "CTe", Inf = "infCte", Prefixo = "CTe", Ch = "chCTe", Num = "nCT", Prot = "protCTe", Proc = "cteProc", Envi = "enviCTe", RetEnvi = "retEnviCte", Evento = "eventoCTe", RetEvento = "retEventoCTe", Canc = "cancCTe", RetCanc = "retCancCTe", Inut = "inutCTe", RetInut = "retInutCTe", NumIni = "nCTIni", NumFin = "nCTFin", StatServ = "consStatServCte", RetStatServ = "retConsStatServCte" };
+        static readonly Tipo MDFe = new Tipo { Sigla = "MDF-e", Da = "do", Ao = "ao", A = "o", Uma = "Um", Ns = "http://www.portalfiscal.inf.br/mdfe", Raiz = "MDFe", Inf = "infMDFe", Prefixo = "MDFe", Ch = "chMDFe", Num = "nMDF", Prot = "protMDFe", Proc = "mdfeProc", Envi = "enviMDFe", RetEnvi = "retEnviMDFe", Evento = "eventoMDFe", RetEvento = "retEventoMDFe", Canc = null, RetCanc = null, Inut = null, RetInut = null, StatServ = "consStatServMDFe", RetStatServ = "retConsStatServMDFe" };
         static readonly Tipo[] Tipos = { NFe, CTe, MDFe };
 
         class Documento
@@ -230,10 +230,10 @@ namespace SefazServer
                 }
                 else
                 {
-                    cStat = "100"; xMotivo = "Autorizado o uso da " + t.Sigla;
+                    cStat = "100"; xMotivo = "Autorizado o uso " + t.Da + " " + t.Sigla;
                     nProt = NovoProtocolo(tpAmb, cUF);
                 }
-                XElement prot = new XElement(ns + t.Prot, new XAttribute("versao", Versao(doc)),
+                XElement prot = new XElement(ns + t.Prot, new XAttribute("versao", Versao(inf ?? doc)),
                     new XElement(ns + "infProt",
                         new XElement(ns + "tpAmb", tpAmb), new XElement(ns + "verAplic", "SefazServer"), new XElement(ns + t.Ch, chave),
                         new XElement(ns + "dhRecbto", Agora()), nProt == null ? null : new XElement(ns + "nProt", nProt),
@@ -258,7 +258,7 @@ namespace SefazServer
                     new XElement(ns + "tpAmb", tpAmb), new XElement(ns + "verAplic", "SefazServer"), new XElement(ns + "cStat", "104"),
                     new XElement(ns + "xMotivo", "Lote processado"), new XElement(ns + "cUF", cUF), new XElement(ns + "dhRecbto", Agora()), protocolos).ToString(SaveOptions.DisableFormatting);
             XElement documento = docs[0];
-            return new XElement(ns + t.Proc, new XAttribute("versao", Versao(documento)), new XElement(documento), protocolos[0]).ToString(SaveOptions.DisableFormatting);
+            return new XElement(ns + t.Proc, new XAttribute("versao", (string)protocolos[0].Attribute("versao")), new XElement(documento), protocolos[0]).ToString(SaveOptions.DisableFormatting);
         }
 
         #endregion
@@ -292,7 +292,7 @@ namespace SefazServer
             cStat = xMotivo = null;
             if (!ChaveValida(chave)) { cStat = "236"; xMotivo = "Rejeição: Chave de Acesso com dígito verificador inválido"; return null; }
             if (!documentos.TryGetValue(chave, out doc) || doc.Tipo != t) { cStat = "217"; xMotivo = "Rejeição: " + t.Sigla + " não consta na base de dados da SEFAZ"; return null; }
-            if (doc.Cancelado) { cStat = "218"; xMotivo = "Rejeição: " + t.Sigla + " já está cancelada na base de dados da SEFAZ"; return null; }
+            if (doc.Cancelado) { cStat = "218"; xMotivo = "Rejeição: " + t.Sigla + " já está cancelad" + t.A + " na base de dados da SEFAZ"; return null; }
             if (!string.IsNullOrEmpty(nProt) && nProt != doc.Protocolo) { cStat = "222"; xMotivo = "Rejeição: Protocolo de Autorização de Uso difere do cadastrado"; return null; }
             return doc;
         }
@@ -327,7 +327,7 @@ namespace SefazServer
                 {
                     eventos.Add(chave + "|" + tpEvento + "|" + nSeq);
                     if (tpEvento == "110111") doc.Cancelado = true;
-                    cStat = "135"; xMotivo = "Evento registrado e vinculado a " + t.Sigla;
+                    cStat = "135"; xMotivo = "Evento registrado e vinculado " + t.Ao + " " + t.Sigla;
                     nProt = NovoProtocolo(tpAmb, doc.UF);
                 }
                 retornos.Add(new XElement(ns + (t == NFe ? "retEvento" : t.RetEvento), new XAttribute("versao", Versao(raiz)),
@@ -363,7 +363,7 @@ namespace SefazServer
             }
             else if (inutilizadas.Any(f => f.Item1 == faixa && f.Item2 <= fin && ini <= f.Item3))
             {
-                cStat = "256"; xMotivo = "Rejeição: Uma " + t.Sigla + " da faixa já está inutilizada na Base de dados da SEFAZ";
+                cStat = "256"; xMotivo = "Rejeição: " + t.Uma + " " + t.Sigla + " da faixa já está inutilizad" + t.A + " na Base de dados da SEFAZ";
             }
             else if (documentos.Values.Any(d => d.Tipo == t && d.CnpjEmitente == cnpj && long.TryParse(d.Numero, out long n) && n >= ini && n <= fin))
             {
@@ -454,7 +454,7 @@ namespace SefazServer
                     bool achou = documentos.TryGetValue(c.Value, out d) && d.Tipo == NFe;
                     return new XElement(ns + "retNFe", new XElement(ns + "chNFe", c.Value),
                         new XElement(ns + "cStat", achou ? "140" : "217"), new XElement(ns + "xMotivo", achou ? "Download disponibilizado" : "Rejeição: NF-e não consta na base de dados da SEFAZ"),
-                        achou ? new XElement(ns + "procNFe", new XElement(ns + "nfeProc", new XAttribute("versao", Versao(d.Xml)), new XElement(d.Xml), new XElement(d.ProtocoloXml))) : null);
+                        achou ? new XElement(ns + "procNFe", new XElement(ns + "nfeProc", new XAttribute("versao", (string)d.ProtocoloXml.Attribute("versao")), new XElement(d.Xml), new XElement(d.ProtocoloXml))) : null);
                 })).ToString(SaveOptions.DisableFormatting);
         }
 
