@@ -19,6 +19,8 @@ using EnotaNFCe.Modelos.MSW.DatasetSW;
 using Microsoft.Reporting.WinForms;
 
 using QuaneVia;
+using Printing = DanfeNFCe.DanfeNFCePrinter;
+using printerConfiguracaoMetodos = DanfeNFCe.DanfeNFCePrinter;
 
 using DanfeNFCe.Modelos;
 
@@ -55,9 +57,9 @@ namespace DanfeNFCe {
                // printerConfiguracao is read through dynamic, so a settings object without
                // printerCharPerLine fails at run time. That failure surfaces as the EvbeRen
                // from the outer catch.
-               if (((dynamic)configuracao.printerConfiguracao).printerCharPerLine <= 0) throw new EvbeRen("DanfeNFCe.imprimirNFCe() - Configuração da impressora inválida!" + Environment.NewLine + "A propriedade printerCharPerLine da impressora deve ser maior que zero.");
+               if (((dynamic)configuracao.configuracao).printerCharPerLine <= 0) throw new EvbeRen("DanfeNFCe.imprimirNFCe() - Configuração da impressora inválida!" + Environment.NewLine + "A propriedade printerCharPerLine da impressora deve ser maior que zero.");
 
-               tam = ((dynamic)configuracao.printerConfiguracao).printerCharPerLine;
+               tam = ((dynamic)configuracao.configuracao).printerCharPerLine;
                // The PDF path uses one character less than the configured width. With 57
                // configured, the report lines are 56 wide.
                if (!print) tam -= 1;
@@ -314,7 +316,7 @@ namespace DanfeNFCe {
                                                       // vTotalNF keeps the numeric total for the change
                                                       // calculation. The QR code gets the unformatted XML
                                                       // text.
-                                                      vTotalNF = Convert.ToDecimal(rodape.LineValorTotal);
+                                                      vTotalNF = Convert.ToDecimal(rodape.LineValorTotal, CultureInfo.InvariantCulture);
                                                       qrcode.vNF = rodape.LineValorTotal;
                                                       rodape.LineValorTotal = Utils.FormatarValor(rodape.LineValorTotal);
                                                    }
@@ -363,10 +365,9 @@ namespace DanfeNFCe {
                                           if (noPag.Name == "vPag")
                                           {
                                              detPag.vPag = noPag.FirstChild != null ? noPag.FirstChild.Value : "";
-                                             // The sum is parsed with the thread culture, as with
-                                             // vNF. Its only use is the change computed after
-                                             // parsing.
-                                             vTotalPago += Convert.ToDecimal(detPag.vPag);
+                                             // The XML decimal is parsed invariantly, as vNF is.
+                                             // Its only use is the change computed after parsing.
+                                             vTotalPago += Convert.ToDecimal(detPag.vPag, CultureInfo.InvariantCulture);
                                              detPag.vPag = Utils.FormatarValor(detPag.vPag);
                                           }
                                        }
@@ -613,8 +614,8 @@ namespace DanfeNFCe {
       /// and every other subreport receives the payments table.
       /// </summary>
       private static void LocalReport_SubreportProcessing(object sender, SubreportProcessingEventArgs e) {
-         if (string.Equals(e.ReportPath, "..Lib/DanfeA4_evt.rdlc")) e.DataSources.Add(new ReportDataSource("DanfeA4DataSet_DanfeA4_elm_Result", "DanfeA4_elm_Result"));
-         else e.DataSources.Add(new ReportDataSource("DanfeA4DataSet_DanfeA4_pag_Result", "DanfeA4_pag_Result"));
+         if (string.Equals(e.ReportPath, "../Lib/DanfeA4_evt.rdlc")) e.DataSources.Add(new ReportDataSource("DanfeA4DataSet_DanfeA4_elm_Result", ((LocalReport)sender).DataSources["DanfeA4DataSet_DanfeA4_elm_Result"].Value));
+         else e.DataSources.Add(new ReportDataSource("DanfeA4DataSet_DanfeA4_pag_Result", ((LocalReport)sender).DataSources["DanfeA4DataSet_DanfeA4_pag_Result"].Value));
       }
       public static int fecharImpressora(printerConfiguracao configuracao) {
          try {
@@ -640,22 +641,23 @@ namespace DanfeNFCe {
                var config1 = new printerConfiguracaoWindowsPadrao();
                config.printerTipoImpressora = tipoImpressora.WindowsPadrao;
                config1.printerCharPerLine = 57;
-               config.printerConfiguracao = config1;
+               config.configuracao = config1;
                break;
             case tipoImpressora.Bematech:
                var configB = new printerConfiguracaoBematech();
                config.printerTipoImpressora = tipoImpressora.Bematech;
                config.printerLinesBetweenProducts = 20;
                configB.printerModel = "MP-4200 TH";
-               configB.printerType = 7;
+               configB.modelo = 7;
                configB.sizeProduct = 1;
                configB.hardScan = 0;
                configB.typePrinter = 0;
                configB.printerDensity = 0;
                configB.codePage = 0;
-               configB.lineFeed = quebraLinha;
+               configB.printerQuebraLinha = quebraLinha;
+               configB.printerCharPerLine = 48;
                configB.lineSpacing = 65;
-               config.printerConfiguracao = configB;
+               config.configuracao = configB;
                break;
             case tipoImpressora.Daruma:
                var config2 = new printerConfiguracaoDaruma();
@@ -664,22 +666,22 @@ namespace DanfeNFCe {
                config2.printerCharPerLine = 57;
                config2.printerQuebraLinha = quebraLinha;
                // Daruma gets one extra blank line before the cut when line breaks are enabled.
-               config2.printerLinesAfterQrCode = (quebraLinha ? 4 : 3);
+               config2.quebraLinhaFinal = (quebraLinha ? 4 : 3);
                config2.printerCut = false;
                config2.printerLineSpacing = 1;
-               config.printerConfiguracao = config2;
+               config.configuracao = config2;
                break;
             case tipoImpressora.Epson:
                var config3 = new printerConfiguracaoEpson();
                config.printerTipoImpressora = tipoImpressora.Epson;
                config.printerLinesBetweenProducts = 45;
-               config3.BaudRate = 115200;
+               config3.velicidadeTaxa = 115200;
                config3.modelPrinter = "MP-4200 TH";
                config3.printerCharPerLine = 56;
                config3.printerCut = false;
                config3.printerLineSpacing = 1;
                config3.printerQuebraLinha = quebraLinha;
-               config.printerConfiguracao = config3;
+               config.configuracao = config3;
                break;
             case tipoImpressora.Sweda:
                var config5 = new printerConfiguracaoSweda();
@@ -689,7 +691,7 @@ namespace DanfeNFCe {
                config5.printerCharPerLine = 56;
                config5.printerCut = false;
                config5.printerLineSpacing = 1;
-               config.printerConfiguracao = config5;
+               config.configuracao = config5;
                break;
             case tipoImpressora.Perto:
             default:
@@ -713,7 +715,7 @@ namespace DanfeNFCe {
 
             // The logo is sent before the spacing command and the text, so it prints above the
             // name.
-            if (!string.IsNullOrEmpty(cabecalho.emit_Logo)) Printing.imprimirLogo(cabecalho.emit_Logo, configuracao);
+            if (!string.IsNullOrEmpty(cabecalho.emit_Logo)) Printing.imprimirBitmap(cabecalho.emit_Logo, configuracao);
 
             if (configuracao != null) {
                // Sweda receives its spacing setting once, here. Every other type gets it as a
@@ -778,8 +780,8 @@ namespace DanfeNFCe {
             if (!string.IsNullOrEmpty(txtDocumento2)) strline = strline + txtCenter(txtDocumento2, tam) + "\r\n";
             // The address lines end with a break only when printerQuebraLinha is set. Otherwise
             // the next section's text continues on the same line.
-            if (!string.IsNullOrEmpty(txtEndereco)) strline = strline + txtCenter(txtEndereco, tam) + (((dynamic)configuracao.printerConfiguracao).printerQuebraLinha ? "\r\n" : "");
-            if (!string.IsNullOrEmpty(txtEndereco2)) strline = strline + txtCenter(txtEndereco2, tam) + (((dynamic)configuracao.printerConfiguracao).printerQuebraLinha ? "\r\n" : "");
+            if (!string.IsNullOrEmpty(txtEndereco)) strline = strline + txtCenter(txtEndereco, tam) + (((dynamic)configuracao.configuracao).printerQuebraLinha ? "\r\n" : "");
+            if (!string.IsNullOrEmpty(txtEndereco2)) strline = strline + txtCenter(txtEndereco2, tam) + (((dynamic)configuracao.configuracao).printerQuebraLinha ? "\r\n" : "");
 
             printerConfiguracaoMetodos.setTexto(command + strline, configuracao);
 
@@ -799,7 +801,7 @@ namespace DanfeNFCe {
             strline = strline + txtCenter(@"DOCUMENTO DESTINADO A CONSUMIDOR FINAL  E NÃO GERA DIREITO A CRÉDITO FISCAL", tam) + "\r\n";
             strline = strline + txtCenter(@"A CONSULTA AUTENTICIDADE DEVE SER VIA LEITOR QRCODE OU VIA SITE DA ", tam) + "\r\n";
             strline = strline + txtCenter(@"SEFAZ E SERÁ ARMAZENADO POR 5 (CINCO) ANOS", tam) + "\r\n";
-            strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.printerConfiguracao).printerQuebraLinha ? "\r\n" : "");
+            strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.configuracao).printerQuebraLinha ? "\r\n" : "");
 
             printerConfiguracaoMetodos.setTexto(command + strline, configuracao);
 
@@ -822,7 +824,7 @@ namespace DanfeNFCe {
             // The gap pushes the total-item label to the right edge. With tam 48, that gap is 48 -
             // (22 + 12) = 14 spaces.
             strline = strline + "".PadLeft(tam - ("QTDE UN X VLR.UNITARIO".Length + "VLR.TOT.ITEM".Length), ' ') + "VLR.TOT.ITEM\r\n";
-            strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.printerConfiguracao).printerQuebraLinha ? "\r\n" : "");
+            strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.configuracao).printerQuebraLinha ? "\r\n" : "");
 
             printerConfiguracaoMetodos.setTexto(command + strline, configuracao);
 
@@ -884,7 +886,7 @@ namespace DanfeNFCe {
             if (!string.IsNullOrEmpty(produto.prod_vDesc)) strline = strline + "\r\n" + produto.prod_vDesc;
             if (!string.IsNullOrEmpty(produto.prod_vOutro)) strline = strline + "\r\n" + produto.prod_vOutro;
 
-            strline = strline + (((dynamic)configuracao.printerConfiguracao).printerQuebraLinha ? "\r\n" : "");
+            strline = strline + (((dynamic)configuracao.configuracao).printerQuebraLinha ? "\r\n" : "");
 
             printerConfiguracaoMetodos.setTexto(command + strline, configuracao);
 
@@ -926,7 +928,7 @@ namespace DanfeNFCe {
 
             if (!string.IsNullOrEmpty(rodape.LineTroco)) strline = strline + rodape.LineTroco + "\r\n";
 
-            strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.printerConfiguracao).printerQuebraLinha ? "\r\n" : "");
+            strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.configuracao).printerQuebraLinha ? "\r\n" : "");
 
             printerConfiguracaoMetodos.setTexto(command + strline, configuracao);
 
@@ -945,7 +947,7 @@ namespace DanfeNFCe {
 
             tributo.vTotTrib = infAdicional + "".PadLeft(tam - (tributo.vTotTrib.Length + infAdicional.Length), ' ') + tributo.vTotTrib;
             strline = strline + tributo.vTotTrib + "\r\n";
-            strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.printerConfiguracao).printerQuebraLinha ? "\r\n" : "");
+            strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.configuracao).printerQuebraLinha ? "\r\n" : "");
 
             printerConfiguracaoMetodos.setTexto(command + strline, configuracao);
 
@@ -961,7 +963,7 @@ namespace DanfeNFCe {
                var command = getEspacamento(configuracao);
 
                strline = strline + frase + "\r\n";
-               strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.printerConfiguracao).printerQuebraLinha ? "\r\n" : "");
+               strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.configuracao).printerQuebraLinha ? "\r\n" : "");
 
                printerConfiguracaoMetodos.setTexto(command + strline, configuracao);
             }
@@ -1010,7 +1012,7 @@ namespace DanfeNFCe {
             strline = strline + txtCenter(nfce.siteSefaz, tam) + "\r\n";
             strline = strline + txtCenter("CHAVE DE ACESSO", tam) + "\r\n";
             strline = strline + txtCenter(nfce.chNFE, tam) + "\r\n";
-            strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.printerConfiguracao).printerQuebraLinha ? "\r\n" : "");
+            strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.configuracao).printerQuebraLinha ? "\r\n" : "");
 
             printerConfiguracaoMetodos.setTexto(command + strline, configuracao);
 
@@ -1071,11 +1073,11 @@ namespace DanfeNFCe {
                strline = strline + txtCenter(consumidor.dest_CNPJCPF, tam) + "\r\n";
                if (!string.IsNullOrEmpty(padLogradouro)) strline = strline + txtCenter(padLogradouro, tam) + "\r\n";
                if (!string.IsNullOrEmpty(padLogradouro2)) strline = strline + txtCenter(padLogradouro2, tam) + "\r\n";
-               strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.printerConfiguracao).printerQuebraLinha ? "\r\n" : "");
+               strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.configuracao).printerQuebraLinha ? "\r\n" : "");
             }
             else {
                strline = strline + txtCenter("CONSUMIDOR NÃO IDENTIFICADO", tam) + "\r\n";
-               strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.printerConfiguracao).printerQuebraLinha ? "\r\n" : "");
+               strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.configuracao).printerQuebraLinha ? "\r\n" : "");
             }
 
             printerConfiguracaoMetodos.setTexto(command + strline, configuracao);
@@ -1150,11 +1152,11 @@ namespace DanfeNFCe {
                "&",
                qrcode.cHashQRCode });
 
-            strline = strline + (((dynamic)configuracao.printerConfiguracao).printerQuebraLinha ? "\r\n" : "");
+            strline = strline + (((dynamic)configuracao.configuracao).printerQuebraLinha ? "\r\n" : "");
 
             // The size argument scales inversely with the line width: 575 * 21 = 12075, and 12075
             // / 48 = 251 by integer division.
-            Printing.QrCodeNFCe(strline, heightQrCode * modulesizeQrCode / tam, configuracao);
+            Printing.imprimirQRCode(strline, heightQrCode * modulesizeQrCode / tam, configuracao);
 
             // The protocol line is printed only when nProt was read from protNFe.
             if (!string.IsNullOrEmpty(qrcode.nProt)) {
@@ -1162,7 +1164,7 @@ namespace DanfeNFCe {
 
                strline = "";
                strline = strline + txtCenter(qrcode.nProt, tam) + "\r\n";
-               strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.printerConfiguracao).printerQuebraLinha ? "\r\n" : "");
+               strline = strline + txtCenter("".PadLeft(tam, '-'), tam) + (((dynamic)configuracao.configuracao).printerQuebraLinha ? "\r\n" : "");
 
                printerConfiguracaoMetodos.setTexto(command + strline, configuracao);
             }
@@ -1234,7 +1236,7 @@ namespace DanfeNFCe {
             var strline = "";
             var command = getEspacamento(configuracao);
 
-            strline = strline + txtCenter(txt, tam) + (((dynamic)configuracao.printerConfiguracao).printerQuebraLinha ? "\r\n" : "");
+            strline = strline + txtCenter(txt, tam) + (((dynamic)configuracao.configuracao).printerQuebraLinha ? "\r\n" : "");
 
             printerConfiguracaoMetodos.setTexto(command + strline, configuracao);
 
@@ -1249,7 +1251,7 @@ namespace DanfeNFCe {
          try {
             // Parametrizacao impressora 
             string strline = "";
-            for (int i = 0; i < ((dynamic)configuracao.printerConfiguracao).printerLinesAfterQrCode; i++) strline = strline + "\r\n";
+            for (int i = 0; i < ((dynamic)configuracao.configuracao).quebraLinhaFinal; i++) strline = strline + "\r\n";
 
             if (strline != "") {
                printerConfiguracaoMetodos.setTexto(strline, configuracao);
@@ -1261,7 +1263,7 @@ namespace DanfeNFCe {
       internal static void imprimirCortarTotal(printerConfiguracao configuracao) {
 
          try {
-            Printing.imprimirCortarParcial(1, configuracao);
+            Printing.imprimirGuilhotina(1, configuracao);
          } catch (Exception) { }
 
       }

@@ -59,11 +59,11 @@ namespace DanfeNFCe
                         DarumaDelegate.configurarAvanco("0000");
                         break;
                     case tipoImpressora.Epson:
-                        retorno = InterfaceEpsonNF.configurarConexao(configuracao.parametros().tipoConexao);
+                        retorno = InterfaceEpsonNF.ConfiguraTaxaSerial(configuracao.parametros().velicidadeTaxa);
                         // The Epson port is opened only if connection setup returned 1 or more. A
                         // code below 1 is returned as it stands.
                         if (retorno < 1) { break; }
-                        retorno = InterfaceEpsonNF.iniciarPorta(configuracao.parametros().porta);
+                        retorno = InterfaceEpsonNF.IniciaPorta(configuracao.parametros().porta);
 
                         break;
                     case tipoImpressora.Sweda:
@@ -81,7 +81,7 @@ namespace DanfeNFCe
           
         }
 
-        internal static int imprimirTexto(string texto, printerConfiguracao configuracao)
+        internal static int setTexto(string texto, printerConfiguracao configuracao)
         {
             try
             {
@@ -254,7 +254,7 @@ namespace DanfeNFCe
             }
             catch (Exception ex)
             {
-                throw new DanfeNFCeException($"Erro ao imprimir QRCode. {ex.Message}");
+                throw new DanfeNFCeException($"Erro ao imprimir bitmap. {ex.Message}");
             }
       
         }

@@ -164,11 +164,11 @@ namespace DanfeNFCe.Daruma
 
             // At most one of these three branches applies. A tamanhoLinha outside 1 to 3
             // (including the default 0) adds no tag here.
-            if (((printerConfiguracaoDaruma)(dynamic)configuracao.configuracao).tamanhoLinha == 1)
+            if (((printerConfiguracaoDaruma)(dynamic)configuracao.configuracao).printerCharPerLine == 1)
                 result = "<disableEmphasized>" + result + "</enableEmphasized>";
-            else if (((printerConfiguracaoDaruma)(dynamic)configuracao.configuracao).tamanhoLinha == 2)
+            else if (((printerConfiguracaoDaruma)(dynamic)configuracao.configuracao).printerCharPerLine == 2)
                 result = "<disableExpanded>" + result + "</enableExpanded>";
-            else if (((printerConfiguracaoDaruma)(dynamic)configuracao.configuracao).tamanhoLinha == 3)
+            else if (((printerConfiguracaoDaruma)(dynamic)configuracao.configuracao).printerCharPerLine == 3)
                 result = "<disableBold>" + result + "</enableBold>";
 
             // Each later check wraps the result built so far, so later tags end up outermost. With

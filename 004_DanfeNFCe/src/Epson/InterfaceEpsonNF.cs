@@ -108,9 +108,9 @@ namespace DanfeNFCe.Epson
         {
             String result = texto;
 
-            if (((printerConfiguracaoEpson)(dynamic)configuracao.configuracao).tamanhoLinha == 1)
+            if (((printerConfiguracaoEpson)(dynamic)configuracao.configuracao).printerCharPerLine == 1)
                 result = "<EMPHASIZED>" + result + "</EMPHASIZED>";
-            else if (((printerConfiguracaoEpson)(dynamic)configuracao.configuracao).tamanhoLinha == 2)
+            else if (((printerConfiguracaoEpson)(dynamic)configuracao.configuracao).printerCharPerLine == 2)
                 result = "<DOUBLE_HEIGTH>" + result + "</DOUBLE_HEIGTH>";
 
             // Each later tag wraps the earlier ones. With italico = 1 and expandido = 1, "A"

@@ -12,52 +12,52 @@ namespace DanfeNFCe.Modelos
         /// </summary>
         string _razaosocial, _cnpj, _ie, _logradouro, _numero, _complemento, _bairro, _municipio, _uf, _logotipo;
 
-        public string razaosocial {
+        public string emit_xNome {
             get { return _razaosocial;}
             set { _razaosocial= value;}
         }
 
-        public string cnpj {
+        public string emit_CNPJ {
             get { return _cnpj;}
             set { _cnpj=value;}
         }
 
-        public string ie {
+        public string emit_IE {
             get { return _ie;}
             set { _ie=value;}
         }
 
-        public string logradouro {
+        public string emit_xLgr {
             get { return _logradouro;}
             set { _logradouro=value;}
         }
 
-        public string numero {
+        public string emit_nro {
             get { return _numero;}
             set { _numero=value;}
         }
 
-        public string complemento {
+        public string emit_xCpl {
             get { return _complemento;}
             set { _complemento=value;}
         }
 
-        public string bairro {
+        public string emit_xBairro {
             get { return _bairro;}
             set { _bairro=value;}
         }
 
-        public string municipio {
+        public string emit_xMun {
             get { return _municipio;}
             set { _municipio=value;}
         }
 
-        public string uf {
+        public string emit_UF {
             get { return _uf;}
             set { _uf=value;}
         }
 
-        public string logotipo {
+        public string emit_Logo {
             get { return _logotipo;}
             set { _logotipo=value;}
         }

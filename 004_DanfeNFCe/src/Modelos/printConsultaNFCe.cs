@@ -11,37 +11,37 @@ namespace DanfeNFCe.Modelos
         /// </summary>
         string _msgFiscal1, _msgFiscal2, _numero, _serie, _dtemissao, _chNFCe, _link;
 
-        public string msgFiscal1	{
+        public string contingencia	{
             get { return _msgFiscal1;}
             set { _msgFiscal1=value;}
         }
 
-        public string msgFiscal2	{
+        public string homologacao	{
             get { return _msgFiscal2;}
             set { _msgFiscal2=value;}
         }
 
-        public string numero	{
+        public string nNF	{
             get { return _numero;}
             set { _numero=value;}
         }
         
-        public string serie	{
+        public string serie_	{
             get { return _serie;}
             set { _serie=value;}
         }
 
-        public string dtemissao	{
+        public string dhEmi	{
             get { return _dtemissao;}
             set { _dtemissao=value;}
         }
 
-        public string chNFCe	{
+        public string chNFE	{
             get { return _chNFCe;}
             set { _chNFCe=value;}
         }
 
-        public string link	{
+        public string siteSefaz	{
             get { return _link;}
             set { _link=value;}
         }

@@ -12,47 +12,47 @@ namespace DanfeNFCe.Modelos
         /// </summary>
         string _item, _codigo, _descricao, _quantidade, _unidade, _vlunitario, _vltotal, _vldesconto, _vlacrescimo;
 
-        public string item {
+        public string det_nItem {
             get { return _item;}
             set { _item=value;}
         }
         
-        public string codigo {
+        public string prod_cProd {
             get { return _codigo;}
             set { _codigo=value;}
         }
 
-        public string descricao {
+        public string prod_xProd {
             get { return _descricao;}
             set { _descricao=value;}
         }
         
-        public string quantidade {
+        public string prod_qCom {
             get { return _quantidade;}
             set { _quantidade=value;}
         }
         
-        public string unidade {
+        public string prod_uCom {
             get { return _unidade;}
             set { _unidade=value;}
         }
         
-        public string vlunitario {
+        public string prod_vUnCom {
             get { return _vlunitario;}
             set { _vlunitario=value;}
         }
         
-        public string vltotal {
+        public string prod_vProd {
             get { return _vltotal;}
             set { _vltotal=value;}
         }
 
-        public string vldesconto {
+        public string prod_vDesc {
             get { return _vldesconto;}
             set { _vldesconto=value;}
         }
 
-        public string vlacrescimo {
+        public string prod_vOutro {
             get { return _vlacrescimo;}
             set { _vlacrescimo=value;}
         }

@@ -13,22 +13,22 @@ namespace DanfeNFCe.Modelos
         /// </summary>
         printProdutoFormaPgto[] _formaPgto;
 
-        public string totalItem {
+        public string LineTotalItens {
             get { return _totalItem;}
             set { _totalItem=value;}
         }
 
-        public string totalValor {
+        public string LineValorTotal {
             get { return _totalValor;}
             set { _totalValor=value;}
         }
 
-        public string totalTroco {
+        public string LineTroco {
             get { return _totalTroco;}
             set { _totalTroco=value;}
         }
 
-        public printProdutoFormaPgto[] formaPgto {
+        public printProdutoFormaPgto[] LineFormaPagtoRodape {
             get { return _formaPgto;}
             set { _formaPgto= value;}
         }
@@ -41,12 +41,12 @@ namespace DanfeNFCe.Modelos
     {
         string _forma, _valor;
 
-        public string forma {
+        public string tPag {
             get { return _forma;}
             set { _forma = value;}
         }
 
-        public string valor {
+        public string vPag {
             get { return _valor;}
             set { _valor = value;}
         }

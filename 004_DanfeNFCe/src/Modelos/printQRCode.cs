@@ -30,21 +30,21 @@ namespace DanfeNFCe.Modelos
         public printQRCode()  {
         }
 
-        public string protocolo {
+        public string nProt {
             get { return this._protocolo; }
             set { this._protocolo = value; }
         }
-        public string dtAutorizacao
+        public string dhRecbto
         {
             get { return this._dtAutorizacao; }
             set { this._dtAutorizacao = value; }
         }
-        public string link
+        public string urlQRCode
         {
             get { return this._link; }
             set { this._link = value; }
         }
-        public string chNFCe
+        public string chNFe
         {
             get { return this._chNFCe; }
             set { this._chNFCe = value; }
@@ -90,7 +90,7 @@ namespace DanfeNFCe.Modelos
             get { return this._cIdToken; }
             set { this._cIdToken = value; }
         }
-        public string Token
+        public string CSC
         {
             get { return this._Token; }
             set { this._Token = value; }

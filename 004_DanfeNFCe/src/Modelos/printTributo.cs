@@ -7,7 +7,7 @@ namespace DanfeNFCe.Modelos
     {
         string _totalTributo; 
 
-        public string totalTributo {
+        public string vTotTrib {
             get { return _totalTributo;}
             set { _totalTributo=value;}
         }

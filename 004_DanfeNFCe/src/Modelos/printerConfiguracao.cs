@@ -21,18 +21,18 @@ namespace DanfeNFCe.Modelos
 
         }
 
-        public tipoImpressora marca
+        public tipoImpressora printerTipoImpressora
         {
             get { return this._marca; }
             set { this._marca = value; }
         }
 
-        public int espacamento
+        public int printerLinesBetweenProducts
         {
             get { return this._espacamento; }
             set { this._espacamento = value; }
         }
-        public bool ImprimirInfCpl
+        public bool printerInformacaoPagamento
         {
             get { return this._ImprimirInfCpl; }
             set { this._ImprimirInfCpl = value; }
@@ -47,6 +47,12 @@ namespace DanfeNFCe.Modelos
             get { return this._configuracao; }
             set { this._configuracao = value; }
         }
+
+        public tipoImpressora tipoImpressora() { return this._marca; }
+        /// <summary>
+        /// The brand settings object, read through dynamic by the printer calls.
+        /// </summary>
+        public dynamic parametros() { return this._configuracao; }
     }
 
     /// <summary>
@@ -61,7 +67,7 @@ namespace DanfeNFCe.Modelos
 
         }
 
-        public int tamanhoLinha
+        public int printerCharPerLine
         {
             get { return this._tamanhoLinha; }
             set { this._tamanhoLinha = value; }
@@ -90,12 +96,12 @@ namespace DanfeNFCe.Modelos
 
         }
 
-        public int tamanhoLinha
+        public int printerCharPerLine
         {
             get { return this._tamanhoLinha; }
             set { this._tamanhoLinha = value; }
         }
-        public bool quebraLinha
+        public bool printerQuebraLinha
         {
             get { return this._quebraLinha; }
             set { this._quebraLinha = value; }
@@ -118,7 +124,7 @@ namespace DanfeNFCe.Modelos
             get { return this._modelo; }
             set { this._modelo = value; }
         }
-        public int tLetra
+        public int fonte
         {
             get { return this._tLetra; }
             set { this._tLetra = value; }
@@ -143,5 +149,12 @@ namespace DanfeNFCe.Modelos
             get { return this._negrito; }
             set { this._negrito = value; }
         }
+        public string printerModel { get; set; }
+        public int sizeProduct { get; set; }
+        public int hardScan { get; set; }
+        public int typePrinter { get; set; }
+        public int printerDensity { get; set; }
+        public int codePage { get; set; }
+        public int lineSpacing { get; set; }
     }
 }

@@ -60,7 +60,7 @@ namespace DanfeNFCe.Modelos
         /// Existing comment names 24 and 42 columns, but the setter accepts any int, including 0 or
         /// negative.
         /// </summary>
-        public int tamanhoLinha
+        public int printerCharPerLine
         {
             get
             {
@@ -75,7 +75,7 @@ namespace DanfeNFCe.Modelos
         /// <summary>
         /// When false, a default-constructed instance assumes the printer wraps long lines itself.
         /// </summary>
-        public bool quebraLinha
+        public bool printerQuebraLinha
         {
             get
             {
@@ -174,5 +174,9 @@ namespace DanfeNFCe.Modelos
                 _negrito = value;
             }
         }
+        public bool printerCut { get; set; }
+        public int printerLineSpacing { get; set; }
+        public bool guilhotina { get; set; }
+        public bool gaveta { get; set; }
     }
 }

@@ -98,7 +98,7 @@ namespace DanfeNFCe.Modelos
         /// <summary>
         /// Existing comment names 24 and 42 columns, but the setter accepts any int.
         /// </summary>
-        public int tamanhoLinha
+        public int printerCharPerLine
         {
             get
             {
@@ -110,7 +110,7 @@ namespace DanfeNFCe.Modelos
             }
         }
 
-        public bool quebraLinha
+        public bool printerQuebraLinha
         {
             get
             {
@@ -208,5 +208,8 @@ namespace DanfeNFCe.Modelos
                 _negrito = value;
             }
         }
+        public bool printerCut { get; set; }
+        public int printerLineSpacing { get; set; }
+        public string modelPrinter { get; set; }
     }
 }

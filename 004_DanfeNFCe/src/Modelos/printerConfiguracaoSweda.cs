@@ -56,7 +56,7 @@ namespace DanfeNFCe.Modelos
         /// <summary>
         /// Existing comment names 24 and 42 columns, but the setter accepts any int.
         /// </summary>
-        public int tamanhoLinha
+        public int printerCharPerLine
         {
             get
             {
@@ -71,7 +71,7 @@ namespace DanfeNFCe.Modelos
         /// <summary>
         /// When false, a default-constructed instance assumes the printer wraps long lines itself.
         /// </summary>
-        public bool quebraLinha
+        public bool printerQuebraLinha
         {
             get
             {
@@ -169,5 +169,11 @@ namespace DanfeNFCe.Modelos
                 _negrito = value;
             }
         }
+        public bool printerCut { get; set; }
+        public int printerLineSpacing { get; set; }
+        public int imprimir_cabecalho { get; set; }
+        public int exibir_consumidor { get; set; }
+        public int exibir_forma_pagamento { get; set; }
+        public int exibir_troco { get; set; }
     }
 }

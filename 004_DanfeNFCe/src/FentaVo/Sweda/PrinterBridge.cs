@@ -63,23 +63,23 @@ namespace FentaVo.Sweda
             // outermost; changing the order of the checks changes how the tags nest in the output.
             string result = texto;
 
-            // Throws InvalidCastException unless configuracao is a printerConfiguracaoSweda. Value
+            // Throws unless configuracao.configuracao is a printerConfiguracaoSweda. Value
             // 1 wraps the text in <ce></ce>, value 2 puts the closing tag first, and any other
             // value leaves it as it is.
-            if (((printerConfiguracaoSweda)configuracao).imprimir_cabecalho == 1)
+            if (((printerConfiguracaoSweda)(dynamic)configuracao.configuracao).imprimir_cabecalho == 1)
                 result = "<ce>" + result + "</ce>";
-            else if (((printerConfiguracaoSweda)configuracao).imprimir_cabecalho == 2)
+            else if (((printerConfiguracaoSweda)(dynamic)configuracao.configuracao).imprimir_cabecalho == 2)
                 result = "</ce>" + result + "<ce>";
 
             // Each of these three flags adds its own <e> pair, so with all three set to 1 the text
             // ends up as "<e><e><e>texto</e></e></e>".
-            if (((printerConfiguracaoSweda)configuracao).exibir_consumidor == 1)
+            if (((printerConfiguracaoSweda)(dynamic)configuracao.configuracao).exibir_consumidor == 1)
                 result = "<e>" + result + "</e>";
 
-            if (((printerConfiguracaoSweda)configuracao).exibir_forma_pagamento == 1)
+            if (((printerConfiguracaoSweda)(dynamic)configuracao.configuracao).exibir_forma_pagamento == 1)
                 result = "<e>" + result + "</e>";
             
-            if (((printerConfiguracaoSweda)configuracao).exibir_troco == 1)
+            if (((printerConfiguracaoSweda)(dynamic)configuracao.configuracao).exibir_troco == 1)
                 result = "<e>" + result + "</e>";
 
             return result;
