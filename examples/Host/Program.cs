@@ -7,7 +7,8 @@ using System.Reflection;
 // methods with the arguments given and prints the result.
 //   Host.exe [-o file] Namespace.Class Method [arg ...]
 // An argument "@path" passes the file's text (its bytes for a byte[] parameter); "null" passes null;
-// "new:Namespace.Class" passes a new object of that class; bool, int and enums are parsed.
+// "new:Namespace.Class" passes a new object of that class; "call:Namespace.Class.Method:arg:..." the
+// result of that static method called with those arguments; bool, int and enums are parsed.
 public static class Program
 {
     public static int Main(string[] args)
@@ -52,6 +53,13 @@ public static class Program
     {
         if (value == "null") return null;
         if (value.StartsWith("new:")) return Activator.CreateInstance(FindType(value.Substring(4)));
+        if (value.StartsWith("call:"))
+        {
+            string[] call = value.Substring(5).Split(':');
+            int dot = call[0].LastIndexOf('.');
+            MethodInfo method = FindType(call[0].Substring(0, dot)).GetMethods().First(m => m.IsStatic && m.Name == call[0].Substring(dot + 1) && m.GetParameters().Length == call.Length - 1);
+            return method.Invoke(null, method.GetParameters().Select((p, i) => Convert(call[i + 1], p.ParameterType)).ToArray());
+        }
         if (value.StartsWith("@"))
             return type == typeof(byte[]) ? (object)File.ReadAllBytes(value.Substring(1)) : File.ReadAllText(value.Substring(1));
         if (type == typeof(string) || type == typeof(object)) return value;
