@@ -552,7 +552,7 @@ namespace DanfeNFCe {
                      imprimirQRCode(divisao8, configuracao);
                      imprimirDivulgacao(configuracao);
 
-                     // Blank lines before the cut come from printerLinesAfterQrCode.
+                     // Blank lines before the cut come from quebraLinhaFinal.
                      imprimirQuebraLinha(configuracao);
                      imprimirCortarTotal(configuracao);
 
@@ -1244,7 +1244,7 @@ namespace DanfeNFCe {
          }
       }
       /// <summary>
-      /// Emits printerLinesAfterQrCode blank lines before the cut. A settings object without that
+      /// Emits quebraLinhaFinal blank lines before the cut. A settings object without that
       /// member throws, and the lines are then skipped.
       /// </summary>
       internal static void imprimirQuebraLinha(printerConfiguracao configuracao) {

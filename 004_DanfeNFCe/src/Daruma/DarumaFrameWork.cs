@@ -162,7 +162,7 @@ namespace DanfeNFCe.Daruma
         {
             String result = texto;
 
-            // At most one of these three branches applies. A tamanhoLinha outside 1 to 3
+            // At most one of these three branches applies. A printerCharPerLine outside 1 to 3
             // (including the default 0) adds no tag here.
             if (((printerConfiguracaoDaruma)(dynamic)configuracao.configuracao).printerCharPerLine == 1)
                 result = "<disableEmphasized>" + result + "</enableEmphasized>";

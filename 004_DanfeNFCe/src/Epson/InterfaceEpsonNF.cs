@@ -102,7 +102,7 @@ namespace DanfeNFCe.Epson
         /// <summary>
         /// Wraps texto in Epson formatting tags. configuracao.configuracao must hold a
         /// printerConfiguracaoEpson, and that cast is checked only at run time. Unlike the Daruma
-        /// version, this one has no bold check, and tamanhoLinha only acts for the values 1 and 2.
+        /// version, this one has no bold check, and printerCharPerLine only acts for the values 1 and 2.
         /// </summary>
         public static string getTextoLayout(string texto, printerConfiguracao configuracao)
         {

@@ -2,7 +2,7 @@ namespace DanfeNFCe.Modelos
 {
     /// <summary>
     /// Printer settings shared by every brand. The brand-specific settings sit in configuracao as a
-    /// plain object. Readers cast that object to the class matching the brand, so marca and the
+    /// plain object. Readers cast that object to the class matching the brand, so printerTipoImpressora and the
     /// object's actual type must agree.
     /// </summary>
     public class printerConfiguracao

@@ -88,7 +88,7 @@ namespace DanfeNFCe.Modelos
         }
 
         /// <summary>
-        /// Only meaningful together with quebraLinha; kept independently, so it can be nonzero
+        /// Only meaningful together with printerQuebraLinha; kept independently, so it can be nonzero
         /// while wrapping is off.
         /// </summary>
         public int quebraLinhaFinal

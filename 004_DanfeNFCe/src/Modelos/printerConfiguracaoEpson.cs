@@ -123,7 +123,7 @@ namespace DanfeNFCe.Modelos
         }
 
         /// <summary>
-        /// Only meaningful together with quebraLinha; nothing ties the two together here.
+        /// Only meaningful together with printerQuebraLinha; nothing ties the two together here.
         /// </summary>
         public int quebraLinhaFinal
         {

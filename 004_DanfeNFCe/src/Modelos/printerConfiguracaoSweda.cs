@@ -84,7 +84,7 @@ namespace DanfeNFCe.Modelos
         }
 
         /// <summary>
-        /// Only meaningful together with quebraLinha; kept independently.
+        /// Only meaningful together with printerQuebraLinha; kept independently.
         /// </summary>
         public int quebraLinhaFinal
         {
