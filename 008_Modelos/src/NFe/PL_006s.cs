@@ -634,8 +634,8 @@ namespace EnotaNFe.Modelos.MSEFAZ.PL_006s
     public enum TNFeInfNFeDetProdVeicProdTpOp
     {
         [XmlEnum("0")] Item0, [XmlEnum("1")] Item1, [XmlEnum("2")] Item2, [XmlEnum("3")] Item3,
-        [XmlIgnore, XmlEnum("0")] Outros = Item0, [XmlIgnore, XmlEnum("1")] ConsignacaoPontoDistribuidor = Item1,
-        [XmlIgnore, XmlEnum("2")] ConsignacaoPontoTransportador = Item2, [XmlIgnore, XmlEnum("3")] VendaDireta = Item3,
+        [XmlIgnore, XmlEnum("0")] VendaDireta = Item0, [XmlIgnore, XmlEnum("1")] ConsignacaoPontoDistribuidor = Item1,
+        [XmlIgnore, XmlEnum("2")] ConsignacaoPontoTransportador = Item2, [XmlIgnore, XmlEnum("3")] Outros = Item3,
         [XmlIgnore] Item9 = 100,
     }
 
