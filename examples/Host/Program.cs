@@ -10,7 +10,8 @@ using System.Reflection;
 // for an XmlDocument, new Type(path) for a type built from a path such as X509Certificate2);
 // "Namespace.Enum.Member" passes that value to an Enum or object parameter; "null" passes null;
 // "new:Namespace.Class" passes a new object of that class; "call:Namespace.Class.Method:arg:..." the
-// result of that static method called with those arguments; bool, int and enums are parsed.
+// result of that static method called with those arguments; either may be followed by ";Prop.Sub=value"
+// to set properties of the object passed; bool, int and enums are parsed.
 public static class Program
 {
     public static int Main(string[] args)
@@ -54,6 +55,19 @@ public static class Program
     static object Convert(string value, Type type)
     {
         if (value == "null") return null;
+        if ((value.StartsWith("new:") || value.StartsWith("call:")) && value.Contains(";"))
+        {
+            string[] parts = value.Split(';');
+            object made = Convert(parts[0], type);
+            foreach (string[] set in parts.Skip(1).Select(a => a.Split('=')))
+            {
+                string[] path = set[0].Split('.');
+                object owner = path.Take(path.Length - 1).Aggregate(made, (o, n) => o.GetType().GetProperty(n).GetValue(o));
+                PropertyInfo property = owner.GetType().GetProperty(path.Last());
+                property.SetValue(owner, Convert(set[1], property.PropertyType));
+            }
+            return made;
+        }
         if (value.StartsWith("new:"))
         {
             object created = Activator.CreateInstance(FindType(value.Substring(4)));
