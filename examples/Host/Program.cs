@@ -9,7 +9,9 @@ using System.Reflection;
 // An argument "@path" passes the file's text (its bytes for a byte[] parameter, the loaded document
 // for an XmlDocument, new Type(path) for a type built from a path such as X509Certificate2);
 // "Namespace.Enum.Member" passes that value to an Enum or object parameter; "null" passes null;
-// "new:Namespace.Class" passes a new object of that class; bool, int and enums are parsed.
+// "new:Namespace.Class" passes a new object of that class; "call:Namespace.Class.Method:arg:..." the
+// result of that static method called with those arguments; either may be followed by ";Prop.Sub=value"
+// to set properties of the object passed; bool, int and enums are parsed.
 public static class Program
 {
     public static int Main(string[] args)
@@ -67,6 +69,19 @@ public static class Program
     static object Convert(string value, Type type)
     {
         if (value == "null") return null;
+        if ((value.StartsWith("new:") || value.StartsWith("call:")) && value.Contains(";"))
+        {
+            string[] parts = value.Split(';');
+            object made = Convert(parts[0], type);
+            foreach (string[] set in parts.Skip(1).Select(a => a.Split('=')))
+            {
+                string[] path = set[0].Split('.');
+                object owner = path.Take(path.Length - 1).Aggregate(made, (o, n) => o.GetType().GetProperty(n).GetValue(o));
+                PropertyInfo property = owner.GetType().GetProperty(path.Last());
+                property.SetValue(owner, Convert(set[1], property.PropertyType));
+            }
+            return made;
+        }
         if (value.StartsWith("new:"))
         {
             object created = Activator.CreateInstance(FindType(value.Substring(4)));
@@ -77,6 +92,13 @@ public static class Program
         { var doc = new System.Xml.XmlDocument(); doc.Load(value.Substring(1)); return doc; }
         if (value.StartsWith("@") && type.GetConstructor(new[] { typeof(string) }) != null)
             return Activator.CreateInstance(type, value.Substring(1));
+        if (value.StartsWith("call:"))
+        {
+            string[] call = value.Substring(5).Split(':');
+            int dot = call[0].LastIndexOf('.');
+            MethodInfo method = FindType(call[0].Substring(0, dot)).GetMethods().First(m => m.IsStatic && m.Name == call[0].Substring(dot + 1) && m.GetParameters().Length == call.Length - 1);
+            return method.Invoke(null, method.GetParameters().Select((p, i) => Convert(call[i + 1], p.ParameterType)).ToArray());
+        }
         if (value.StartsWith("@"))
             return type == typeof(byte[]) ? (object)File.ReadAllBytes(value.Substring(1)) : File.ReadAllText(value.Substring(1));
         Type e = (type == typeof(Enum) || type == typeof(object)) && value.Contains(".") ? FindType(value.Substring(0, value.LastIndexOf('.'))) : null;
