@@ -365,7 +365,7 @@ namespace GalmeVel
                         return Erro.Novo().ApresentarRetornoERRO("Conteudo de envio há imprimir não preenchido.");
 
                     // Quando o parâmetro indica um arquivo, o conteúdo é lido do disco
-                    if (XMLProcMDFe.ToLower().EndsWith("arquivo") || XMLProcMDFe.ToLower().EndsWith("file"))
+                    if (XMLProcMDFe.ToLower().EndsWith(".xml") || XMLProcMDFe.ToLower().EndsWith(".txt"))
                     {
                         try
                         {
@@ -416,7 +416,7 @@ namespace GalmeVel
                         if (!(Path.EndsWith(@"\") || Path.EndsWith("/")))
                             Path = Path + @"\";
 
-                        cminhoarquivo = Path + "Def-" + xmlDoc.SelectNodes("//ide/serie")[0].InnerText + xmlDoc.SelectNodes("//ide/nMDF")[0].InnerText + ".pdf";
+                        cminhoarquivo = Path + "Def-" + xmlDoc.SelectNodes("//*[local-name()='ide']/*[local-name()='serie']")[0].InnerText + xmlDoc.SelectNodes("//*[local-name()='ide']/*[local-name()='nMDF']")[0].InnerText + ".pdf";
                     }
                 }
                 else
@@ -670,7 +670,7 @@ namespace GalmeVel
                 }
                 System.Drawing.Image img = Funcoes.Novo().ConverterStringBase64ParaImageByte(e);
                 MemoryStream ms = new MemoryStream();
-                string imgExtensao = e.Substring(e.LastIndexOf('.') + 1).Trim().ToLower();
+                string imgExtensao = img.RawFormat.ToString().Replace("Tiff", "tif").ToLower();
                 if (imgExtensao.Equals("jpg") || imgExtensao.Equals("jpeg"))
                 {
                     img.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);

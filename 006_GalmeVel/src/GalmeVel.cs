@@ -1186,28 +1186,28 @@ namespace GalmeVel
                     case "Elgin_I9":
                         while (NumCopias > 0)
                         {
-                            byte[] comprovante = DanfeNFCe.Danfe.gerarPDF(XMLNFeProc, siteSefaz, idTokenEmitente, TokenEmitente, Logo, DanfeNFCe.Danfe.getConfigDanfeNfce(DanfeNFCe.Modelos.tipoImpressora.elgin, quebraLinha, imprimirInfCpl), true);
+                            byte[] comprovante = DanfeNFCe.DanfeNFCe.imprimirNFCe(XMLNFeProc, siteSefaz, idTokenEmitente, TokenEmitente, Logo, null, true);
                             NumCopias--;
                         }
                         return null;
                     case "Elgin_MPT_II":
                         while (NumCopias > 0)
                         {
-                            byte[] comprovante = DanfeNFCe.Danfe.gerarPDF(XMLNFeProc, siteSefaz, idTokenEmitente, TokenEmitente, Logo, DanfeNFCe.Danfe.getConfigDanfeNfce(DanfeNFCe.Modelos.tipoImpressora.mpt_ii, quebraLinha, imprimirInfCpl), true);
+                            byte[] comprovante = DanfeNFCe.DanfeNFCe.imprimirNFCe(XMLNFeProc, siteSefaz, idTokenEmitente, TokenEmitente, Logo, null, true);
                             NumCopias--;
                         }
                         return null;
                     case "Elgin_I7":
                         while (NumCopias > 0)
                         {
-                            byte[] comprovante = DanfeNFCe.Danfe.gerarPDF(XMLNFeProc, siteSefaz, idTokenEmitente, TokenEmitente, Logo, DanfeNFCe.Danfe.getConfigDanfeNfce(DanfeNFCe.Modelos.tipoImpressora.i7, quebraLinha, imprimirInfCpl), true);
+                            byte[] comprovante = DanfeNFCe.DanfeNFCe.imprimirNFCe(XMLNFeProc, siteSefaz, idTokenEmitente, TokenEmitente, Logo, null, true);
                             NumCopias--;
                         }
                         return null;
                     case "Daruma":
                         while (NumCopias > 0)
                         {
-                            byte[] comprovante = DanfeNFCe.Danfe.gerarPDF(XMLNFeProc, siteSefaz, idTokenEmitente, TokenEmitente, Logo, DanfeNFCe.Danfe.getConfigDanfeNfce(DanfeNFCe.Modelos.tipoImpressora.daruma, quebraLinha, imprimirInfCpl), true);
+                            byte[] comprovante = DanfeNFCe.DanfeNFCe.imprimirNFCe(XMLNFeProc, siteSefaz, idTokenEmitente, TokenEmitente, Logo, DanfeNFCe.DanfeNFCe.getConfiguracao(DanfeNFCe.Modelos.tipoImpressora.Daruma, quebraLinha, imprimirInfCpl), true);
                             NumCopias--;
                         }
                         return null;
@@ -1367,7 +1367,7 @@ namespace GalmeVel
                 }
                 try
                 {
-                    return DanfeNFCe.Danfe.gerarPDF(XMLComprovanteFiscal, siteSefaz, idTokenEmitente, TokenEmitente, Logo, DanfeNFCe.Danfe.getConfigDanfeNfce(DanfeNFCe.Modelos.tipoImpressora.semImpressao, quebraLinha, imprimirInfCpl), false);
+                    return DanfeNFCe.DanfeNFCe.imprimirNFCe(XMLComprovanteFiscal, siteSefaz, idTokenEmitente, TokenEmitente, Logo, DanfeNFCe.DanfeNFCe.getConfiguracao(DanfeNFCe.Modelos.tipoImpressora.WindowsPadrao, quebraLinha, imprimirInfCpl), false);
                 }
                 catch (EvbeRen esw)
                 {
@@ -1410,27 +1410,27 @@ namespace GalmeVel
             switch (nomePrinter)
             {
                 case "Elgin_I9":
-                    config = DanfeNFCe.Danfe.getConfigDanfeNfce(DanfeNFCe.Modelos.tipoImpressora.elgin, true, false);
+                    config = null;
                     break;
                 case "Elgin_MPT_II":
-                    config = DanfeNFCe.Danfe.getConfigDanfeNfce(DanfeNFCe.Modelos.tipoImpressora.mpt_ii, false, false);
+                    config = null;
                     break;
                 case "Elgin_I7":
-                    config = DanfeNFCe.Danfe.getConfigDanfeNfce(DanfeNFCe.Modelos.tipoImpressora.i7, true, false);
+                    config = null;
                     break;
                 case "Daruma":
-                    config = DanfeNFCe.Danfe.getConfigDanfeNfce(DanfeNFCe.Modelos.tipoImpressora.daruma, true, false);
+                    config = DanfeNFCe.DanfeNFCe.getConfiguracao(DanfeNFCe.Modelos.tipoImpressora.Daruma, true, false);
                     break;
                 case "Generica":
-                    config = DanfeNFCe.Danfe.getConfigDanfeNfce(DanfeNFCe.Modelos.tipoImpressora.generica, false, false);
+                    config = null;
                     break;
                 default:
-                    config = DanfeNFCe.Danfe.getConfigDanfeNfce(DanfeNFCe.Modelos.tipoImpressora.semImpressao, true, false);
+                    config = DanfeNFCe.DanfeNFCe.getConfiguracao(DanfeNFCe.Modelos.tipoImpressora.WindowsPadrao, true, false);
                     break;
             }
-            int iniciaPrinter = DanfeNFCe.Danfe.iniciarImpressora(config);
+            int iniciaPrinter = DanfeNFCe.DanfeNFCe.iniciarImpressora(config);
 
-            string configIniciada = DanfeNFCe.Danfe.setDanfeConfigImpressao(config);
+            string configIniciada = setDanfeConfigImpressao(config);
 
             return configIniciada;
         }

@@ -598,7 +598,7 @@ namespace GalmeVel
                     if (Imprimir)
                     {
                         System.Diagnostics.Process processoPdf = new System.Diagnostics.Process();
-                        processoPdf.StartInfo.FileName = "/s";
+                        processoPdf.StartInfo.FileName = "AcroRd32.exe";
 
                         //Verifica se o caminho do Adobe não está vazio.
                         if (PathAcrobat != "") processoPdf.StartInfo.FileName = PathAcrobat;
