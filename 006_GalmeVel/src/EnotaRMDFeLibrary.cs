@@ -670,7 +670,7 @@ namespace GalmeVel
                 }
                 System.Drawing.Image img = Funcoes.Novo().ConverterStringBase64ParaImageByte(e);
                 MemoryStream ms = new MemoryStream();
-                string imgExtensao = img.RawFormat.ToString().Replace("Tiff", "tif").ToLower();
+                string imgExtensao = new System.Drawing.ImageFormatConverter().ConvertToString(img.RawFormat).Replace("Tiff", "tif").ToLower();
                 if (imgExtensao.Equals("jpg") || imgExtensao.Equals("jpeg"))
                 {
                     img.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
