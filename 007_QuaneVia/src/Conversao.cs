@@ -1755,6 +1755,19 @@ namespace QuaneVia
         {
             Text = 0,
             Value = 1,
+            // Other names the DANFE layouts (005) give these two: the UF name (Text) and the code (Value).
+            Acronimo = Text, Descricao = Text, ESTADO_MAIUSCULA_POR_SIGLA = Text, EnumNormalString = Text,
+            Normal = Text, SIGLA2 = Text, SiglaMaiusculo = Text, String = Text, StringSemQuebredeLinha = Text,
+            Texto = Text, TipoTexto = Text, UF = Text, UFBrasil = Text, ZeroPrimeiroCaracter = Text,
+            sigla = Text, sigla_2_caracteres = Text, tpString = Text,
+            Alfa = Value, AmbienteInt = Value, Caixa_Baixa = Value, Codigo = Value, CodigoNum = Value,
+            EnumNormalApenasNumero = Value, Inteiro = Value, NFe_01 = Value, NumStirng = Value,
+            Numerico = Value, Numero = Value, SemNomeCampo = Value, Somenteid = Value,
+            StringCaixaBaixa = Value, StringComQuebredeLinha = Value, TEXTO_MAIUSCULA = Value,
+            TipoDadoNfe = Value, TipoNumerico = Value, TipoNumero = Value, VALOR = Value, Valor = Value,
+            _8bytes = Value, codigo_inteiro = Value, doubleTagsNFe = Value, iSString = Value,
+            numeroString = Value, numeroTexto = Value, str_D2 = Value, texto = Value, tipoAmbiente = Value,
+            tpNumero = Value, valor = Value,
         }
     }
 }

@@ -2,7 +2,8 @@ namespace EnotaNFe
 {
     public enum TipoEvento { PadraoRetorno, Nenhum }
 
-    public enum TpNF { Entrada = 0, Saida = 1 }
+    /// <summary>Tipo da NF (ide/tpNF) pelo código: o DanfeIF compara TpNF.Entrada.ToString() com o código lido ("0").</summary>
+    public static class TpNF { public const int Entrada = 0; public const int Saida = 1; }
 
     /// <summary>Aplicações (chaves de ListaAplicacoes) das notas técnicas.</summary>
     public enum TAplicacao { NT2011_595, R7_8 }

@@ -6,7 +6,6 @@ using System.Globalization;
 using QuaneVia;
 using Modelos;
 
-using EnotaNFe.Modelos.MSEFAZ.PL_006s;
 using EnotaNFe.Modelos.MSEFAZ.PL_008d;
 
 namespace JalveTia.DORVOTIA.Padrao
@@ -88,7 +87,7 @@ namespace JalveTia.DORVOTIA.Padrao
                 // rest as one run. Each insert shifts the text by one, which is why the index
                 // steps by 5. The key needs at least 32 characters: before the last insert at 39
                 // the string must already be 39 long after seven spaces, or Insert throws.
-                valor = geraChave(NFeProc.NFe);
+                valor = GerarChaveAcesso(NFeProc.NFe);
                 for (int i = 4; i < 42; i += 5)
                     valor = valor.Insert(i, " ");
                 dr1["IdentificacaoNFe_Chave"] = valor;
@@ -437,8 +436,8 @@ namespace JalveTia.DORVOTIA.Padrao
                     dr1["Produto_NCM"] = det.prod.NCM;
                     dr1["Produto_CFOP"] = QuaneVia.Conversao.EnumToString(det.prod.CFOP);
                     dr1["Produto_Unidade"] = det.prod.uCom;
-                    dr1["Produto_Quantidade"] = Valor(det.prod.qCom);
-                    dr1["Produto_vUn"] = Valor(det.prod.vUnCom);
+                    dr1["Produto_Quantidade"] = QuantidadeDecimais(det.prod.qCom);
+                    dr1["Produto_vUn"] = QuantidadeDecimais(det.prod.vUnCom);
                     dr1["Produto_ValorTotal"] = string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(det.prod.vProd));
                     dr1["Produto_Desconto"] = det.prod.vDesc;
                     dr1["Produto_ValorAproxTributos"] = string.IsNullOrWhiteSpace(det.imposto.vTotTrib) ? "" : string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(det.imposto.vTotTrib));
@@ -617,20 +616,20 @@ namespace JalveTia.DORVOTIA.Padrao
                     // another tax, or the IPI is not the taxed form, Produto_VIPI stays empty.
                     if (det.imposto.Items.Length > 1)
                     {
-                        if (det.imposto.Items[1].GetType() == typeof(TNFeInfNFeDetImpostoIPI))
+                        if (det.imposto.Items[1].GetType() == typeof(TIpi))
                         {
-                            if (((TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item.GetType() == typeof(TNFeInfNFeDetImpostoIPIIPITrib))
+                            if (((TIpi)det.imposto.Items[1]).Item.GetType() == typeof(TIpiIPITrib))
                             {
-                                dr1["Produto_VIPI"] = string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).vIPI));
+                                dr1["Produto_VIPI"] = string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TIpiIPITrib)((TIpi)det.imposto.Items[1]).Item).vIPI));
 
                                 // ItemsElementName and Items are parallel choice arrays. When the
                                 // first name is vBC, position 1 holds the element paired with it,
                                 // and that value goes into Produto_SelloIPI.
-                                if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).ItemsElementName != null)
+                                if (((TIpiIPITrib)((TIpi)det.imposto.Items[1]).Item).ItemsElementName != null)
                                 {
-                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).ItemsElementName[0] == ItemsChoiceType.vBC)
+                                    if (((TIpiIPITrib)((TIpi)det.imposto.Items[1]).Item).ItemsElementName[0] == ItemsChoiceType.vBC)
 
-                                        dr1["Produto_SelloIPI"] = string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).Items[1]));
+                                        dr1["Produto_SelloIPI"] = string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TIpiIPITrib)((TIpi)det.imposto.Items[1]).Item).Items[1]));
                                 }
                             }
 

@@ -79,7 +79,7 @@ namespace JalveTia.DORVOTIA.Padrao
                 drow["entradasaida"] = Conversao.EnumToString(NFeProc.NFe.infNFe.ide.tpNF, Conversao.dropDownListTipoDado.Valor);
                 // Without the authorisation protocol the field is empty instead of failing.
                 drow["protocolonfe"] = (NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + NFeProc.protNFe.infProt.dhRecbto.ToString());
-                chave = geraChaveAcesso(NFeProc.NFe);
+                chave = GerarChaveAcesso(NFeProc.NFe);
                 // Each Insert shifts the rest of the key by one character, so the step is 5 rather
                 // than 4 to land after every fourth digit. Insert throws if the key is shorter
                 // than the position, and the catch below wraps that error.
@@ -420,8 +420,8 @@ namespace JalveTia.DORVOTIA.Padrao
                     drow["ncmsh"] = det.prod.NCM;
                     drow["cfop"] = Conversao.EnumToString(det.prod.CFOP);
                     drow["unidadecomercial"] = det.prod.uCom;
-                    drow["quantidadecomercial"] = geraNumeroMask(det.prod.qCom);
-                    drow["valorunitariocomercial"] = geraNumeroMask(det.prod.vUnCom);
+                    drow["quantidadecomercial"] = QuantidadeDecimais(det.prod.qCom);
+                    drow["valorunitariocomercial"] = QuantidadeDecimais(det.prod.vUnCom);
                     drow["valoraltos"] = String.Format("{0:0,0.#0}", Conversao.StringToDouble(det.prod.vProd));
                     drow["valortotaldesconto"] = det.prod.vDesc;
                     drow["valorimpostotrib"] = (String.IsNullOrWhiteSpace(det.imposto.vTotTrib) ? "" : String.Format("{0:0,0.#0}", Conversao.StringToDouble(det.imposto.vTotTrib)));

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using EnotaNFe.Modelos.MSEFAZ.PL_005a;
-using EnotaNFe.CrystalReports.DS;
 using EnotaNFe.Modelos;
 using QuaneVia;
 
@@ -65,7 +64,7 @@ namespace JalveTia.DORVOTIA.Padrao
                 // Without a protocol the field is empty. Otherwise it holds the number and the
                 // receipt time joined by " - ".
                 oDSRow["PROTOCOLO"] = (NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + NFeProc.protNFe.infProt.dhRecbto.ToString());
-                sCnpj = montaChaveAcesso(NFeProc.NFe);
+                sCnpj = GerarChaveAcesso(NFeProc.NFe);
                 // This uses the same spacing but stops at 39, so only eight spaces go in. The
                 // first 32 characters form eight groups of four, and everything after them stays
                 // one block; a 44-character key ends with a 12-character block. The key needs at

@@ -11,13 +11,13 @@ namespace JalveTia.DORVOTIA.Padrao
 
             try
             {
-                cUF = string.Format("{0:00}", QuaneVia.Conversao.ConverterTipoDado(e.infNFe.ide.cUF, QuaneVia.Conversao.dropDownListTipoDado.doubleTagsNFe));
-                tpAmb = QuaneVia.Conversao.ConverterTipoDado(e.infNFe.ide.tpAmb, QuaneVia.Conversao.dropDownListTipoDado.doubleTagsNFe);
+                cUF = string.Format("{0:00}", QuaneVia.Conversao.EnumToString(e.infNFe.ide.cUF, QuaneVia.Conversao.dropDownListTipoDado.doubleTagsNFe));
+                tpAmb = QuaneVia.Conversao.EnumToString(e.infNFe.ide.tpAmb, QuaneVia.Conversao.dropDownListTipoDado.doubleTagsNFe);
                 CNPJ = e.infNFe.emit.CNPJ.PadLeft(14, '0');
                 // Dots are stripped so the document pads to 14 digits like the CNPJ.
-                CPF = e.infNFe.dest.enderDest.CPF.Replace(".", "").PadLeft(14, '0');
-                tpEmis = e.infNFe.dest.enderDest.tpEmis == "2" ? "02" : "01";
-                mod = e.infNFe.dest.enderDest.mod == "2" ? "02" : "01";
+                CPF = e.infNFe.dest.Item.Replace(".", "").PadLeft(14, '0');
+                tpEmis = QuaneVia.Conversao.EnumToString(e.infNFe.ide.tpEmis) == "2" ? "02" : "01";
+                mod = e.infNFe.ide.mod == "2" ? "02" : "01";
                 // If dhEmi is missing or cannot be parsed, the month comes from dEmi; March
                 // becomes "03".
                 try

@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 using CrystalDecisions.CrystalReports.Engine;
 using Microsoft.Win32;
 using System.CodeDom;
-using QuaneVia.Classes;
 
 namespace JalveTia.DORVOTIA.Padrao
 {

@@ -57,6 +57,8 @@ namespace EnotaNFe.Modelos.MSEFAZ.PL_008d
     {
         public TCodUfIBGE cUF { get; set; }
         public string cNF { get; set; }
+        /// <summary>Modelo do documento (55); lido por código dinâmico (chave do DANFE).</summary>
+        public string mod { get; set; }
         public string natOp { get; set; }
         public TNFeInfNFeIdeIndPag indPag { get; set; }
         public string serie { get; set; }

@@ -90,9 +90,9 @@ namespace JalveTia.CIF
                 {
                     NFeSW NFeRes = new NFeSW(schemaNFe);
 
-                    Propriedades.NfeProc.NFe = SerializacaoXml.DeserializeFromXml(xmlNota, NFeRes.NFe);
+                    Propriedades.NfeProc.NFe = SerializacaoXml.Deserializa(xmlNota, NFeRes.NFe);
 
-                    string tipoToConvert = Conversao.getEnumByItemValue(Propriedades.NfeProc.NFe.infNFe.ide.tpNF, Conversao.dropDownListTipoDado.valor);
+                    string tipoToConvert = Conversao.EnumToString(Propriedades.NfeProc.NFe.infNFe.ide.tpNF, Conversao.dropDownListTipoDado.valor);
 
                     // Only entry notes (tpNF matching TpNF.Entrada) get tpEmis re-mapped through
                     // the VALIDA_TPNF description lookup.
@@ -103,7 +103,7 @@ namespace JalveTia.CIF
                 }
                 else if (xml.DocumentElement.Name == DireitosAutorais.TEV_ENVENTO)
                 {
-                    Propriedades.NfeProc = SerializacaoXml.DeserializeFromXml(xmlNota, Propriedades.NfeProc);
+                    Propriedades.NfeProc = SerializacaoXml.Deserializa(xmlNota, Propriedades.NfeProc);
 
                     // Only cancellation events are accepted. Any other event type is rejected with
                     // its own error code.
