@@ -28,6 +28,8 @@ public static class Program
             object[] call;
             try { call = method.GetParameters().Select((p, i) => Convert(values[i], p.ParameterType)).ToArray(); }
             catch { continue; }
+            // An overload whose parameter types do not take the objects made ("new:Type") is skipped.
+            if (call.Where((a, i) => a != null && !method.GetParameters()[i].ParameterType.IsInstanceOfType(a)).Any()) continue;
             object target = method.IsStatic ? null : Activator.CreateInstance(type);
             object result;
             try { result = method.Invoke(target, call); }
