@@ -1,6 +1,10 @@
 using System;
+using System.Data;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using EnotaNFe;
+using EnotaNFe.Modelos.MSW;
 using JalveTia.CIF;
 using Modelos;
 using QuaneVia;
@@ -98,6 +102,58 @@ namespace Tests
             var cnpjCurto = Assert.Throws<EvbeRen>(() => Danfe(Nota("3.10", cnpj: "1234567")));
             Assert.Equal(DireitosAutorais.CodProce, cnpjCurto.Message);
             Assert.IsType<ArgumentOutOfRangeException>(cnpjCurto.InnerException);
+        }
+        // A customer layout's geraDanfeDataSet, called as DanfeIF calls it, on a note of each version;
+        // every value it wrote, as text.
+        static string[] Leiaute(string pasta, string versao, string schema)
+        {
+            object nfeProc = SerializacaoXml.Deserializa(Nota(versao, proc: true), new ConsultasSW(schema, TipoEvento.PadraoRetorno).NfeProc);
+            var ds = (DataSet)typeof(DanfeIF).Assembly.GetType("JalveTia.DORVOTIA." + pasta + ".VallaTro")
+                .InvokeMember("geraDanfeDataSet", BindingFlags.InvokeMethod, null, null, new object[] { nfeProc, new byte[] { 1 }, new TClienteWebR() });
+            return ds.Tables.Cast<DataTable>().SelectMany(t => t.Rows.Cast<DataRow>()).SelectMany(r => r.ItemArray).Select(Convert.ToString).ToArray();
+        }
+
+        // Each folder fills its own dsDanfe from the note, for 3.10, 2.00 and 1.10: the issuer, the
+        // first item's ICMS (PL_008d's own tax types), its quantity through the folder's number
+        // formatter, and the key builder does not throw. ALSAREX and SELLETIX stop at the hidden
+        // string table (README).
+        [Theory]
+        [InlineData("BRIMELIA")]
+        [InlineData("DORNELOR")]
+        [InlineData("GALRAVEX")]
+        [InlineData("GALVEVEX")]
+        [InlineData("GARNERIO")]
+        [InlineData("JALBEZA")]
+        [InlineData("RALLABEX")]
+        [InlineData("TORTEMEX")]
+        [InlineData("ZALNERO")]
+        public void Leiaute_PreencheDataSet(string pasta)
+        {
+            foreach (var v in new[] { new[] { "3.10", "PL_008d" }, new[] { "2.00", "PL_006s" }, new[] { "1.10", "PL_005a" } })
+            {
+                string[] valores = Leiaute(pasta, v[0], v[1]);
+                Assert.Contains(valores, x => x.Contains("EMITENTE EXEMPLO LTDA"));
+                Assert.Contains("333,33", valores);
+                Assert.Contains(valores, x => x.Contains("234,5"));
+            }
+        }
+
+        // An issuer whose CNPJ root is an 8-letter folder name gets that folder's report and layout;
+        // any other root, letters or not, gets Padrao's.
+        [Theory]
+        [InlineData("BRIMELIA000195", "BRIMELIA")]
+        [InlineData("DORNELOR000195", "DORNELOR")]
+        [InlineData("GALRAVEX000195", "GALRAVEX")]
+        [InlineData("GALVEVEX000195", "GALVEVEX")]
+        [InlineData("GARNERIO000195", "GARNERIO")]
+        [InlineData("RALLABEX000195", "RALLABEX")]
+        [InlineData("TORTEMEX000195", "TORTEMEX")]
+        [InlineData("AB12CD34000195", "Padrao")]
+        public void GeraDANFE_RaizDoCnpjEscolheLeiaute(string cnpj, string pasta)
+        {
+            string texto = Danfe(Nota("3.10", cnpj: cnpj));
+            Assert.StartsWith("JalveTia.DORVOTIA." + pasta + ".DanfeParameter LogoInteiro: True", texto);
+            Assert.Contains("PARAFUSO SEXTAVADO", texto);
         }
     }
 }

@@ -95,7 +95,7 @@ namespace JalveTia.DORVOTIA.ALSAREX
                 // Without a protocol the field is empty. Otherwise it reads the protocol number, "
                 // - ", and then the receipt time.
                 rowEmitente["cStatRetorno"] = NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + NFeProc.protNFe.infProt.dhRecbto.ToString();
-                s = RetornaChave(NFeProc.NFe);
+                s = GeraChave(NFeProc.NFe);
                 // Dots go in at positions 4, 9, 14 … 39, eight in all. For a 44-character key that
                 // gives eight groups of four digits followed by one group of twelve. Each Insert
                 // needs the string to reach its index, so a key shorter than 32 characters throws

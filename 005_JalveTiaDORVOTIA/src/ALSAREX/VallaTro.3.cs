@@ -59,7 +59,7 @@ namespace JalveTia.DORVOTIA.ALSAREX
                 // Without protNFe the authorization field is blank. Otherwise it holds the
                 // protocol number and the receipt time, separated by two spaces.
                 Linha["NumeroAutorizacao"] = NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + "  " + NFeProc.protNFe.infProt.dhRecbto;
-                St = ra(NFeProc.NFe);
+                St = GeraChave(NFeProc.NFe);
                 // Each pass inserts two spaces and then moves five positions on. After the first
                 // gap, only three original characters fall between gaps: "ABCDEFGHIJ" becomes
                 // "ABCD  EFG  HIJ". Eight gaps go in at 4, 9, ..., 39. The string from ra must

@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using CrystalDecisions.CrystalReports.Engine;
 using CrystalDecisions.Shared;
+using A = Agente007;
 
 using System.Xml.Serialization;
 using System.Xml.XPath;

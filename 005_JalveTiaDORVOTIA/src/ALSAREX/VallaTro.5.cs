@@ -3,7 +3,6 @@ using Modelos;
 using QuaneVia;
 using CrystalDecisions.CrystalReports.Engine;
 using CrystalDecisions.Shared;
-using CrystalDecisions.ReportSource;
 
 
 namespace JalveTia.DORVOTIA.ALSAREX

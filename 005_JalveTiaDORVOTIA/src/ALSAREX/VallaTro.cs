@@ -2,7 +2,6 @@ using System.Resources;
 using Modelos;
 using CrystalDecisions.CrystalReports.Engine;
 using CrystalDecisions.Shared;
-using CrystalDecisions.ReportSource;
 namespace JalveTia.DORVOTIA.ALSAREX
 {
     public partial class VallaTro

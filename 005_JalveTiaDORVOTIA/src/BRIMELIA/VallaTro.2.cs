@@ -1,7 +1,5 @@
 using System;
 using System.Data;
-using Modelos.TDadosRecuperados;
-using Apadrao;
 using System.Xml.Schema;
 using System.IO.Compression;
 using System.Xml.Serialization;
@@ -134,9 +132,9 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                     {
                         if (NFeProc.NFe.infNFe.transp.ItemsElementName[i] == ItemsChoiceType5.reboque)
                         {
-                            articulacao += "Placa: " + ((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).placa;
-                            articulacao += " - RNTC: " + ((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).RNTC;
-                            articulacao += " - UF: " + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).UF, Conversao.dropDownListTipoDado.Descricao) + "\n";
+                            articulacao += "Placa: " + ((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).placa;
+                            articulacao += " - RNTC: " + ((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).RNTC;
+                            articulacao += " - UF: " + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).UF, Conversao.dropDownListTipoDado.Descricao) + "\n";
                         }
                     }
                 }
@@ -369,9 +367,9 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                     // least one entry in ItemsElementName.
                     if (NFeProc.NFe.infNFe.transp.ItemsElementName[0] == ItemsChoiceType5.veicTransp)
                     {
-                        linha["TDANFE_ANTT"] = ((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).placa;
-                        linha["TDANFE_ANTT_RNTC"] = ((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).RNTC;
-                        linha["TDANFE_ANTT_UF"] = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).UF, Conversao.dropDownListTipoDado.Descricao);
+                        linha["TDANFE_ANTT"] = ((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).placa;
+                        linha["TDANFE_ANTT_RNTC"] = ((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).RNTC;
+                        linha["TDANFE_ANTT_UF"] = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).UF, Conversao.dropDownListTipoDado.Descricao);
                     }
                 }
 
@@ -427,154 +425,154 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                     // CSOSN code, for example origin "0" plus CST "00" gives "000". Groups without
                     // a base or rate, such as 40, 60, ST, SN101, SN102 and SN500, set only
                     // TRIBUTACAO. An unmatched type leaves all tax columns unset.
-                    if (det.imposto.Items[0].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS))
+                    if (det.imposto.Items[0].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS))
                     {
-                        if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS00))
+                        if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS00))
                         {
                             // articulacao is reused here only to hold the origin code before it is
                             // joined with the CST.
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
-                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS20))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS20))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS30))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS40))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS40))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS40)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS40)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS40)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS40)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS51))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS51))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS60))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS60))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS60)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS60)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS60)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS60)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
-                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
-                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
-                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSST))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSST))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSST)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSST)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSST)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSST)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, Conversao.dropDownListTipoDado.Codigo);
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN101))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN101))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN101)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN101)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, Conversao.dropDownListTipoDado.Codigo);
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN101)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN101)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, Conversao.dropDownListTipoDado.Codigo);
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN102))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN102))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN102)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN102)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, Conversao.dropDownListTipoDado.Codigo);
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN102)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN102)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, Conversao.dropDownListTipoDado.Codigo);
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN500))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN500))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN500)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN500)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, Conversao.dropDownListTipoDado.Codigo);
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN500)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN500)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, Conversao.dropDownListTipoDado.Codigo);
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900))
                         {
-                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, Conversao.dropDownListTipoDado.Codigo);
-                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
-                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            articulacao = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_PRODUTO_TRIBUTACAO"] = articulacao + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, Conversao.dropDownListTipoDado.Codigo);
+                            linha["TDANFE_VALOR_BC_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            linha["TDANFE_PRODUTO_ALIQ_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            linha["TDANFE_VALOR_ICMS"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            linha["TDANFE_PRODUTO_VALOR_ICMS_ST"] = valorICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            linha["TDANFE_VALOR_BC_ST"] = aliquotaICMSST = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
                     }
                     // Items[1] is read only when present. Only the IPITrib group fills the item's
                     // IPI value.
                     if (det.imposto.Items.Length > 1)
                     {
-                        if (det.imposto.Items[1].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI))
+                        if (det.imposto.Items[1].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpi))
                         {
-                            if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPIIPITrib))
+                            if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpi)det.imposto.Items[1]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpiIPITrib))
                             {
-                                linha["TDANFE_VALOR_TOTAL_IPI"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).vIPI));
-                                if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).ItemsElementName != null)
+                                linha["TDANFE_VALOR_TOTAL_IPI"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpiIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpi)det.imposto.Items[1]).Item).vIPI));
+                                if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpiIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpi)det.imposto.Items[1]).Item).ItemsElementName != null)
                                 {
                                     // When the first choice element is vBC, the second choice item
                                     // is printed in the TDANFE_PRODUTO_ALIQ_ICMS_ST column.
                                     // ItemsElementName must then have at least one entry and Items
                                     // at least two.
-                                    if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).ItemsElementName[0] == EnotaNFe.Modelos.MSEFAZ.PL_006s.ItemsChoiceType.vBC)
+                                    if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpiIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpi)det.imposto.Items[1]).Item).ItemsElementName[0] == EnotaNFe.Modelos.MSEFAZ.PL_008d.ItemsChoiceType.vBC)
                                     {
-                                        linha["TDANFE_PRODUTO_ALIQ_ICMS_ST"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).Items[1]));
+                                        linha["TDANFE_PRODUTO_ALIQ_ICMS_ST"] = String.Format("{0:n2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpiIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpi)det.imposto.Items[1]).Item).Items[1]));
                                     }
                                 }
                             }
@@ -620,9 +618,9 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                     {
                         // Only Items[0] decides between medicine and vehicle data. The medicine
                         // loop casts every item, so the list must hold only medicine entries.
-                        if (det.prod.Items[0].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdMed))
+                        if (det.prod.Items[0].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdMed))
                         {
-                            foreach (EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdMed item in det.prod.Items)
+                            foreach (EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdMed item in det.prod.Items)
                             {
                                 linha["TDANFE_COMPLEMENTO_PROD"] += "\n" + "Lote: " + item.nLote + ", Quantidade: " + String.Format("{0:n4}", Conversao.StringToDouble(item.qLote))
                                                                  + ", Fabricacao: " + Convert.ToDateTime(item.dFab).ToString("dd/MM/yyyy") + ", Validade: " + Convert.ToDateTime(item.dVal).ToString("dd/MM/yyyy")
@@ -635,9 +633,9 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                     {
 
                         // Only the first item is read as vehicle data.
-                        if (det.prod.Items[0].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProd))
+                        if (det.prod.Items[0].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProd))
                         {
-                            EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProd erva = (EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProd)det.prod.Items[0];
+                            EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProd erva = (EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProd)det.prod.Items[0];
 
 
                             String tpCondicaoVeiculo = "";
@@ -648,27 +646,27 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                             // are part of the printed text.
                             switch (erva.condVeic)
                             {
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdCondVeic.Item1: tpCondicaoVeiculo = "   Automovel"; break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdCondVeic.Item2: tpCondicaoVeiculo = "   Motonetas, Ciclomotor e Motoneta"; break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdCondVeic.Item3: tpCondicaoVeiculo = "   Demais Tipos, Caminhao e CNH"; break;
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdCondVeic.Item1: tpCondicaoVeiculo = "   Automovel"; break;
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdCondVeic.Item2: tpCondicaoVeiculo = "   Motonetas, Ciclomotor e Motoneta"; break;
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdCondVeic.Item3: tpCondicaoVeiculo = "   Demais Tipos, Caminhao e CNH"; break;
                             }
 
                             switch (erva.tpOp)
                             {
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpOp.Item0: tpIndicadorOpVeiculo = "   Venda Concessionaria"; break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpOp.Item1: tpIndicadorOpVeiculo = "   Faturamento Direto Consumidor"; break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpOp.Item2: tpIndicadorOpVeiculo = "   Venda entre Concessionarias"; break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpOp.Item3: tpIndicadorOpVeiculo = "Outros"; break;
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpOp.Item0: tpIndicadorOpVeiculo = "   Venda Concessionaria"; break;
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpOp.Item1: tpIndicadorOpVeiculo = "   Faturamento Direto Consumidor"; break;
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpOp.Item2: tpIndicadorOpVeiculo = "   Venda entre Concessionarias"; break;
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpOp.Item3: tpIndicadorOpVeiculo = "Outros"; break;
                             }
 
                             switch (erva.tpRest)
                             {
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpRest.Item0: restricaoVeiculo = "   Não há restrição"; break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpRest.Item1: restricaoVeiculo = "   Alienação Fiduciária"; break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpRest.Item2: restricaoVeiculo = "   Arrendamento Mercantil"; break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpRest.Item3: restricaoVeiculo = "   Reserva de Domínio"; break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpRest.Item4: restricaoVeiculo = "   Penhor de Veiculo"; break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpRest.Item9: restricaoVeiculo = "   Outras"; break;
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpRest.Item0: restricaoVeiculo = "   Não há restrição"; break;
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpRest.Item1: restricaoVeiculo = "   Alienação Fiduciária"; break;
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpRest.Item2: restricaoVeiculo = "   Arrendamento Mercantil"; break;
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpRest.Item3: restricaoVeiculo = "   Reserva de Domínio"; break;
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpRest.Item4: restricaoVeiculo = "   Penhor de Veiculo"; break;
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpRest.Item9: restricaoVeiculo = "   Outras"; break;
                             }
 
                             // Informações Adicionais do Veiculo Novo

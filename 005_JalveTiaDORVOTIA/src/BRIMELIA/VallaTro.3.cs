@@ -3,13 +3,9 @@ using System.Data;
 using System.Drawing.Printing;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
-using EnotaNFe.Modelos.ProtNFeR;
 using CrystalDecisions.CrystalReports.Engine;
 using QuaneVia;
-using EnotaNFe.Modelos.MSEFAZ.PL_008i2;
-using EnotaNFe.Modelos.Internal.ConfigsIni;
 using CrystalDecisions.Shared;
-using EnotaNFe.Modelos.MSEFAZ.PL_009v4;
 using Modelos;
 
 namespace JalveTia.DORVOTIA.BRIMELIA
@@ -27,17 +23,17 @@ namespace JalveTia.DORVOTIA.BRIMELIA
             {
                 dsDanfe dSDanfe = new dsDanfe();
 
-                //Força o CurrentCulture para que a função ToString funcione com "." para formatar os números
-                if (Thread.CurrentThread.CurrentCulture.Name != "en-US")
+                //Força o CurrentCulture pt-BR, o mesmo com que o QuaneVia.Conversao.StringToDouble lê os números
+                if (Thread.CurrentThread.CurrentCulture.Name != "pt-BR")
                 {
-                    // Every later string.Format and ToString depends on this culture. With en-US,
-                    // "{0:###,###,##0.00}" turns 1234567.891 into "1,234,567.89" and 0 into
-                    // "0.00". The thread is never switched back, so the caller's thread stays
-                    // en-US after the method returns.
-                    Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture("en-US");
-                    // The UI culture is changed only when CurrentCulture is not en-US. If
-                    // CurrentCulture is already en-US, the UI culture is left as it was.
-                    Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
+                    // Every later string.Format and ToString depends on this culture. With pt-BR,
+                    // "{0:###,###,##0.00}" turns 1234567.891 into "1.234.567,89" and 0 into
+                    // "0,00". The thread is never switched back, so the caller's thread stays
+                    // pt-BR after the method returns.
+                    Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture("pt-BR");
+                    // The UI culture is changed only when CurrentCulture is not pt-BR. If
+                    // CurrentCulture is already pt-BR, the UI culture is left as it was.
+                    Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("pt-BR");
 
                 }
                 #region Dados da NFe

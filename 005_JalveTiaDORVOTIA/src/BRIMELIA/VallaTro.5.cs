@@ -2,7 +2,6 @@ namespace JalveTia.DORVOTIA.BRIMELIA
 {
     #region REFERÊNCIAS
     using System;
-    using nfe.Modelos;
     using QuaneVia;
     #endregion
 
@@ -26,9 +25,9 @@ namespace JalveTia.DORVOTIA.BRIMELIA
             string sDiaEmissaoDom = null;
             try
             {
-                sUFDom = string.Format("{0:00}", Conversao.ConverterDropDownListPara(e.infNFe.ide.cUF, Conversao.dropDownListTipoDado.str_D2));
+                sUFDom = string.Format("{0:00}", Conversao.EnumToString(e.infNFe.ide.cUF, Conversao.dropDownListTipoDado.str_D2));
 
-                sTipoEmissaoDom = Conversao.ConverterDropDownListPara(e.infNFe.ide.tpEmis, Conversao.dropDownListTipoDado.str_D2);
+                sTipoEmissaoDom = Conversao.EnumToString(e.infNFe.ide.tpEmis, Conversao.dropDownListTipoDado.str_D2);
 
                 sCNPJDom = e.infNFe.emit.CNPJ.PadLeft(14, '0');
 
@@ -36,9 +35,9 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                 // becomes "123450", which is then padded to "00000000123450".
                 sValorNFDom = e.infNFe.total.ICMSTot.vNF.Replace(".", "").PadLeft(14, '0');
 
-                sICMSProprioDom = e.infNFe.total.ICMSTot.vICMS == "S" ? "A" : "I";
+                sICMSProprioDom = e.infNFe.total.ICMSTot.vICMS == "S" ? "1" : "2";
 
-                sICMSSTDom = e.infNFe.total.ICMSTot.vST == "S" ? "A" : "I";
+                sICMSSTDom = e.infNFe.total.ICMSTot.vST == "S" ? "1" : "2";
 
                 // If dEmi is absent or not a date, the day comes from dhEmi instead. A failure
                 // there falls to the outer catch.
@@ -71,7 +70,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                 // gets 2 and index 26 gets 2 again.
                 for (int iIndice = iPosicao; iIndice >= 0; iIndice--)
                 {
-                    iSoma += Convert.ToInt32(sData[iIndice].ToString()) *
+                    iSoma += (sData[iIndice] - '0') *
                     iMultiplicadores[(((iPosicao - iIndice) % iQtdMultiplicadores))];
                 }
                 iDigito = (iSoma % 11);

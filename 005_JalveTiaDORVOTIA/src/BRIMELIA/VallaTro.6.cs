@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using ModeloXMLPL_v100;
 using QuaneVia;
 using System.Drawing.Printing;
 using CrystalDecisions.Shared;

@@ -1,6 +1,4 @@
-using QuaneVia.Gerais;
 using JalveTia.DORVOTIA.BRIMELIA;
-using QuaneVia.Main;
 
 namespace JalveTia.DORVOTIA.BRIMELIA
 {

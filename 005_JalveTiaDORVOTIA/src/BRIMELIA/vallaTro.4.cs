@@ -6,7 +6,6 @@ using CrystalDecisions.CrystalReports.Engine;
 using QuaneVia;
 using CrystalDecisions.Shared;
 using Modelos;
-using CrystalDecisions.ReportSource;
 using EnotaNFe.Modelos.MSEFAZ.PL_005a;
 
 namespace JalveTia.DORVOTIA.BRIMELIA

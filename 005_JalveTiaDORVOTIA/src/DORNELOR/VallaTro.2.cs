@@ -1,5 +1,5 @@
 using System;
-using EnotaNFe.Modelos.MSEFAZ.PL_006s;
+using EnotaNFe.Modelos.MSEFAZ.PL_008d;
 using System.Data;
 using QuaneVia;
 using System.Threading;
@@ -75,7 +75,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                 // Without a protocol the field is left empty instead of throwing.
                 ldr["ProtocoloAutorizacao"] = NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + DateTime.Parse(NFeProc.protNFe.infProt.dhRecbto).ToString("dd/MM/yyyy HH:mm:ssszz");
 
-                string aaa = wm(NFeProc.NFe);
+                string aaa = GerarDadosImpressao(NFeProc.NFe);
                 // Inserts a space every four characters at positions 4, 9, …, 39. Each insert
                 // shifts the later text by one, so the groups stay four wide. Eight inserts need a
                 // string of at least 32 characters, or Insert throws.
@@ -133,9 +133,9 @@ namespace JalveTia.DORVOTIA.DORNELOR
                             //Se reboque houver
                         if (NFeProc.NFe.infNFe.transp.ItemsElementName[i] == EnotaNFe.Modelos.MSEFAZ.PL_008d.ItemsChoiceType5.reboque)
                         {
-                            aux2 += "Placa do veículo: " + ((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).placa;
-                            aux2 += " Registro Nacional do Transportador de Carga: " + ((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).RNTC;
-                            aux2 += " UF do veículo: " + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).UF, Conversao.dropDownListTipoDado.UF) + "\r\n";
+                            aux2 += "Placa do veículo: " + ((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).placa;
+                            aux2 += " Registro Nacional do Transportador de Carga: " + ((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).RNTC;
+                            aux2 += " UF do veículo: " + Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).UF, Conversao.dropDownListTipoDado.UF) + "\r\n";
                         }
                     }
                 }
@@ -391,9 +391,9 @@ namespace JalveTia.DORVOTIA.DORNELOR
                     // were already written into the notes above.
                     if (NFeProc.NFe.infNFe.transp.ItemsElementName[0] == EnotaNFe.Modelos.MSEFAZ.PL_008d.ItemsChoiceType5.veicTransp)
                     {
-                        ldr["Placa"] = ((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).placa;
-                        ldr["RNTC"] = ((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).RNTC;
-                        ldr["UF_Placa"] = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).UF, Conversao.dropDownListTipoDado.UF);
+                        ldr["Placa"] = ((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).placa;
+                        ldr["RNTC"] = ((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).RNTC;
+                        ldr["UF_Placa"] = Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).UF, Conversao.dropDownListTipoDado.UF);
                     }
                 }
 
@@ -443,8 +443,8 @@ namespace JalveTia.DORVOTIA.DORNELOR
                     ldr["NCM"] = PROD.prod.NCM;
                     ldr["CFOP"] = Conversao.EnumToString(PROD.prod.CFOP);
                     ldr["Un"] = PROD.prod.uCom;
-                    ldr["QtdeNF"] = wm(PROD.prod.qCom);
-                    ldr["ValorUnit"] = wm(PROD.prod.vUnCom);
+                    ldr["QtdeNF"] = FormatarNumero(PROD.prod.qCom);
+                    ldr["ValorUnit"] = FormatarNumero(PROD.prod.vUnCom);
                     ldr["vTotalProd"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(PROD.prod.vProd));
                     ldr["vDesc"] = PROD.prod.vDesc;
                     // A missing approximate tax value prints blank rather than "0,00".
@@ -599,19 +599,19 @@ namespace JalveTia.DORVOTIA.DORNELOR
                     // fills vIPI and IPICalc; other IPI forms leave both blank.
                     if (PROD.imposto.Items.Length > 1)
                     {
-                        if (PROD.imposto.Items[1].GetType() == typeof(TNFeInfNFeDetImpostoIPI))
+                        if (PROD.imposto.Items[1].GetType() == typeof(TIpi))
                         {
-                            if (((TNFeInfNFeDetImpostoIPI)PROD.imposto.Items[1]).Item.GetType() == typeof(TNFeInfNFeDetImpostoIPIIPITrib))
+                            if (((TIpi)PROD.imposto.Items[1]).Item.GetType() == typeof(TIpiIPITrib))
                             {
-                                ldr["vIPI"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)PROD.imposto.Items[1]).Item).vIPI));
+                                ldr["vIPI"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TIpiIPITrib)((TIpi)PROD.imposto.Items[1]).Item).vIPI));
 
-                                if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)PROD.imposto.Items[1]).Item).ItemsElementName != null)
+                                if (((TIpiIPITrib)((TIpi)PROD.imposto.Items[1]).Item).ItemsElementName != null)
                                 {
                                     // When the choice starts with vBC, the second entry of the
                                     // pair is the one shown in IPICalc.
-                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)PROD.imposto.Items[1]).Item).ItemsElementName[0] == ItemsChoiceType.vBC)
+                                    if (((TIpiIPITrib)((TIpi)PROD.imposto.Items[1]).Item).ItemsElementName[0] == ItemsChoiceType.vBC)
                                     {
-                                        ldr["IPICalc"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)PROD.imposto.Items[1]).Item).Items[1]));
+                                        ldr["IPICalc"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TIpiIPITrib)((TIpi)PROD.imposto.Items[1]).Item).Items[1]));
                                     }
                                 }
                             }

@@ -68,7 +68,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                 // and the receipt time joined by " - ".
                 RowCabec["infProt"] = (NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + NFeProc.protNFe.infProt.dhRecbto);
 
-                string chaveAcesso = geraChaveDanfe(NFeProc.NFe);
+                string chaveAcesso = GerarDadosImpressao(NFeProc.NFe);
                 // Each insert shifts the rest of the key one place to the right, which is why the
                 // step is 5 and not 4. The inserts land after every fourth original character up
                 // to the 32nd, eight spaces in all.

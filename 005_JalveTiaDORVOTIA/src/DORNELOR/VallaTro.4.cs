@@ -28,8 +28,8 @@ namespace JalveTia.DORVOTIA.DORNELOR
 
             try
             {
-                StrUF = string.Format("{0:00}", Conversao.RetornarValorEnum(dados.infNFe.ide.cUF, Conversao.dropDownListTipoDado.Valor));
-                StrTipoEmissao = Conversao.RetornarValorEnum(dados.infNFe.ide.tpEmis, Conversao.dropDownListTipoDado.Valor);
+                StrUF = string.Format("{0:00}", Conversao.EnumToString(dados.infNFe.ide.cUF, Conversao.dropDownListTipoDado.Valor));
+                StrTipoEmissao = Conversao.EnumToString(dados.infNFe.ide.tpEmis, Conversao.dropDownListTipoDado.Valor);
                 StrCNPJ = dados.infNFe.emit.CNPJ.PadLeft(14, '0');
                 // Dropping the dot turns "1234.50" into "123450" (cents), padded to 14 digits.
                 StrValorNota = dados.infNFe.total.ICMSTot.vNF.Replace(".", "").PadLeft(14, '0');
@@ -65,7 +65,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                 IndicePeso = 0;
                 while (Posicao >= 0)
                 {
-                    SomaPesos += Convert.ToInt32(StrDados[Posicao].ToString()) * Pesos[IndicePeso % 8];
+                    SomaPesos += (StrDados[Posicao] - '0') * Pesos[IndicePeso % 8];
                     Posicao--;
                     IndicePeso = 34 - Posicao;
                 }

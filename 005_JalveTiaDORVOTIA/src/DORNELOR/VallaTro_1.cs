@@ -6,7 +6,6 @@ using System.Threading;
 using System.Globalization;
 
 using CrystalDecisions.CrystalReports.Engine;
-using CrystalDecisions.ReportSource;
 
 using System.Xml.Serialization;
 
@@ -86,7 +85,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                     // Notes without an authorization protocol still print, with an empty protocol
                     // field.
                     dr["protocolo"] = NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + NFeProc.protNFe.infProt.dhRecbto.ToString();
-                    dadosNFe = wm(NFeProc.NFe);
+                    dadosNFe = GerarDadosImpressao(NFeProc.NFe);
                     // A space is inserted at 4, 9, 14 … 39. Each insert shifts the rest of the
                     // text, so the result is groups of four characters. Eight inserts need at
                     // least 32 characters; a shorter string throws, and the exception is wrapped
@@ -401,8 +400,8 @@ namespace JalveTia.DORVOTIA.DORNELOR
                         dr["cfop"] = item.prod.NCM;
                         dr["ncmProduto"] = Conversao.EnumToString(item.prod.CFOP);
                         dr["unidadeMedida"] = item.prod.uCom;
-                        dr["quantidadeProduto"] = wm(item.prod.qCom);
-                        dr["valorUnitario"] = wm(item.prod.vUnCom);
+                        dr["quantidadeProduto"] = FormatarNumero(item.prod.qCom);
+                        dr["valorUnitario"] = FormatarNumero(item.prod.vUnCom);
                         dr["valorProtudos"] = String.Format("{0:#,##0.00}", Conversao.StringToDouble(item.prod.vProd));
                         // The discount is copied as raw text, unlike the formatted monetary
                         // columns.

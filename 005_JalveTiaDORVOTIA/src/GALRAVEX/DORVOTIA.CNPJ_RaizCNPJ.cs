@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using EnotaNFe.Modelos.MSEFAZ.PL_006s;
+using EnotaNFe.Modelos.MSEFAZ.PL_008d;
 using QuaneVia;
 using PL_008d = EnotaNFe.Modelos.MSEFAZ.PL_008d;
 
@@ -72,7 +72,7 @@ namespace JalveTia.DORVOTIA.GALRAVEX
                 // it reads "<nProt> - dd/MM/yyyy - HH:mm:ss".
                 rowDANFE["DANFE_infProt_nProt"] = NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + DateTime.Parse(NFeProc.protNFe.infProt.dhRecbto).ToString("dd/MM/yyyy - HH:mm:ss");
 
-                string chave = zg(NFeProc.NFe);
+                string chave = GerarChaveNG(NFeProc.NFe);
 
                 // This puts a space after each group of four characters. The step is 5 because
                 // each insert shifts the rest one place. For example, "12345678…" becomes "1234
@@ -429,8 +429,8 @@ namespace JalveTia.DORVOTIA.GALRAVEX
                     rowDANFE["DANFE_prod_CFOP"] = QuaneVia.Conversao.EnumToString(item.prod.CFOP);
 
                     rowDANFE["DANFE_prod_uCom"] = item.prod.uCom;
-                    rowDANFE["DANFE_prod_qCom"] = zg(item.prod.qCom);
-                    rowDANFE["DANFE_prod_vUnCom"] = zg(item.prod.vUnCom);
+                    rowDANFE["DANFE_prod_qCom"] = AjustarCasasDecimais(item.prod.qCom);
+                    rowDANFE["DANFE_prod_vUnCom"] = AjustarCasasDecimais(item.prod.vUnCom);
                     rowDANFE["DANFE_Total_vProd"] = String.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(item.prod.vProd));
                     rowDANFE["DANFE_Total_vDesc"] = item.prod.vDesc;
                     rowDANFE["DANFE_Total_vTotTrib"] = string.IsNullOrWhiteSpace(item.imposto.vTotTrib) ? "" : String.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(item.imposto.vTotTrib));
@@ -562,20 +562,20 @@ namespace JalveTia.DORVOTIA.GALRAVEX
                     // variant are shown.
                     if (item.imposto.Items.Length > 1)
                     {
-                        if (item.imposto.Items[1].GetType() == typeof(TNFeInfNFeDetImpostoIPI))
+                        if (item.imposto.Items[1].GetType() == typeof(TIpi))
                         {
-                            if (((TNFeInfNFeDetImpostoIPI)item.imposto.Items[1]).Item.GetType() == typeof(TNFeInfNFeDetImpostoIPIIPITrib))
+                            if (((TIpi)item.imposto.Items[1]).Item.GetType() == typeof(TIpiIPITrib))
                             {
-                                rowDANFE["DANFE_Total_vIPI"] = String.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)item.imposto.Items[1]).Item).vIPI));
+                                rowDANFE["DANFE_Total_vIPI"] = String.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TIpiIPITrib)((TIpi)item.imposto.Items[1]).Item).vIPI));
 
-                                if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)item.imposto.Items[1]).Item).ItemsElementName != null)
+                                if (((TIpiIPITrib)((TIpi)item.imposto.Items[1]).Item).ItemsElementName != null)
                                 {
                                     // IPITrib holds either a base-and-rate pair or a
                                     // quantity-and-unit-value pair. When the first element is vBC,
                                     // Items[1] is the rate.
-                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)item.imposto.Items[1]).Item).ItemsElementName[0] == ItemsChoiceType.vBC)
+                                    if (((TIpiIPITrib)((TIpi)item.imposto.Items[1]).Item).ItemsElementName[0] == ItemsChoiceType.vBC)
                                     {//Aliquota do IPI
-                                        rowDANFE["DANFE_prod_pIPI"] = String.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)item.imposto.Items[1]).Item).Items[1]));
+                                        rowDANFE["DANFE_prod_pIPI"] = String.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TIpiIPITrib)((TIpi)item.imposto.Items[1]).Item).Items[1]));
                                     }
                                 }
                             }
@@ -619,7 +619,7 @@ namespace JalveTia.DORVOTIA.GALRAVEX
                         // records.
                         if (item.prod.Items[0].GetType() == typeof(TNFeInfNFeDetProdMed))
                         {
-                            foreach (EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdMed rastro in item.prod.Items)
+                            foreach (EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdMed rastro in item.prod.Items)
                             {
                                 // Each batch adds one line with the quantity in N3, the
                                 // manufacture and expiry dates as dd/MM/yyyy, and the maximum

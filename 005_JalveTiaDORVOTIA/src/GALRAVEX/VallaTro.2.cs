@@ -83,7 +83,7 @@ namespace JalveTia.DORVOTIA.GALRAVEX
                 // leaves eight four-character groups and the rest of the string as one tail.
                 // Insert throws if the string is shorter than 32 characters, because the last
                 // insert needs index 39 after seven spaces are already in.
-                aux = zg(NFeProc.NFe);
+                aux = GerarChaveNG(NFeProc.NFe);
                 for (int i = 4; i < 42; i += 5)
                     aux = aux.Insert(i, " ");
                 rowDANFE["chave"] = aux;

@@ -88,7 +88,7 @@ namespace JalveTia.DORVOTIA.GALRAVEX
                 dataRow["ide_protocolo"] = ((NFeProc.protNFe == null)
                     ? ""
                     : (NFeProc.protNFe.infProt.nProt + " " + NFeProc.protNFe.infProt.dhRecbto));
-                str2 = MontaChaveSemDVEAcesso(NFeProc.NFe);
+                str2 = GerarChaveNG(NFeProc.NFe);
                 // Each Insert shifts the later text right by one, so stepping by five puts a dot
                 // after every four characters. Dots go at 4, 9 … 39, eight in all, giving
                 // "abcd.efgh. …". The key must have at least 39 characters or Insert throws.

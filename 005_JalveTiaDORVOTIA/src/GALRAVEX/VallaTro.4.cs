@@ -18,13 +18,13 @@ namespace JalveTia.DORVOTIA.GALRAVEX
 
             try
             {
-                cUfNota = string.Format("{0}", Conversao.NnfComLetras(nota.infNFe.ide.cUF, Conversao.dropDownListTipoDado.Numero));
-                CNF = Conversao.NnfComLetras(nota.infNFe.ide.cNF, Conversao.dropDownListTipoDado.Numero);
+                cUfNota = string.Format("{0}", Conversao.EnumToString(nota.infNFe.ide.cUF, Conversao.dropDownListTipoDado.Numero));
+                CNF = nota.infNFe.ide.cNF;
                 cnpjEmitente = nota.infNFe.emit.CNPJ.PadLeft(14, '0');
                 // Dots are removed before padding. Text longer than 14 characters is not cut.
-                documento = nota.infNFe.infAdic.obsCont.xTexto.Replace(".", "").PadLeft(14, '0');
-                indicador1 = (nota.infNFe.infAdic.obsCont.xCampo == "Desenvolvimento Nacional do NF-e - Somente para Teste") ? "2" : "1";
-                indicador2 = (nota.infNFe.infAdic.obsCont.infCpl == "Desenvolvimento Nacional do NF-e - Somente para Teste") ? "2" : "1";
+                documento = nota.infNFe.infAdic.obsCont[0].xTexto.Replace(".", "").PadLeft(14, '0');
+                indicador1 = (nota.infNFe.infAdic.obsCont[0].xCampo == "Desenvolvimento Nacional do NF-e - Somente para Teste") ? "2" : "1";
+                indicador2 = (nota.infNFe.infAdic.infCpl == "Desenvolvimento Nacional do NF-e - Somente para Teste") ? "2" : "1";
                 // Falls back to dEmi when dhEmi is missing or not a date.
                 try
                 {
@@ -50,12 +50,12 @@ namespace JalveTia.DORVOTIA.GALRAVEX
                 int pesoss = 0;
 
                 // Weights run right to left from index 34 (2, then 3 up to 9, then 2 again). Only
-                // the first 35 characters count. A shorter key or a non-digit throws and is
-                // reported as NCG_DV.
+                // the first 35 characters count. Each counts as its code minus 48, as in an
+                // alphanumeric CNPJ. A shorter key throws and is reported as NCG_DV.
                 int i = 34;
                 while (i >= 0)
                 {
-                    soma = soma + (Convert.ToInt32(ChaveNGe[i].ToString()) * pesos[pesoss % 8]);
+                    soma = soma + ((ChaveNGe[i] - '0') * pesos[pesoss % 8]);
                     i--;
                     pesoss = 34 - i;
                 }

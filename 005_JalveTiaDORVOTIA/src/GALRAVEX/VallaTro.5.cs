@@ -3,7 +3,6 @@ using QuaneVia;
 using CrystalDecisions.CrystalReports;
 using CrystalDecisions.CrystalReports.Engine;
 using CrystalDecisions.Shared;
-using CrystalDecisions.ReportSource;
 
 namespace JalveTia.DORVOTIA.GALRAVEX
 {

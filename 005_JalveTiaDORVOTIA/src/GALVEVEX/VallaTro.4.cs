@@ -12,8 +12,8 @@ namespace JalveTia.DORVOTIA.GALVEVEX
             string chave;
             try
             {
-                cUF = string.Format("{0:00}", QuaneVia.Conversao.ConverterTipo(e.infNFe.ide.cUF, QuaneVia.Conversao.dropDownListTipoDado.Inteiro));
-                tpEmis = QuaneVia.Conversao.ConverterTipo(e.infNFe.ide.tpEmis, QuaneVia.Conversao.dropDownListTipoDado.Inteiro);
+                cUF = string.Format("{0:00}", QuaneVia.Conversao.EnumToString(e.infNFe.ide.cUF, QuaneVia.Conversao.dropDownListTipoDado.Inteiro));
+                tpEmis = QuaneVia.Conversao.EnumToString(e.infNFe.ide.tpEmis, QuaneVia.Conversao.dropDownListTipoDado.Inteiro);
                 cnpj = e.infNFe.emit.CNPJ.PadLeft(14, '0');
                 // Removes the decimal point, so "123.45" becomes "00000000012345".
                 vNF = e.infNFe.total.ICMSTot.vNF.Replace(".", "").PadLeft(14, '0');
@@ -53,7 +53,7 @@ namespace JalveTia.DORVOTIA.GALVEVEX
 
                 while (posicao >= 0)
                 {
-                    soma = soma + (Convert.ToInt32(dados[posicao].ToString()) * fatmod[indice % 8]);
+                    soma = soma + ((dados[posicao] - '0') * fatmod[indice % 8]);
                     posicao = posicao - 1;
                     indice = indice + 1;
                 }

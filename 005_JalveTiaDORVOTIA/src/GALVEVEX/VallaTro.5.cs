@@ -3,7 +3,6 @@ using CrystalDecisions.CrystalReports;
 using CrystalDecisions.CrystalReports.Engine;
 using CrystalDecisions.Shared;
 using JalveTia;
-using JalveTia.Dinamico;
 using QuaneVia;
 using Modelos;
 
@@ -22,7 +21,7 @@ namespace JalveTia.DORVOTIA.GALVEVEX
             // Only digits after the first dot count; without a dot no decimals are shown.
             if (parts.Length > 1) decs = parts[1].Length;
             // Fazer a formatação
-            return String.Format("{0:N" + decs + "}", e.StringToDouble());
+            return String.Format("{0:N" + decs + "}", QuaneVia.Conversao.StringToDouble(e));
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Data;
 using System.Globalization;
 using System.Threading;
 
-using EnotaNFe.Modelos.MSEFAZ.PL_006s;
 using EnotaNFe.Modelos.MSEFAZ.PL_008d;
 
 using QuaneVia;
@@ -607,17 +606,17 @@ namespace JalveTia.DORVOTIA.GALVEVEX
 
                     if (Det.imposto.Items.Length > 1)
                     {
-                        if (Det.imposto.Items[1].GetType() == typeof(TNFeInfNFeDetImpostoIPI))
+                        if (Det.imposto.Items[1].GetType() == typeof(TIpi))
                         {
-                            if (((TNFeInfNFeDetImpostoIPI)Det.imposto.Items[1]).Item.GetType() == typeof(TNFeInfNFeDetImpostoIPIIPITrib))
+                            if (((TIpi)Det.imposto.Items[1]).Item.GetType() == typeof(TIpiIPITrib))
                             {
-                                dr["ValorIpi"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)Det.imposto.Items[1]).Item).vIPI));
+                                dr["ValorIpi"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TIpiIPITrib)((TIpi)Det.imposto.Items[1]).Item).vIPI));
 
                                 // IPITrib holds a choice array. The second element goes to vIPI
                                 // only when the first choice is vBC; otherwise vIPI stays unset.
-                                if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)Det.imposto.Items[1]).Item).ItemsElementName != null)
-                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)Det.imposto.Items[1]).Item).ItemsElementName[0] == ItemsChoiceType.vBC)
-                                        dr["vIPI"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)Det.imposto.Items[1]).Item).Items[1]));
+                                if (((TIpiIPITrib)((TIpi)Det.imposto.Items[1]).Item).ItemsElementName != null)
+                                    if (((TIpiIPITrib)((TIpi)Det.imposto.Items[1]).Item).ItemsElementName[0] == ItemsChoiceType.vBC)
+                                        dr["vIPI"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TIpiIPITrib)((TIpi)Det.imposto.Items[1]).Item).Items[1]));
                             }
                         }
                     }

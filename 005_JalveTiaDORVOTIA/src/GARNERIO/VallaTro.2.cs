@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Globalization;
 using Modelos;
-using EnotaNFe.Modelos.MSEFAZ.PL_006s;
+using EnotaNFe.Modelos.MSEFAZ.PL_008d;
 using QuaneVia;
 using TNfeProc = EnotaNFe.Modelos.MSEFAZ.PL_008d.TNfeProc;
 using TNFeInfNFeDet = EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDet;
@@ -476,8 +476,8 @@ namespace JalveTia.DORVOTIA.GARNERIO
                     dr[ "txbPrdNCM" ] = item.prod.NCM;
                     dr[ "txbPrdCFOP" ] = Conversao.EnumToString( item.prod.CFOP );
                     dr[ "txbUnd" ] = item.prod.uCom;
-                    dr[ "txbQuantidade" ] = lm( item.prod.qCom );
-                    dr[ "txbValorUnitario" ] = lm( item.prod.vUnCom );
+                    dr[ "txbQuantidade" ] = FormatarDecimais( item.prod.qCom );
+                    dr[ "txbValorUnitario" ] = FormatarDecimais( item.prod.vUnCom );
                     dr[ "txbVlrTotalProdutos" ] = $"{Conversao.StringToDouble( item.prod.vProd ):N2}";
                     // The item discount is copied as the raw string, without N2 formatting.
                     dr[ "txbDesconto" ] = item.prod.vDesc;
@@ -631,19 +631,19 @@ namespace JalveTia.DORVOTIA.GARNERIO
                     // When it is absent or not IPITrib, the IPI columns stay unset.
                     if ( item.imposto.Items.Length > 1 )
                     {
-                        if ( ( (object[]) item.imposto.Items )[ 1 ].GetType() == typeof( TNFeInfNFeDetImpostoIPI ) )
+                        if ( ( (object[]) item.imposto.Items )[ 1 ].GetType() == typeof( TIpi ) )
                         {
-                            if ( ( (TNFeInfNFeDetImpostoIPI) ( (object[]) item.imposto.Items )[ 1 ] ).Item.GetType() == typeof( TNFeInfNFeDetImpostoIPIIPITrib ) )
+                            if ( ( (TIpi) ( (object[]) item.imposto.Items )[ 1 ] ).Item.GetType() == typeof( TIpiIPITrib ) )
                             {
-                                dr[ "txbVlrIPI" ] = $"{Conversao.StringToDouble( ( (TNFeInfNFeDetImpostoIPIIPITrib) ( (TNFeInfNFeDetImpostoIPI) ( (object[]) item.imposto.Items )[ 1 ] ).Item ).vIPI ):N2}";
-                                if ( ( (TNFeInfNFeDetImpostoIPIIPITrib) ( (TNFeInfNFeDetImpostoIPI) ( (object[]) item.imposto.Items )[ 1 ] ).Item ).ItemsElementName != null )
+                                dr[ "txbVlrIPI" ] = $"{Conversao.StringToDouble( ( (TIpiIPITrib) ( (TIpi) ( (object[]) item.imposto.Items )[ 1 ] ).Item ).vIPI ):N2}";
+                                if ( ( (TIpiIPITrib) ( (TIpi) ( (object[]) item.imposto.Items )[ 1 ] ).Item ).ItemsElementName != null )
                                 {
                                     // The IPITrib choice holds either (vBC, rate) or (quantity,
                                     // unit value). The rate is printed only for the vBC form, and
                                     // it is read from the second slot of the pair.
-                                    if ( ( (TNFeInfNFeDetImpostoIPIIPITrib) ( (TNFeInfNFeDetImpostoIPI) ( (object[]) item.imposto.Items )[ 1 ] ).Item ).ItemsElementName[ 0 ] == ItemsChoiceType.vBC )
+                                    if ( ( (TIpiIPITrib) ( (TIpi) ( (object[]) item.imposto.Items )[ 1 ] ).Item ).ItemsElementName[ 0 ] == ItemsChoiceType.vBC )
                                     {
-                                        dr[ "txbPrdAliqIPI" ] = $"{Conversao.StringToDouble( ( (TNFeInfNFeDetImpostoIPIIPITrib) ( (TNFeInfNFeDetImpostoIPI) ( (object[]) item.imposto.Items )[ 1 ] ).Item ).Items[ 1 ] ):N2}";
+                                        dr[ "txbPrdAliqIPI" ] = $"{Conversao.StringToDouble( ( (TIpiIPITrib) ( (TIpi) ( (object[]) item.imposto.Items )[ 1 ] ).Item ).Items[ 1 ] ):N2}";
                                     }
                                 }
                             }

@@ -469,8 +469,8 @@ namespace JalveTia.DORVOTIA.GARNERIO
                     linhaItem["item_prod_NCM"] = item.prod.NCM;
                     linhaItem["item_prod_CFOP"] = QuaneVia.Conversao.EnumToString(item.prod.CFOP);
                     linhaItem["item_prod_uCom"] = item.prod.uCom;
-                    linhaItem["item_prod_qCom"] = lm(item.prod.qCom);
-                    linhaItem["item_prod_vUnCom"] = lm(item.prod.vUnCom);
+                    linhaItem["item_prod_qCom"] = FormatarDecimais(item.prod.qCom);
+                    linhaItem["item_prod_vUnCom"] = FormatarDecimais(item.prod.vUnCom);
                     linhaItem["dest_NF_ICMSTot_vProd"] = string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(item.prod.vProd));
                     linhaItem["dest_NF_ICMSTot_vDesc"] = item.prod.vDesc;
                     linhaItem["dest_NF_ICMSTot_vTotTrib"] = string.IsNullOrWhiteSpace(item.imposto.vTotTrib) ? "" : string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(item.imposto.vTotTrib));

@@ -3,7 +3,6 @@ using QuaneVia;
 using Modelos;
 using System.Drawing.Printing;
 using CrystalDecisions.CrystalReports.Engine;
-using CrystalDecisions.ReportSource;
   
 namespace JalveTia.DORVOTIA.GARNERIO
 {
@@ -19,7 +18,7 @@ namespace JalveTia.DORVOTIA.GARNERIO
             if (encontraSeparador.Length >1)
                 qtdeDecimais= encontraSeparador[1].Length;
 
-            return string.Format("{0:0." + qtdeDecimais + "}", Conversao.StringToDouble(valor));
+            return string.Format("{0:N" + qtdeDecimais + "}", Conversao.StringToDouble(valor));
         }
     }
 }

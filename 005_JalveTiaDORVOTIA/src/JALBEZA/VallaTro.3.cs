@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using EnotaNFe.Modelos.MSEFAZ.PL_006s;
 using System.Xml.Serialization;
-using EnotaNFe.Utilitarios;
 using Modelos;
 
 namespace JalveTia.DORVOTIA.JALBEZA

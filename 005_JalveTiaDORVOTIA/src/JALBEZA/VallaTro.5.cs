@@ -30,8 +30,8 @@ namespace JalveTia.DORVOTIA.JALBEZA
 
             try
             {
-                uf = string.Format("{0:00}", QuaneVia.Conversao.NumeroCapicua(e.infNFe.ide.cUF, QuaneVia.Conversao.dropDownListTipoDado.Inteiro));
-                numero = QuaneVia.Conversao.NumeroCapicua(e.infNFe.ide.cNF, QuaneVia.Conversao.dropDownListTipoDado.Inteiro);
+                uf = string.Format("{0:00}", QuaneVia.Conversao.EnumToString(e.infNFe.ide.cUF, QuaneVia.Conversao.dropDownListTipoDado.Inteiro));
+                numero = e.infNFe.ide.cNF;
                 cnpj = e.infNFe.emit.CNPJ.PadLeft(14, '0');
                 // The dot is dropped, so "123.45" becomes 00000000012345.
                 valor = e.infNFe.total.ICMSTot.vNF.Replace(".", "").PadLeft(14, '0');

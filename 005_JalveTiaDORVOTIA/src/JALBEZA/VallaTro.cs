@@ -2,7 +2,6 @@ namespace JalveTia.DORVOTIA.JALBEZA
 {
     using CrystalDecisions.Shared;
     using CrystalDecisions.CrystalReports.Engine;
-    using Geral;
     using Modelos;
 
     public partial class VallaTro

@@ -42,11 +42,11 @@ namespace JalveTia.DORVOTIA.Padrao
                 string chaveCompleta; int peso = 0, j = 0, resto; int[] rank = { 2, 3, 4, 5, 6, 7, 8, 9 };
                 chaveCompleta = Codchave1;
                 // Weights run 2 to 9 and repeat, starting with 2 at index 34 and moving left, so
-                // only the first 35 characters count. A non-digit or a key shorter than 35 throws,
-                // and the error is wrapped below.
+                // only the first 35 characters count; each counts as its code minus 48, as in an
+                // alphanumeric CNPJ. A key shorter than 35 throws, and the error is wrapped below.
                 for (int i = 34; i >= 0; i--)
                 {
-                    peso += Convert.ToInt32(chaveCompleta[i].ToString()) * rank[j % 8];
+                    peso += (chaveCompleta[i] - '0') * rank[j % 8];
                     j = 35 - i;
                 }
                 resto = peso % 11;

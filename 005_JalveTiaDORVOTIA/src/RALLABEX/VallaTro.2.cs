@@ -58,7 +58,7 @@ namespace JalveTia.DORVOTIA.RALLABEX
                 // Without a protocol the field is empty. Otherwise it is the protocol number, a
                 // space and the reception time in its default ToString form.
                 NewRow["Protocolo"] = NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " " + NFeProc.protNFe.infProt.dhRecbto.ToString();
-                Valor = ChaveAcesso(NFeProc.NFe);
+                Valor = ConstruirChaveAcesso(NFeProc.NFe);
                 // The same grouping with only 8 inserts, at 4 through 39. The string from
                 // ChaveAcesso must be at least 32 characters long, and everything after the eighth
                 // group stays unbroken.

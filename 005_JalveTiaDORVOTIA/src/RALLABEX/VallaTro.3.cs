@@ -18,21 +18,21 @@ namespace JalveTia.DORVOTIA.RALLABEX
             string ChaveAcesso = null;
             try
             {
-                Campo8 = String.Format("{0:00}", Conversao.ConverterTipo(R.NOTA.IDE.COD_UF, Conversao.dropDownListTipoDado.Inteiro));
-                Campo1 = Conversao.ConverterTipo(R.NOTA.IDE.SERIE, Conversao.dropDownListTipoDado.Inteiro);
-                Campo2 = R.NOTA.EMITENTE.CNPJ.PadLeft(14, '0');
-                Campo3 = R.NOTA.DESTINATARIO.PESSOA.CNPJ_CPF.Replace(@".", "").PadLeft(14, '0');
-                // Any value but "S", including null, yields "2".
-                Campo4 = R.NOTA.DESTINATARIO.PESSOA.TIPO_NF == "S" ? "1" : "2";
-                Campo5 = R.NOTA.DESTINATARIO.PESSOA.CONTRIBUINTE == "S" ? "1" : "2";
+                Campo8 = String.Format("{0:00}", Conversao.EnumToString(R.infNFe.ide.cUF, Conversao.dropDownListTipoDado.Inteiro));
+                Campo1 = R.infNFe.ide.serie;
+                Campo2 = R.infNFe.emit.CNPJ.PadLeft(14, '0');
+                Campo3 = R.infNFe.dest.Item.Replace(@".", "").PadLeft(14, '0');
+                // An exit note (tpNF 1) yields "1", an entry note "2".
+                Campo4 = Conversao.EnumToString(R.infNFe.ide.tpNF) == "1" ? "1" : "2";
+                Campo5 = !string.IsNullOrEmpty(R.infNFe.dest.IE) ? "1" : "2";
                 try
                 {
-                    Campo6 = Convert.ToDateTime(R.NOTA.IDE.DATA_EMISSAO).Day.ToString().PadLeft(2, '0');
+                    Campo6 = Convert.ToDateTime(R.infNFe.ide.dhEmi).Day.ToString().PadLeft(2, '0');
                 }
                 catch
                 {
                     // Used only when the issue date cannot be converted.
-                    Campo6 = Convert.ToDateTime(R.NOTA.IDE.DATA_SAIDA).Day.ToString().PadLeft(2, '0');
+                    Campo6 = Convert.ToDateTime(R.infNFe.ide.dEmi).Day.ToString().PadLeft(2, '0');
                 }
             }
             catch (Exception ex)
@@ -52,9 +52,8 @@ namespace JalveTia.DORVOTIA.RALLABEX
                 // left.
                 for (int i = 34; i >= 0; --i)
                 {
-                    // Any non-digit, such as a separator other than a dot in the recipient number,
-                    // makes the conversion throw.
-                    Resultado += (Convert.ToInt32(Object[i].ToString()) * weights[j % 8]);
+                    // Each character counts as its code minus 48, as in an alphanumeric CNPJ.
+                    Resultado += ((Object[i] - '0') * weights[j % 8]);
                     ++j;
                 }
 

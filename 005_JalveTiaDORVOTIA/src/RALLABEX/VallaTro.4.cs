@@ -19,8 +19,7 @@ namespace JalveTia.DORVOTIA.RALLABEX {
 				@i_Casas = @f_Partes[1].Length;
 			}
 
-			// Doubled braces are literal, so "1.500" yields the pattern "{0:n3}", not the number.
-			return ( String.Format( "{{0:n" + @i_Casas + "}}", ( QuaneVia.Conversao.StringToDouble( valor ) ) ) );
+			return ( String.Format( "{0:n" + @i_Casas + "}", ( QuaneVia.Conversao.StringToDouble( valor ) ) ) );
 		} //ObterQuantidadeCasasDecimaisEspecificada()
 	} // class VallaTro
 } // namespace

@@ -25,14 +25,14 @@ namespace JalveTia.DORVOTIA.RALLABEX
             {
                 dsDanfe rdsDanfe = new dsDanfe();
 
-                // The {0:N} formats and the date parsing below follow the thread culture, so it is
-                // forced to en-US, where 1234.5 formats as "1,234.50". The change is not undone on
-                // return, so later code on the same thread keeps en-US. The UI culture is only set
-                // when the culture was not already en-US.
-                if (System.Threading.Thread.CurrentThread.CurrentCulture.Name != "en-US")
+                // The {0:N} formats, QuaneVia's StringToDouble and the date parsing below follow the
+                // thread culture, so it is forced to pt-BR, where 1234.5 formats as "1.234,50". The
+                // change is not undone on return. The UI culture is only set when the culture was
+                // not already pt-BR.
+                if (System.Threading.Thread.CurrentThread.CurrentCulture.Name != "pt-BR")
                 {
-                    System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture("en-US");
-                    System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
+                    System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture("pt-BR");
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("pt-BR");
                 }
 
                 // Tables and columns are looked up by name, so a name that dsDanfe does not define
@@ -78,7 +78,7 @@ namespace JalveTia.DORVOTIA.RALLABEX
                 // the machine's local time before formatting, and the issue date below behaves the
                 // same way.
                 drDanfe["Protocolo"] = NFeProc.protNFe == null ? "" : String.Concat(NFeProc.protNFe.infProt.nProt, " - ", DateTime.Parse(NFeProc.protNFe.infProt.dhRecbto).ToString("dd/MM/yyyy HH:mm"));
-                string chaveDeAcesso = of(NFeProc.NFe);
+                string chaveDeAcesso = ConstruirChaveAcesso(NFeProc.NFe);
                 // Each Insert shifts the rest of the string to the right, so stepping by 5 leaves
                 // four characters between spaces. The loop inserts at 4, 9, ..., 39, which is
                 // eight spaces in all. Insert throws ArgumentOutOfRangeException when the string
@@ -131,9 +131,9 @@ namespace JalveTia.DORVOTIA.RALLABEX
                     {
                         if (NFeProc.NFe.infNFe.transp.ItemsElementName[i] == CNP::PL_008d.ItemsChoiceType5.reboque)
                         {
-                            strInfoAdicionais += $"Placa Veíc: {((CNP::PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).placa}";
-                            strInfoAdicionais += $" - RNTRC: {((CNP::PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).RNTC}";
-                            strInfoAdicionais += $" - UF: {QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).UF, default(QuaneVia.Conversao.dropDownListTipoDado))}\n";
+                            strInfoAdicionais += $"Placa Veíc: {((CNP::PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).placa}";
+                            strInfoAdicionais += $" - RNTRC: {((CNP::PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).RNTC}";
+                            strInfoAdicionais += $" - UF: {QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).UF, default(QuaneVia.Conversao.dropDownListTipoDado))}\n";
                         }
                     }
                 }
@@ -363,9 +363,9 @@ namespace JalveTia.DORVOTIA.RALLABEX
                 {
                     if (NFeProc.NFe.infNFe.transp.ItemsElementName[0] == CNP::PL_008d.ItemsChoiceType5.veicTransp)
                     {
-                        drDanfe["PlacaVeiculo"] = ((CNP::PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).placa;
-                        drDanfe["RNTC"] = ((CNP::PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).RNTC;
-                        drDanfe["UF1"] = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).UF, default(QuaneVia.Conversao.dropDownListTipoDado));
+                        drDanfe["PlacaVeiculo"] = ((CNP::PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).placa;
+                        drDanfe["RNTC"] = ((CNP::PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).RNTC;
+                        drDanfe["UF1"] = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).UF, default(QuaneVia.Conversao.dropDownListTipoDado));
                     }
                 }
                 if (NFeProc.NFe.infNFe.transp.vol != null)
@@ -407,8 +407,8 @@ namespace JalveTia.DORVOTIA.RALLABEX
                     drDanfe["NCM"] = det.prod.NCM;
                     drDanfe["CFOP"] = QuaneVia.Conversao.EnumToString(det.prod.CFOP);
                     drDanfe["UN"] = det.prod.uCom;
-                    drDanfe["Qtde"] = of(det.prod.qCom);
-                    drDanfe["ValorUnitario"] = of(det.prod.vUnCom);
+                    drDanfe["Qtde"] = ObterQuantidadeCasasDecimaisEspecificada(det.prod.qCom);
+                    drDanfe["ValorUnitario"] = ObterQuantidadeCasasDecimaisEspecificada(det.prod.vUnCom);
                     drDanfe["ValorProduto"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(det.prod.vProd));
                     drDanfe["ValorDesconto"] = det.prod.vDesc;
                     // A missing item tax total leaves the column blank.
@@ -420,158 +420,158 @@ namespace JalveTia.DORVOTIA.RALLABEX
                     // Items[0] is read as the ICMS group. Matching uses exact GetType equality, so
                     // only the group types listed here fill columns. Any other type leaves the
                     // ICMS columns empty.
-                    if (det.imposto.Items[0].GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMS))
+                    if (det.imposto.Items[0].GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMS))
                     {
-                        if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS00))
+                        if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS00))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
                             // The CST column is the origin text followed by the CST text, with no
                             // separator. If they render as "0" and "00", the column reads "000".
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS10))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS10))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
                             // The chained assignment stores the formatted value both in the row
                             // and in the local. The local decides below whether the ST values are
                             // added to the description.
-                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS20))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS20))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS30))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS30))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS30)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS30)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS30)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS30)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS40))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS40))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS40)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS40)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS40)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS40)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS51))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS51))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP.PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((CNP.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP.PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((CNP.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP.PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((CNP.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP.PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((CNP.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP.PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((CNP.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP.PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((CNP.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS60))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS60))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP.PL_006s.TNFeInfNFeDetImpostoICMSICMS60)((CNP.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP.PL_006s.TNFeInfNFeDetImpostoICMSICMS60)((CNP.PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP.PL_008d.TNFeInfNFeDetImpostoICMSICMS60)((CNP.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP.PL_008d.TNFeInfNFeDetImpostoICMSICMS60)((CNP.PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS70))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS70))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
-                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS90))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS90))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
-                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSPart))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSPart))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
-                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSST))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSST))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSST)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSST)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSST)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSST)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN101))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN101))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN101)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN101)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
                             // Simples Nacional groups have no CST, so their CSOSN goes into the
                             // same CST column after the origin.
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN101)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN101)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN102))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN102))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN102)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN102)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN102)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN102)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN500))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN500))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN500)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN500)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN500)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN500)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
                         }
-                        else if (((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900))
+                        else if (((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item.GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900))
                         {
-                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
-                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
-                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
-                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
-                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
-                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((CNP::PL_006s.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
+                            string strOrigem = QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["CST"] = strOrigem + QuaneVia.Conversao.EnumToString(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).CSOSN, QuaneVia.Conversao.dropDownListTipoDado.SemNomeCampo);
+                            drDanfe["BaseCalculoICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBC));
+                            drDanfe["AliquotaICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).pICMS));
+                            drDanfe["ValorICMS"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMS));
+                            drDanfe["ValorICMSSubst"] = vICMSST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vICMSST));
+                            drDanfe["BasseCalculoICMSSubstituicao"] = vBCST = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((CNP::PL_008d.TNFeInfNFeDetImpostoICMS)det.imposto.Items[0]).Item).vBCST));
                         }
                     }
                     // Items[1] is read as the IPI group. An item with only one tax group skips the
                     // IPI columns.
                     if (det.imposto.Items.Length > 1)
                     {
-                        if (det.imposto.Items[1].GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoIPI))
+                        if (det.imposto.Items[1].GetType() == typeof(CNP::PL_008d.TIpi))
                         {
-                            if (((CNP::PL_006s.TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item.GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetImpostoIPIIPITrib))
+                            if (((CNP::PL_008d.TIpi)det.imposto.Items[1]).Item.GetType() == typeof(CNP::PL_008d.TIpiIPITrib))
                             {
-                                drDanfe["ValorIPI"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((CNP::PL_006s.TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).vIPI));
-                                if (((CNP::PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((CNP::PL_006s.TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).ItemsElementName != null)
+                                drDanfe["ValorIPI"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TIpiIPITrib)((CNP::PL_008d.TIpi)det.imposto.Items[1]).Item).vIPI));
+                                if (((CNP::PL_008d.TIpiIPITrib)((CNP::PL_008d.TIpi)det.imposto.Items[1]).Item).ItemsElementName != null)
                                 {
                                     // When the first choice element is vBC, the pair is base and
                                     // rate, so Items[1] holds the rate. With the
                                     // quantity-and-unit-value pair, the rate column stays empty.
-                                    if (((CNP::PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((CNP::PL_006s.TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).ItemsElementName[0] == CNP::PL_006s.ItemsChoiceType.vBC)
+                                    if (((CNP::PL_008d.TIpiIPITrib)((CNP::PL_008d.TIpi)det.imposto.Items[1]).Item).ItemsElementName[0] == CNP::PL_008d.ItemsChoiceType.vBC)
                                     {
-                                        drDanfe["AliquotaIPI"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((CNP::PL_006s.TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).Items[1]));
+                                        drDanfe["AliquotaIPI"] = string.Format("{0:N}", QuaneVia.Conversao.StringToDouble(((CNP::PL_008d.TIpiIPITrib)((CNP::PL_008d.TIpi)det.imposto.Items[1]).Item).Items[1]));
                                     }
                                 }
                             }
@@ -623,9 +623,9 @@ namespace JalveTia.DORVOTIA.RALLABEX
                     // wrapped by the catch.
                     if (det.prod.Items != null)
                     {
-                        if (det.prod.Items[0].GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetProdMed))
+                        if (det.prod.Items[0].GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetProdMed))
                         {
-                            foreach (CNP::PL_006s.TNFeInfNFeDetProdMed m in det.prod.Items)
+                            foreach (CNP::PL_008d.TNFeInfNFeDetProdMed m in det.prod.Items)
                             {
                                 // Manufacture and expiry dates are parsed with Convert.ToDateTime
                                 // under the en-US culture set above.
@@ -636,9 +636,9 @@ namespace JalveTia.DORVOTIA.RALLABEX
                     if (det.prod.Items != null)
                     {
                         // Only the first entry is read as vehicle details.
-                        if (det.prod.Items[0].GetType() == typeof(CNP::PL_006s.TNFeInfNFeDetProdVeicProd))
+                        if (det.prod.Items[0].GetType() == typeof(CNP::PL_008d.TNFeInfNFeDetProdVeicProd))
                         {
-                            CNP::PL_006s.TNFeInfNFeDetProdVeicProd veicProd = (CNP::PL_006s.TNFeInfNFeDetProdVeicProd)det.prod.Items[0];
+                            CNP::PL_008d.TNFeInfNFeDetProdVeicProd veicProd = (CNP::PL_008d.TNFeInfNFeDetProdVeicProd)det.prod.Items[0];
                             string tpVeic = "";
                             string tpOp = "";
                             string tpRest = "";
@@ -646,49 +646,49 @@ namespace JalveTia.DORVOTIA.RALLABEX
                             // no case.
                             switch (veicProd.condVeic)
                             {
-                                case CNP::PL_006s.TNFeInfNFeDetProdVeicProdCondVeic.acabado:
+                                case CNP::PL_008d.TNFeInfNFeDetProdVeicProdCondVeic.acabado:
                                     tpVeic = "Veículo Acabado";
                                     break;
-                                case CNP::PL_006s.TNFeInfNFeDetProdVeicProdCondVeic.inacabado:
+                                case CNP::PL_008d.TNFeInfNFeDetProdVeicProdCondVeic.inacabado:
                                     tpVeic = "Veículo Inacabado";
                                     break;
-                                case CNP::PL_006s.TNFeInfNFeDetProdVeicProdCondVeic.semiacabado:
+                                case CNP::PL_008d.TNFeInfNFeDetProdVeicProdCondVeic.semiacabado:
                                     tpVeic = "Veículo Semi-Acabado";
                                     break;
                             }
                             switch (veicProd.tpOp)
                             {
-                                case CNP::PL_006s.TNFeInfNFeDetProdVeicProdTpOp.Item0:
+                                case CNP::PL_008d.TNFeInfNFeDetProdVeicProdTpOp.Item0:
                                     tpOp = "Concessionária";
                                     break;
-                                case CNP::PL_006s.TNFeInfNFeDetProdVeicProdTpOp.Item1:
+                                case CNP::PL_008d.TNFeInfNFeDetProdVeicProdTpOp.Item1:
                                     tpOp = "Faturamento direto para consumidor final";
                                     break;
-                                case CNP::PL_006s.TNFeInfNFeDetProdVeicProdTpOp.Item2:
+                                case CNP::PL_008d.TNFeInfNFeDetProdVeicProdTpOp.Item2:
                                     tpOp = "Faturamento direto para BNDES, FINAME e consórcios";
                                     break;
-                                case CNP::PL_006s.TNFeInfNFeDetProdVeicProdTpOp.Item3:
+                                case CNP::PL_008d.TNFeInfNFeDetProdVeicProdTpOp.Item3:
                                     tpOp = "OUTROS";
                                     break;
                             }
                             switch (veicProd.tpRest)
                             {
-                                case CNP::PL_006s.TNFeInfNFeDetProdVeicProdTpRest.NaoInformado:
+                                case CNP::PL_008d.TNFeInfNFeDetProdVeicProdTpRest.NaoInformado:
                                     tpRest = "NÃO INFORMADO";
                                     break;
-                                case CNP::PL_006s.TNFeInfNFeDetProdVeicProdTpRest.RED:
+                                case CNP::PL_008d.TNFeInfNFeDetProdVeicProdTpRest.RED:
                                     tpRest = "RED - PEDIDOS QUE FAZEM PARTE DE UMA REDISTRIBUIÇÃO";
                                     break;
-                                case CNP::PL_006s.TNFeInfNFeDetProdVeicProdTpRest.REP:
+                                case CNP::PL_008d.TNFeInfNFeDetProdVeicProdTpRest.REP:
                                     tpRest = "REP - PEDIDOS QUE FAZEM PARTE DE UM REPASSE AUTOMÁTICO";
                                     break;
-                                case CNP::PL_006s.TNFeInfNFeDetProdVeicProdTpRest.REs:
+                                case CNP::PL_008d.TNFeInfNFeDetProdVeicProdTpRest.REs:
                                     tpRest = "RES - PEDIDOS QUE FAZEM PARTE DE UMA RESERVA DE MERCADORIA";
                                     break;
-                                case CNP::PL_006s.TNFeInfNFeDetProdVeicProdTpRest.VRE:
+                                case CNP::PL_008d.TNFeInfNFeDetProdVeicProdTpRest.VRE:
                                     tpRest = "VRE - PEDIDOS QUE FAZEM PARTE DE UM VEÍCULO DE REPOSIÇÃO EMITIDO POR CONCESSIONÁRIAS";
                                     break;
-                                case CNP::PL_006s.TNFeInfNFeDetProdVeicProdTpRest.Normal:
+                                case CNP::PL_008d.TNFeInfNFeDetProdVeicProdTpRest.Normal:
                                     tpRest = "NORMAL - PARA AS DEMAIS VENDAS VIA VAREJO";
                                     break;
                             }

@@ -69,7 +69,7 @@ namespace JalveTia.DORVOTIA.RALLABEX
                 dr["Autorizacao_Uso"] = (NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + "-" + NFeProc.protNFe.infProt.dhRecbto);
 
                 // gera a chave de acesso
-                chave = of(NFeProc.NFe);
+                chave = ConstruirChaveAcesso(NFeProc.NFe);
                 // Spaces go in at 4, 9, …, 39, eight in all. Only the first 32 characters are
                 // split into groups of four, and anything after them stays as one run. The string
                 // must be at least 32 characters long, or Insert throws.

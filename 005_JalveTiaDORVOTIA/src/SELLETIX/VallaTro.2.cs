@@ -1,6 +1,5 @@
 using System;
 using EnotaNFe.Modelos.MSEFAZ.PL_008d;
-using EnotaNFe.Modelos.MSEFAZ.PL_006s;
 using QuaneVia;
 using Modelos;
 using System.Data;
@@ -620,21 +619,21 @@ namespace JalveTia.DORVOTIA.SELLETIX
                     // columns.
                     if (item.imposto.Items.Length > 1)
                     {
-                        if (item.imposto.Items[1].GetType() == typeof(TNFeInfNFeDetImpostoIPI))
+                        if (item.imposto.Items[1].GetType() == typeof(TIpi))
                         {
                             // Only IPITrib sets TOTvIPI; any other IPI group leaves it empty.
-                            if (((TNFeInfNFeDetImpostoIPI)item.imposto.Items[1]).Item.GetType() == typeof(TNFeInfNFeDetImpostoIPIIPITrib))
+                            if (((TIpi)item.imposto.Items[1]).Item.GetType() == typeof(TIpiIPITrib))
                             {
-                                drDados["TOTvIPI"] = String.Format("{0:#,##0.00}", Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)item.imposto.Items[1]).Item).vIPI));
+                                drDados["TOTvIPI"] = String.Format("{0:#,##0.00}", Conversao.StringToDouble(((TIpiIPITrib)((TIpi)item.imposto.Items[1]).Item).vIPI));
                                 // Items and ItemsElementName run in parallel. When the first name
                                 // is vBC, Items[1] is the element paired with it in the same
                                 // choice, and it goes into ItemVlrIPI. Any other first name leaves
                                 // that column empty.
-                                if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)item.imposto.Items[1]).Item).ItemsElementName != null)
+                                if (((TIpiIPITrib)((TIpi)item.imposto.Items[1]).Item).ItemsElementName != null)
                                 {
-                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)item.imposto.Items[1]).Item).ItemsElementName[0] == ItemsChoiceType.vBC)
+                                    if (((TIpiIPITrib)((TIpi)item.imposto.Items[1]).Item).ItemsElementName[0] == ItemsChoiceType.vBC)
                                     {
-                                        drDados["ItemVlrIPI"] = String.Format("{0:#,##0.00}", Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)item.imposto.Items[1]).Item).Items[1]));
+                                        drDados["ItemVlrIPI"] = String.Format("{0:#,##0.00}", Conversao.StringToDouble(((TIpiIPITrib)((TIpi)item.imposto.Items[1]).Item).Items[1]));
                                     }
                                 }            
                             }

@@ -22,8 +22,8 @@ namespace JalveTia.DORVOTIA.SELLETIX
 
             try
             {
-                uf = string.Format(A.b.au(4855), Conversao.stringToNumber(nota.infNFe.ide.cUF, Conversao.dropDownListTipoDado._8bytes));
-                tipoEmissao = Conversao.stringToNumber(nota.infNFe.ide.tpEmis, Conversao.dropDownListTipoDado._8bytes);
+                uf = string.Format(A.b.au(4855), Conversao.EnumToString(nota.infNFe.ide.cUF, Conversao.dropDownListTipoDado._8bytes));
+                tipoEmissao = Conversao.EnumToString(nota.infNFe.ide.tpEmis, Conversao.dropDownListTipoDado._8bytes);
                 cnpj = nota.infNFe.emit.CNPJ.PadLeft(14, '0');
                 // PadLeft never truncates, so a value over 14 characters lengthens the key.
                 valorNota = nota.infNFe.total.ICMSTot.vNF.Replace(A.b.au(1935), "").PadLeft(14, '0');

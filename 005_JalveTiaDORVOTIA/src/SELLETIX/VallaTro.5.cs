@@ -20,7 +20,7 @@ namespace JalveTia.DORVOTIA.SELLETIX
             {
                 casasDecimais=partes[1].Length;
             }
-            return string.Format("{0:#,0." + casasDecimais + " ;(#,0.);00.000;NULL}", QuaneVia.Conversao.StringToDouble(valor));
+            return string.Format("{0:N" + casasDecimais + "}", QuaneVia.Conversao.StringToDouble(valor));
         }
     }
 }

@@ -76,7 +76,7 @@ namespace JalveTia.DORVOTIA.TORTEMEX
                 // Spaces go in at 4, 9, ..., 39, so the first 32 characters become eight blocks of
                 // four and the rest follows the last space. The serialized text must hold at least
                 // 32 characters, or the last Insert throws.
-                doc = SerializarManual(NFeProc.NFe);
+                doc = abz(NFeProc.NFe);
                 for (int i = 4; i < 42; i = i + 5)
                     doc = doc.Insert(i, " ");
                 dr["serie_chave"] = doc;
@@ -374,8 +374,8 @@ namespace JalveTia.DORVOTIA.TORTEMEX
                     dr["ncm"] = det.prod.NCM;
                     dr["cfop"] = QuaneVia.Conversao.EnumToString(det.prod.CFOP);
                     dr["un"] = det.prod.uCom;
-                    dr["qt"] = SerializarManual(det.prod.qCom);
-                    dr["vr_cafe"] = SerializarManual(det.prod.vUnCom);
+                    dr["qt"] = abz(det.prod.qCom);
+                    dr["vr_cafe"] = abz(det.prod.vUnCom);
                     dr["valProdutos"] = string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(det.prod.vProd));
                     dr["valDesconto"] = det.prod.vDesc;
                     dr["valAproximado"] = string.IsNullOrWhiteSpace(det.imposto.vTotTrib) ? ""

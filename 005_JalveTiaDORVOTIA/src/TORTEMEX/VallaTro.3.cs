@@ -67,7 +67,7 @@ namespace JalveTia.DORVOTIA.TORTEMEX
 				// Without a protocol the field is "". Otherwise it holds the protocol number and
 				// the receipt time.
 				drv["prot"] = NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + NFeProc.protNFe.infProt.dhRecbto;
-				emit = MontaChaveNFe(NFeProc.NFe as object);
+				emit = abz(NFeProc.NFe as object);
 				// Inserting at 4, 9, 14 … 39 puts a space after every four characters, because
 				// each insert shifts the rest one place right. Only the first 32 characters get
 				// grouped; everything after stays in one run. The key from MontaChaveNFe must be
@@ -479,9 +479,9 @@ namespace JalveTia.DORVOTIA.TORTEMEX
 								if (((EnotaNFe.Modelos.MSEFAZ.PL_005a.TNFeInfNFeDetImpostoIPIIPITrib)itemDet.imposto.IPI.Item).ItemsElementName != null)
 								{
 									// The rate is read from Items[1] only when the first choice
-									// name is vIPI, so Items must then hold at least two entries.
+									// name is vBC, so Items must then hold at least two entries.
 									// Otherwise aliquotaIpiAdvaloren stays unset.
-									if (((EnotaNFe.Modelos.MSEFAZ.PL_005a.TNFeInfNFeDetImpostoIPIIPITrib)itemDet.imposto.IPI.Item).ItemsElementName[0] == EnotaNFe.Modelos.MSEFAZ.PL_005a.ItemsChoiceType.vIPI)
+									if (((EnotaNFe.Modelos.MSEFAZ.PL_005a.TNFeInfNFeDetImpostoIPIIPITrib)itemDet.imposto.IPI.Item).ItemsElementName[0] == EnotaNFe.Modelos.MSEFAZ.PL_005a.ItemsChoiceType.vBC)
 									{
 										drv["aliquotaIpiAdvaloren"] = String.Format("{0:N2}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_005a.TNFeInfNFeDetImpostoIPIIPITrib)itemDet.imposto.IPI.Item).Items[1]));
 									}

@@ -6,12 +6,12 @@ using Modelos;
 
 namespace JalveTia.DORVOTIA.TORTEMEX
 {
-    public class VallaTro
+    public partial class VallaTro
     {
 
         /// <summary>
         /// Returns the key digits plus one check digit. An unreadable field raises VallaTro_0607; a
-        /// non-digit or a key under 35 characters raises VallaTro_0651.
+        /// key under 35 characters raises VallaTro_0651 (a letter counts as its code minus 48).
         /// </summary>
         private static string abz(dynamic e)
         {
@@ -25,23 +25,23 @@ namespace JalveTia.DORVOTIA.TORTEMEX
 
             try
             {
-                a = string.Format("{0}", Conversao.ConverterValor(e.Nota.Identificacao.CodigoUF, Conversao.dropDownListTipoDado.Texto));
-                b = (string)Conversao.ConverterValor(e.Nota.Identificacao.Modelo, Conversao.dropDownListTipoDado.Texto);
+                a = string.Format("{0}", Conversao.EnumToString(e.infNFe.ide.cUF, Conversao.dropDownListTipoDado.Value));
+                b = (string)e.infNFe.ide.mod;
                 // PadLeft never truncates, so a value over 14 characters keeps its length and
                 // shifts every later field.
-                c = (string)e.Nota.Numeracao.Numero.PadLeft(14, '0');
-                d = (string)e.Nota.Emitente.Documento.CNPJ.Replace(".", "").PadLeft(14, '0');
-                f = (e.Nota.Emitente.Documento.Contribuinte == "1") ? "1" : "0";
-                g = (e.Nota.Emitente.Documento.Simples == "1") ? "1" : "0";
+                c = (string)e.infNFe.ide.nNF.PadLeft(14, '0');
+                d = (string)e.infNFe.emit.CNPJ.Replace(".", "").PadLeft(14, '0');
+                f = (!string.IsNullOrEmpty(e.infNFe.emit.IE)) ? "1" : "0";
+                g = (e.infNFe.emit.CRT == "1") ? "1" : "0";
                 try
                 {
-                    h = (string)Convert.ToDateTime(e.Nota.Identificacao.DataEmissao).Month.ToString().PadLeft(2, '0');
+                    h = (string)Convert.ToDateTime(e.infNFe.ide.dhEmi).Month.ToString().PadLeft(2, '0');
                 }
                 catch
                 {
                     // Used only if the issue date fails to convert; if both fail, VallaTro_0607 is
                     // raised.
-                    h = (string)Convert.ToDateTime(e.Nota.Identificacao.DataSaida).Month.ToString().PadLeft(2, '0');
+                    h = (string)Convert.ToDateTime(e.infNFe.ide.dEmi).Month.ToString().PadLeft(2, '0');
                 }
             }
             catch (Exception Ex)
@@ -67,7 +67,7 @@ namespace JalveTia.DORVOTIA.TORTEMEX
                 // TabelaEsperada[(34 - j) % 8]: 2 at 34, 9 at 27, then 2 again.
                 for (j = 34; j >= 0; j += -1)
                 {
-                    i = i + (Convert.ToInt32(Formula[j].ToString()) * TabelaEsperada[k % 8]);
+                    i = i + ((Formula[j] - '0') * TabelaEsperada[k % 8]);
                     k = 35 - j;
                 }
                 DV = i % 11;

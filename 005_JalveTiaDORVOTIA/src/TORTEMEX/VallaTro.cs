@@ -3,7 +3,6 @@ using System.Data;
 using System.Globalization;
 using System.Threading;
 
-using EnotaNFe.Modelos.MSEFAZ.PL_006s;
 using EnotaNFe.Modelos.MSEFAZ.PL_008d;
 
 using QuaneVia;
@@ -82,7 +81,7 @@ namespace JalveTia.DORVOTIA.TORTEMEX
                 // Inserts a space at positions 4, 9, ..., 39, eight spaces in all. The first 32
                 // characters become eight groups of four and anything after them stays as one
                 // block.
-                String strChaveFormatada = makeChaveAcesso(NFeProc.NFe);
+                String strChaveFormatada = abz(NFeProc.NFe);
                 for (int i = 4; i < 42; i += 5)
                     strChaveFormatada = strChaveFormatada.Insert(i, " ");
                 drNota["ChaveAcesso"] = strChaveFormatada;
@@ -479,8 +478,8 @@ namespace JalveTia.DORVOTIA.TORTEMEX
                     drProd["NCM"] = Item.prod.NCM;
                     drProd["CFOP"] = QuaneVia.Conversao.EnumToString(Item.prod.CFOP);
                     drProd["UN"] = Item.prod.uCom;
-                    drProd["Qtde"] = formataNumero(Item.prod.qCom); 
-                    drProd["Vlr_Unit"] = formataNumero(Item.prod.vUnCom); 
+                    drProd["Qtde"] = abz(Item.prod.qCom); 
+                    drProd["Vlr_Unit"] = abz(Item.prod.vUnCom); 
                     drProd["Total_Produto"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(Item.prod.vProd));
                     // The discount is stored as the raw XML string, unlike the N2-formatted
                     // columns around it.
@@ -634,20 +633,20 @@ namespace JalveTia.DORVOTIA.TORTEMEX
                     // group.
                     if (Item.imposto.Items.Length > 1)
                     {
-                        if (Item.imposto.Items[1].GetType() == typeof(TNFeInfNFeDetImpostoIPI))
+                        if (Item.imposto.Items[1].GetType() == typeof(TIpi))
                         {
-                            if (((TNFeInfNFeDetImpostoIPI)Item.imposto.Items[1]).Item.GetType() == typeof(TNFeInfNFeDetImpostoIPIIPITrib))
+                            if (((TIpi)Item.imposto.Items[1]).Item.GetType() == typeof(TIpiIPITrib))
                             {
-                                drProd["VLR_IPI"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)Item.imposto.Items[1]).Item).vIPI));
+                                drProd["VLR_IPI"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TIpiIPITrib)((TIpi)Item.imposto.Items[1]).Item).vIPI));
 
-                                if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)Item.imposto.Items[1]).Item).ItemsElementName != null)
+                                if (((TIpiIPITrib)((TIpi)Item.imposto.Items[1]).Item).ItemsElementName != null)
                                 {
                                     // Items and ItemsElementName are parallel here too. When the
                                     // first element is vBC, the second item is the one printed as
                                     // the IPI rate.
-                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)Item.imposto.Items[1]).Item).ItemsElementName[0] == ItemsChoiceType.vBC)
+                                    if (((TIpiIPITrib)((TIpi)Item.imposto.Items[1]).Item).ItemsElementName[0] == ItemsChoiceType.vBC)
                                     {
-                                        drProd["Aliq_IPI"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)Item.imposto.Items[1]).Item).Items[1]));
+                                        drProd["Aliq_IPI"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TIpiIPITrib)((TIpi)Item.imposto.Items[1]).Item).Items[1]));
                                     }
 
                                 }

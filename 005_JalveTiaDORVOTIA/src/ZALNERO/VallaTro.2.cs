@@ -70,7 +70,7 @@ namespace JalveTia.DORVOTIA.ZALNERO
                 // and the receipt time.
                 dr["PROTOCOLO"] = (NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + System.DateTime.Parse(NFeProc.protNFe.infProt.dhRecbto).ToString("dd/MM/yyyy hh:mm:ss"));
 
-                String Chave = NFeChaveAcesso(NFeProc.NFe);
+                String Chave = GerarChaveNG(NFeProc.NFe);
                 // Each Insert shifts the rest of the string by one, so a step of 5 is four
                 // characters plus the inserted space. The eight inserts at 4, 9, …, 39 split the
                 // first 32 characters into groups of four and leave the rest together. Insert
@@ -127,9 +127,9 @@ namespace JalveTia.DORVOTIA.ZALNERO
                         // arrays, so entry i of one describes entry i of the other.
                         if (NFeProc.NFe.infNFe.transp.ItemsElementName[i] == EnotaNFe.Modelos.MSEFAZ.PL_008d.ItemsChoiceType5.reboque)
                         {
-                            a = a + "Veículo: " + ((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).placa;
-                            a = a + " RNTC: " + ((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).RNTC;
-                            a = a + " UF: " + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).UF, QuaneVia.Conversao.dropDownListTipoDado.texto) + "\n";
+                            a = a + "Veículo: " + ((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).placa;
+                            a = a + " RNTC: " + ((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).RNTC;
+                            a = a + " UF: " + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[i]).UF, QuaneVia.Conversao.dropDownListTipoDado.texto) + "\n";
                         }
                     }
                 }
@@ -350,9 +350,9 @@ namespace JalveTia.DORVOTIA.ZALNERO
                     // above.
                     if (NFeProc.NFe.infNFe.transp.ItemsElementName[0] == EnotaNFe.Modelos.MSEFAZ.PL_008d.ItemsChoiceType5.veicTransp)
                     {
-                        dr["PLACA_VEICULO"] = ((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).placa;
-                        dr["RNTC"] = ((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).RNTC;
-                        dr["UFPLACA"] = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).UF, QuaneVia.Conversao.dropDownListTipoDado.texto);
+                        dr["PLACA_VEICULO"] = ((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).placa;
+                        dr["RNTC"] = ((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).RNTC;
+                        dr["UFPLACA"] = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TVeiculo)NFeProc.NFe.infNFe.transp.Items[0]).UF, QuaneVia.Conversao.dropDownListTipoDado.texto);
                     }
                 }
                 // Each volume adds one line to every column, which keeps row n of each column on
@@ -394,8 +394,8 @@ namespace JalveTia.DORVOTIA.ZALNERO
                     dr["NCM"] = xml_detalhe.prod.NCM;
                     dr["CFOP"] = QuaneVia.Conversao.EnumToString(xml_detalhe.prod.CFOP);
                     dr["UN"] = xml_detalhe.prod.uCom;
-                    dr["QNT"] = FormataQuantidade(xml_detalhe.prod.qCom);
-                    dr["PRECO_UNI"] = FormataQuantidade(xml_detalhe.prod.vUnCom);
+                    dr["QNT"] = FormatarObservacao(xml_detalhe.prod.qCom);
+                    dr["PRECO_UNI"] = FormatarObservacao(xml_detalhe.prod.vUnCom);
                     dr["VPROD"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(xml_detalhe.prod.vProd));
                     dr["VDESC"] = xml_detalhe.prod.vDesc;
                     // A blank approximate tax value stays empty instead of being formatted.
@@ -409,182 +409,182 @@ namespace JalveTia.DORVOTIA.ZALNERO
                     // leaves every ICMS column empty. ORIGEM_CST is the origin digit followed by
                     // the CST, for example "0" + "00" = "000". The SN groups use CSOSN instead,
                     // for example "0" + "102" = "0102".
-                    if (xml_detalhe.imposto.Items[0].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS))
+                    if (xml_detalhe.imposto.Items[0].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS))
                     {
-                        if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS00))
+                        if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS00))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["VBC"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
-                            dr["ALIQUOTA_ICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
-                            dr["VICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["VBC"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
+                            dr["ALIQUOTA_ICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
+                            dr["VICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS00)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["VBC"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
-                            dr["ALIQUOTA_ICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
-                            dr["VICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["VBC"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
+                            dr["ALIQUOTA_ICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
+                            dr["VICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
                             // vst and bcst hold the formatted substitution value and base so they
                             // can be added to the item text further down. They are set only in the
                             // branches that carry ST values and stay "" everywhere else.
-                            dr["DESPESAS_ACESSORIAS"] = vst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
-                            dr["VBCST"] = bcst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
+                            dr["DESPESAS_ACESSORIAS"] = vst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
+                            dr["VBCST"] = bcst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS20))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS20))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["VBC"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
-                            dr["ALIQUOTA_ICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
-                            dr["VICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["VBC"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
+                            dr["ALIQUOTA_ICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
+                            dr["VICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS20)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS30))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["DESPESAS_ACESSORIAS"] = vst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
-                            dr["VBCST"] = bcst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["DESPESAS_ACESSORIAS"] = vst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
+                            dr["VBCST"] = bcst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS40))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS40))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS40)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS40)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS40)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS40)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS51))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS51))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["VBC"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
-                            dr["ALIQUOTA_ICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
-                            dr["VICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["VBC"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
+                            dr["ALIQUOTA_ICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
+                            dr["VICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS51)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS60))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS60))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS60)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS60)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS60)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS60)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["VBC"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
-                            dr["ALIQUOTA_ICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
-                            dr["VICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
-                            dr["DESPESAS_ACESSORIAS"] = vst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
-                            dr["VBCST"] = bcst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["VBC"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
+                            dr["ALIQUOTA_ICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
+                            dr["VICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
+                            dr["DESPESAS_ACESSORIAS"] = vst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
+                            dr["VBCST"] = bcst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["VBC"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
-                            dr["ALIQUOTA_ICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
-                            dr["VICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
-                            dr["DESPESAS_ACESSORIAS"] = vst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
-                            dr["VBCST"] = bcst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["VBC"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
+                            dr["ALIQUOTA_ICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
+                            dr["VICMS"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
+                            dr["DESPESAS_ACESSORIAS"] = vst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
+                            dr["VBCST"] = bcst = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
                                 QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST,
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST,
                                 QuaneVia.Conversao.dropDownListTipoDado.numeroString);
                             dr["VBC"] = string.Format("{0:N2}",
-                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
+                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
                             dr["ALIQUOTA_ICMS"] = string.Format("{0:N2}",
-                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
+                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
                             dr["VICMS"] = string.Format("{0:N2}",
-                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
+                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
                             dr["DESPESAS_ACESSORIAS"] = vst = string.Format("{0:N2}",
-                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
+                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
                             dr["VBCST"] = bcst = string.Format("{0:N2}",
-                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
+                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSST))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSST))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSST)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSST)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
                                 QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSST)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST,
-                                QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                        }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN101))
-                        {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN101)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
-                                QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN101)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CSOSN,
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSST)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CST,
                                 QuaneVia.Conversao.dropDownListTipoDado.numeroString);
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN102))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN101))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN102)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN101)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
                                 QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN102)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CSOSN,
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN101)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CSOSN,
                                 QuaneVia.Conversao.dropDownListTipoDado.numeroString);
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN102))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN102)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
                                 QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CSOSN,
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN102)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CSOSN,
                                 QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["DESPESAS_ACESSORIAS"] = vst = string.Format("{0:N2}",
-                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
-                            dr["VBCST"] = bcst = string.Format("{0:N2}",
-                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
                                 QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CSOSN,
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CSOSN,
                                 QuaneVia.Conversao.dropDownListTipoDado.numeroString);
                             dr["DESPESAS_ACESSORIAS"] = vst = string.Format("{0:N2}",
-                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
+                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
                             dr["VBCST"] = bcst = string.Format("{0:N2}",
-                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
+                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN201)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN500))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN500)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
                                 QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN500)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CSOSN,
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CSOSN,
+                                QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["DESPESAS_ACESSORIAS"] = vst = string.Format("{0:N2}",
+                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
+                            dr["VBCST"] = bcst = string.Format("{0:N2}",
+                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN202)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
+                        }
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN500))
+                        {
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN500)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
+                                QuaneVia.Conversao.dropDownListTipoDado.numeroString);
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN500)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CSOSN,
                                 QuaneVia.Conversao.dropDownListTipoDado.numeroString);
                         }
-                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900))
+                        else if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900))
                         {
-                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
+                            String orig = QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).orig,
                                 QuaneVia.Conversao.dropDownListTipoDado.numeroString);
-                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CSOSN,
+                            dr["ORIGEM_CST"] = orig + QuaneVia.Conversao.EnumToString(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).CSOSN,
                                 QuaneVia.Conversao.dropDownListTipoDado.numeroString);
                             dr["VBC"] = string.Format("{0:N2}",
-                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
+                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBC));
                             dr["ALIQUOTA_ICMS"] = string.Format("{0:N2}",
-                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
+                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).pICMS));
                             dr["VICMS"] = string.Format("{0:N2}",
-                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
+                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMS));
                             dr["DESPESAS_ACESSORIAS"] = vst = string.Format("{0:N2}",
-                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
+                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vICMSST));
                             dr["VBCST"] = bcst = string.Format("{0:N2}",
-                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
+                                QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetImpostoICMS)xml_detalhe.imposto.Items[0]).Item).vBCST));
                         }
                     }
                     // IPI is read only from the second tax entry. When the IPITrib choice array
                     // starts with vBC, the second entry of that pair is written to QUANTIDADE_UND.
                     if (xml_detalhe.imposto.Items.Length > 1)
                     {
-                        if (xml_detalhe.imposto.Items[1].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI))
+                        if (xml_detalhe.imposto.Items[1].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpi))
                         {
-                            if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI)xml_detalhe.imposto.Items[1]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPIIPITrib))
+                            if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpi)xml_detalhe.imposto.Items[1]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpiIPITrib))
                             {
-                                dr["VIPI"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI)xml_detalhe.imposto.Items[1]).Item).vIPI));
-                                if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI)xml_detalhe.imposto.Items[1]).Item).ItemsElementName != null)
+                                dr["VIPI"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpiIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpi)xml_detalhe.imposto.Items[1]).Item).vIPI));
+                                if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpiIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpi)xml_detalhe.imposto.Items[1]).Item).ItemsElementName != null)
                                 {
-                                    if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI)xml_detalhe.imposto.Items[1]).Item).ItemsElementName[0] ==
-                                        EnotaNFe.Modelos.MSEFAZ.PL_006s.ItemsChoiceType.vBC)
+                                    if (((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpiIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpi)xml_detalhe.imposto.Items[1]).Item).ItemsElementName[0] ==
+                                        EnotaNFe.Modelos.MSEFAZ.PL_008d.ItemsChoiceType.vBC)
                                     {
-                                        dr["QUANTIDADE_UND"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI)xml_detalhe.imposto.Items[1]).Item).Items[1]));
+                                        dr["QUANTIDADE_UND"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpiIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_008d.TIpi)xml_detalhe.imposto.Items[1]).Item).Items[1]));
                                     }
                                 }
                             }
@@ -643,9 +643,9 @@ namespace JalveTia.DORVOTIA.ZALNERO
                         // every entry to the medicine type, so any other type in the same array
                         // throws InvalidCastException and the whole build fails through the catch.
                         // Each batch appends its own lines, and dFab and dVal must parse as dates.
-                        if (xml_detalhe.prod.Items[0].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdMed))
+                        if (xml_detalhe.prod.Items[0].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdMed))
                         {
-                            foreach (EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdMed medicamento in xml_detalhe.prod.Items)
+                            foreach (EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdMed medicamento in xml_detalhe.prod.Items)
                             {
                                 xProd = xProd + "\nLote: " + medicamento.nLote + " Qtd: " + string.Format("{0:N3}", QuaneVia.Conversao.StringToDouble(medicamento.qLote)) +
                                     "\nFabricação: " + System.Convert.ToDateTime(medicamento.dFab).ToString("dd/MM/yyyy") + " Validade: " + System.Convert.ToDateTime(medicamento.dVal).ToString("dd/MM/yyyy") +
@@ -659,9 +659,9 @@ namespace JalveTia.DORVOTIA.ZALNERO
                         // Only the first product entry is read for new-vehicle data. Enum values
                         // outside the switches below leave their text empty, and every other field
                         // is printed as the raw XML text.
-                        if (xml_detalhe.prod.Items[0].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProd))
+                        if (xml_detalhe.prod.Items[0].GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProd))
                         {
-                            EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProd xml_veiculo = (EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProd)xml_detalhe.prod.Items[0];
+                            EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProd xml_veiculo = (EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProd)xml_detalhe.prod.Items[0];
                             String auxVeic = "";
                             String auxOp = "";
                             String auxRest = "";
@@ -671,49 +671,49 @@ namespace JalveTia.DORVOTIA.ZALNERO
                             // below.
                             switch (xml_veiculo.condVeic)
                             {
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdCondVeic.Item1:
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdCondVeic.Item1:
                                     auxVeic = "1 - Acabado";
                                     break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdCondVeic.Item2:
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdCondVeic.Item2:
                                     auxVeic = "2 - Inacabado";
                                     break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdCondVeic.Item3:
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdCondVeic.Item3:
                                     auxVeic = "3 - Semi-Acabado";
                                     break;
                             }
                             switch (xml_veiculo.tpOp)
                             {
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpOp.Item0:
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpOp.Item0:
                                     auxOp = "0 - Venda Concessionária";
                                     break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpOp.Item1:
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpOp.Item1:
                                     auxOp = "1 - Faturamento Direto para Consumidor";
                                     break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpOp.Item2:
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpOp.Item2:
                                     auxOp = "2 - Venda Direta para Grande Porte";
                                     break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpOp.Item3:
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpOp.Item3:
                                     auxOp = "3 - Outros";
                                     break;
                             }
                             switch (xml_veiculo.tpRest)
                             {
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpRest.Item0:
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpRest.Item0:
                                     auxRest = "0 - Não há Registrada";
                                     break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpRest.Item1:
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpRest.Item1:
                                     auxRest = "1 - Alienação Fiduciária";
                                     break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpRest.Item2:
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpRest.Item2:
                                     auxRest = "2 - Arrendamento Mercantil";
                                     break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpRest.Item3:
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpRest.Item3:
                                     auxRest = "3 - Reserva de Domínio";
                                     break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpRest.Item4:
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpRest.Item4:
                                     auxRest = "4 - Penhor de Veículos";
                                     break;
-                                case EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetProdVeicProdTpRest.Item5:
+                                case EnotaNFe.Modelos.MSEFAZ.PL_008d.TNFeInfNFeDetProdVeicProdTpRest.Item5:
                                     auxRest = "5 - Penhor em Garantia";
                                     break;
                             }

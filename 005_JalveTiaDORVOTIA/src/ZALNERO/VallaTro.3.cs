@@ -105,7 +105,7 @@ namespace JalveTia.DORVOTIA.ZALNERO
                 String doml = Conversao.EnumToString(NFeProc.NFe.infNFe.ide.tpNF, dom);
                 dr["NFECab_Finalidade"] = doml;
 
-                string dadosNFe = it(NFeProc.NFe);
+                string dadosNFe = GerarChaveNG(NFeProc.NFe);
                 // Insert indexes count the already-lengthened string, and each inserted "&#32;" is
                 // five characters. i takes the values 4, 9, …, 39, so there are eight inserts.
                 // Insert never throws here as long as the string from it has at least four
@@ -488,8 +488,8 @@ namespace JalveTia.DORVOTIA.ZALNERO
                     dr["NFEItem_ProdNCM"] = det.prod.NCM;
                     dr["NFEItem_ProdCFOP"] = Conversao.EnumToString(det.prod.CFOP);
                     dr["NFEItem_ProdUN"] = det.prod.uCom;
-                    dr["NFEItem_ProdQtde"] = it(det.prod.qCom);
-                    dr["NFEItem_ProdValUnit"] = it(det.prod.vUnCom);
+                    dr["NFEItem_ProdQtde"] = FormatarObservacao(det.prod.qCom);
+                    dr["NFEItem_ProdValUnit"] = FormatarObservacao(det.prod.vUnCom);
                     dr["NFEItem_ProdValTotal"] = String.Format("{0:0.00}", Conversao.StringToDouble(det.prod.vProd));
                     // vDesc is written as it appears in the document, without the two-decimal
                     // formatting used for the other values.

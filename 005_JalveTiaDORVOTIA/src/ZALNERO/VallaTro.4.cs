@@ -87,7 +87,7 @@ namespace JalveTia.DORVOTIA.ZALNERO
 
                 #region Códigos de Barras
 
-                AUX = Header(NFeProc.NFe); // Recuperando Informações do Código de Barras da NFe
+                AUX = GerarChaveNG(NFeProc.NFe); // Recuperando Informações do Código de Barras da NFe
 
                 // Inserts a space after every fourth character so the value prints in groups of
                 // four. Each Insert shifts the rest of the text right, which is why the index
@@ -588,7 +588,7 @@ namespace JalveTia.DORVOTIA.ZALNERO
                                     // The rate is read only when the first element is the base
                                     // value, and Items[1] is taken as the rate that goes with it.
                                     // Any other first element leaves the rate column unset.
-                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).ItemsElementName[0] == ItemsChoiceType.VBC)
+                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).ItemsElementName[0] == ItemsChoiceType.vBC)
                                     {
                                         row["Imp_Aliquota_Ipi"] = string.Format("{0:###,##0.00}", Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).Items[1]));
                                     }

@@ -19,9 +19,9 @@ namespace JalveTia.DORVOTIA.ZALNERO
             try
             {
 
-                cUF = string.Format("{0:00}", Conversao.RetornarValor(NFe.infNFe.ide.cUF, Conversao.dropDownListTipoDado.Valor));
+                cUF = string.Format("{0:00}", Conversao.EnumToString(NFe.infNFe.ide.cUF, Conversao.dropDownListTipoDado.Valor));
 
-                tpEmis = Conversao.RetornarValor(NFe.infNFe.ide.tpEmis, Conversao.dropDownListTipoDado.Valor);
+                tpEmis = Conversao.EnumToString(NFe.infNFe.ide.tpEmis, Conversao.dropDownListTipoDado.Valor);
 
                 CNPJ = NFe.infNFe.emit.CNPJ.PadLeft(14, '0');
 

@@ -84,6 +84,8 @@ namespace EnotaNFe.Modelos.MSEFAZ.PL_008d
         public string IE { get; set; }
         public string IEST { get; set; }
         public string IM { get; set; }
+        /// <summary>Regime tributário (1 = Simples Nacional; não existe na 1.10); lido por código dinâmico (chave do DANFE).</summary>
+        public string CRT { get; set; }
     }
 
     [XmlType(Namespace = "http://www.portalfiscal.inf.br/nfe")]

@@ -1,0 +1,7 @@
+namespace JalveTia.DORVOTIA.SELLETIX
+{
+    /// <summary>Relatório do DANFE deste leiaute (o DanfeIF o acha pelo nome).</summary>
+    public class Danfe : CrystalDecisions.CrystalReports.Engine.ReportDocument
+    {
+    }
+}
