@@ -102,15 +102,15 @@ namespace DanfeNFCe.Epson
         /// <summary>
         /// Wraps texto in Epson formatting tags. configuracao.configuracao must hold a
         /// printerConfiguracaoEpson, and that cast is checked only at run time. Unlike the Daruma
-        /// version, this one has no bold check, and tamanhoLinha only acts for the values 1 and 2.
+        /// version, this one has no bold check, and printerCharPerLine only acts for the values 1 and 2.
         /// </summary>
         public static string getTextoLayout(string texto, printerConfiguracao configuracao)
         {
             String result = texto;
 
-            if (((printerConfiguracaoEpson)(dynamic)configuracao.configuracao).tamanhoLinha == 1)
+            if (((printerConfiguracaoEpson)(dynamic)configuracao.configuracao).printerCharPerLine == 1)
                 result = "<EMPHASIZED>" + result + "</EMPHASIZED>";
-            else if (((printerConfiguracaoEpson)(dynamic)configuracao.configuracao).tamanhoLinha == 2)
+            else if (((printerConfiguracaoEpson)(dynamic)configuracao.configuracao).printerCharPerLine == 2)
                 result = "<DOUBLE_HEIGTH>" + result + "</DOUBLE_HEIGTH>";
 
             // Each later tag wraps the earlier ones. With italico = 1 and expandido = 1, "A"
