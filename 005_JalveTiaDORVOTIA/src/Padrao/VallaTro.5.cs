@@ -11,13 +11,13 @@ namespace JalveTia.DORVOTIA.Padrao
 
             try
             {
-                cUF = string.Format("{0:00}", QuaneVia.Conversao.ConverterTipoDado(e.infNFe.ide.cUF, QuaneVia.Conversao.dropDownListTipoDado.doubleTagsNFe));
-                tpAmb = QuaneVia.Conversao.ConverterTipoDado(e.infNFe.ide.tpAmb, QuaneVia.Conversao.dropDownListTipoDado.doubleTagsNFe);
+                cUF = string.Format("{0:00}", QuaneVia.Conversao.EnumToString(e.infNFe.ide.cUF, QuaneVia.Conversao.dropDownListTipoDado.doubleTagsNFe));
+                tpAmb = QuaneVia.Conversao.EnumToString(e.infNFe.ide.tpAmb, QuaneVia.Conversao.dropDownListTipoDado.doubleTagsNFe);
                 CNPJ = e.infNFe.emit.CNPJ.PadLeft(14, '0');
                 // Dots are stripped so the document pads to 14 digits like the CNPJ.
-                CPF = e.infNFe.dest.enderDest.CPF.Replace(".", "").PadLeft(14, '0');
-                tpEmis = e.infNFe.dest.enderDest.tpEmis == "2" ? "02" : "01";
-                mod = e.infNFe.dest.enderDest.mod == "2" ? "02" : "01";
+                CPF = e.infNFe.dest.Item.Replace(".", "").PadLeft(14, '0');
+                tpEmis = QuaneVia.Conversao.EnumToString(e.infNFe.ide.tpEmis) == "2" ? "02" : "01";
+                mod = e.infNFe.ide.mod == "2" ? "02" : "01";
                 // If dhEmi is missing or cannot be parsed, the month comes from dEmi; March
                 // becomes "03".
                 try
@@ -42,11 +42,11 @@ namespace JalveTia.DORVOTIA.Padrao
                 string chaveCompleta; int peso = 0, j = 0, resto; int[] rank = { 2, 3, 4, 5, 6, 7, 8, 9 };
                 chaveCompleta = Codchave1;
                 // Weights run 2 to 9 and repeat, starting with 2 at index 34 and moving left, so
-                // only the first 35 characters count. A non-digit or a key shorter than 35 throws,
-                // and the error is wrapped below.
+                // only the first 35 characters count; each counts as its code minus 48, as in an
+                // alphanumeric CNPJ. A key shorter than 35 throws, and the error is wrapped below.
                 for (int i = 34; i >= 0; i--)
                 {
-                    peso += Convert.ToInt32(chaveCompleta[i].ToString()) * rank[j % 8];
+                    peso += (chaveCompleta[i] - '0') * rank[j % 8];
                     j = 35 - i;
                 }
                 resto = peso % 11;

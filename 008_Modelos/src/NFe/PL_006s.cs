@@ -57,6 +57,8 @@ namespace EnotaNFe.Modelos.MSEFAZ.PL_006s
     {
         public TCodUfIBGE cUF { get; set; }
         public string cNF { get; set; }
+        /// <summary>Modelo do documento (55); lido por código dinâmico (chave do DANFE).</summary>
+        public string mod { get; set; }
         public string natOp { get; set; }
         public TNFeInfNFeIdeIndPag indPag { get; set; }
         public string serie { get; set; }
@@ -83,6 +85,8 @@ namespace EnotaNFe.Modelos.MSEFAZ.PL_006s
         public string IE { get; set; }
         public string IEST { get; set; }
         public string IM { get; set; }
+        /// <summary>Regime tributário (1 = Simples Nacional; não existe na 1.10); lido por código dinâmico (chave do DANFE).</summary>
+        public string CRT { get; set; }
     }
 
     [XmlType(Namespace = "http://www.portalfiscal.inf.br/nfe")]
