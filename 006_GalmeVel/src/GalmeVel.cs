@@ -1107,7 +1107,7 @@ namespace GalmeVel
                         Logo = null;
                         logoInteiro = true;
                     }
-                    pdfString = DanfeIF.getPDF(XMLComprovanteFiscal, Logo, logoInteiro, clienteWB);
+                    pdfString = DanfeIF.GeraDANFE(XMLComprovanteFiscal, Logo, logoInteiro, clienteWB);
                     return Convert.FromBase64String(pdfString);
                 }
                 catch (EvbeRen esw)
