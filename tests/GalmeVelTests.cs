@@ -221,6 +221,7 @@ namespace Tests
             Assert.Contains("<cStat>101</cStat>", cte.cteCancelar("<cancCTe versao=\"1.04\" xmlns=\"http://www.portalfiscal.inf.br/cte\"><infCanc><chCTe>" + outra + "</chCTe></infCanc></cancCTe>", "conteudo", false));
             Assert.Equal("102", CStat(cte.cteInutilizar(Inutilizacao("inutCTe", "cte", "57", "nCT", n + 1), "conteudo", false)));
             Assert.Equal("241", CStat(cte.cteInutilizar(Inutilizacao("inutCTe", "cte", "57", "nCT", n), "conteudo", false)));
+            Assert.Contains("<cStat>243</cStat>", cte.cteCC("<eventoCTe>", "conteudo", false));
             Assert.StartsWith("<Erro>", cte.cteCC("", "conteudo", false));
             Assert.StartsWith("<Erro>", cte.cteCC("x", "outra", false));
         }
