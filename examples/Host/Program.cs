@@ -84,12 +84,7 @@ public static class Program
             }
             return made;
         }
-        if (value.StartsWith("new:"))
-        {
-            object created = Activator.CreateInstance(FindType(value.Substring(4)));
-            if (!type.IsInstanceOfType(created)) throw new ArgumentException(value);
-            return created;
-        }
+        if (value.StartsWith("new:")) return Activator.CreateInstance(FindType(value.Substring(4)));
         if (value.StartsWith("@") && type == typeof(System.Xml.XmlDocument))
         { var doc = new System.Xml.XmlDocument(); doc.Load(value.Substring(1)); return doc; }
         if (value.StartsWith("@") && type.GetConstructor(new[] { typeof(string) }) != null)
