@@ -43,12 +43,23 @@ namespace Tests
             return Encoding.UTF8.GetString(all, (int)start, all.Length - (int)start);
         }
 
+        // The receipt's QR URL: the data, then the SHA-1 of the data joined to the CSC.
+        static string QrUrl()
+        {
+            Func<string, string> hex = s => BitConverter.ToString(Encoding.UTF8.GetBytes(s)).Replace("-", "");
+            string dados = "chNFe=35261212345678000195650010000001231000001234&nVersao=100&tpAmb=2&cDest=12345678909&dhEmi=" + hex("2026-12-14T10:20:30-03:00")
+                + "&vNF=42.30&vICMS=0.00&digVal=" + hex("q1w2e3r4t5y6u7i8o9p0a1s2d3f=") + "&cIdToken=000001";
+            string hash = BitConverter.ToString(SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(dados + "CSCTESTE123"))).Replace("-", "").ToLower();
+            return Site + "?" + dados + "&cHashQRCode=" + hash;
+        }
+
+        // qr: the printer's QR tag around the URL ({0}), which ends in the line break that getConfiguracao turns on.
         [Theory]
-        [InlineData(tipoImpressora.Bematech, 48, 1, 1)]
-        [InlineData(tipoImpressora.Daruma, 57, 1, 0)]
-        [InlineData(tipoImpressora.Epson, 56, 1, 1)]
-        [InlineData(tipoImpressora.Sweda, 56, 0, 0)]
-        public void ImprimeCupomNaImpressoraTermica(tipoImpressora tipo, int largura, int abre, int fecha)
+        [InlineData(tipoImpressora.Bematech, 48, 1, 1, null)]
+        [InlineData(tipoImpressora.Daruma, 57, 1, 0, "\n<QrCodeRetorno modo=\"3\" Tamanho=\"3\" Code=\"{0}\r\n\" />")]
+        [InlineData(tipoImpressora.Epson, 56, 1, 1, "<QR_CODE modo=\"3\" Tamanho=\"3\" Code=\"{0}\r\n\"></QR_CODE>")]
+        [InlineData(tipoImpressora.Sweda, 56, 0, 0, null)]
+        public void ImprimeCupomNaImpressoraTermica(tipoImpressora tipo, int largura, int abre, int fecha, string qr)
         {
             printerConfiguracao configuracao = DanfeNFCe.DanfeNFCe.getConfiguracao(tipo);
             Assert.Equal(largura, ((dynamic)configuracao.configuracao).printerCharPerLine);
@@ -63,6 +74,7 @@ namespace Tests
                 "CONSUMIDOR CNPJ/CPF: 12345678909", "Protocolo de autorização: 135260000012345" })
                 Assert.Contains(esperado, texto);
             Assert.Matches(@"TROCO R\$ +7,70", texto);
+            if (qr != null) Assert.Contains(string.Format(qr, QrUrl()), texto);
         }
 
         [Fact]
@@ -83,13 +95,9 @@ namespace Tests
         [Fact]
         public void QRCodeLevaHashDosDadosComOCsc()
         {
-            Func<string, string> hex = s => BitConverter.ToString(Encoding.UTF8.GetBytes(s)).Replace("-", "");
-            string dados = "chNFe=35261212345678000195650010000001231000001234&nVersao=100&tpAmb=2&cDest=12345678909&dhEmi=" + hex("2026-12-14T10:20:30-03:00")
-                + "&vNF=42.30&vICMS=0.00&digVal=" + hex("q1w2e3r4t5y6u7i8o9p0a1s2d3f=") + "&cIdToken=000001";
-            string hash = BitConverter.ToString(SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(dados + "CSCTESTE123"))).Replace("-", "").ToLower();
             string texto = Printed(tipoImpressora.Sweda, () =>
                 DanfeNFCe.DanfeNFCe.imprimirNFCe(Xml, Site, "000001", "CSCTESTE123", null, DanfeNFCe.DanfeNFCe.getConfiguracao(tipoImpressora.Sweda), true));
-            Assert.Contains("<ad1><qrcode>" + Site + "?" + dados + "&cHashQRCode=" + hash + "</qrcode></ad1>", texto);
+            Assert.Contains("<ad1><qrcode>" + QrUrl() + "</qrcode></ad1>", texto);
         }
 
         [Fact]

@@ -192,8 +192,9 @@ namespace DanfeNFCe.Daruma
         }
 
         /// <summary>
-        /// Builds the QR-code markup string that is later sent to the printer. modulo is written as
-        /// decimal text, so 4 becomes Tamanho="4".
+        /// Builds the QR-code markup string that is later sent to the printer, on a line of its own:
+        /// &lt;QrCodeRetorno modo="qualidade" Tamanho="modulo" Code="qrcode" /&gt;. modulo is written
+        /// as decimal text, so 4 becomes Tamanho="4".
         /// </summary>
         public static string getQRCode(string qrcode, string qualidade, int modulo)
         {
@@ -201,7 +202,7 @@ namespace DanfeNFCe.Daruma
 
             result = "<QrCodeRetorno modo=\"" + qualidade + "\"";
             result += " Tamanho=\"" + Convert.ToString(modulo) + "\"";
-            result = " Code=\"" + qrcode + result + "\"";
+            result += " Code=\"" + qrcode + "\"";
             result = "\n" + result + " />";
 
             return result;

@@ -128,7 +128,8 @@ namespace DanfeNFCe.Epson
         }
 
         /// <summary>
-        /// QR-code markup for the Epson tag printer. The modulo value is written as decimal text.
+        /// QR-code markup for the Epson tag printer: &lt;QR_CODE modo="qualidade" Tamanho="modulo"
+        /// Code="qrcode"&gt;&lt;/QR_CODE&gt;. The modulo value is written as decimal text.
         /// </summary>
         public static string getQRCode(string qrcode, string qualidade, int modulo)
         {
@@ -136,8 +137,8 @@ namespace DanfeNFCe.Epson
 
             result = "<QR_CODE modo=\"" + qualidade + "\"";
             result = result + " Tamanho=\"" + Convert.ToString(modulo) + "\"";
-            result = " Code=\"" + qrcode + result + "\"";
-            result = ">" + result + "</QR_CODE>";
+            result = result + " Code=\"" + qrcode + "\"";
+            result = result + "></QR_CODE>";
 
             return result;
         }
