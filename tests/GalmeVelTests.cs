@@ -334,7 +334,10 @@ namespace Tests
             Assert.Null(nfe.nfeGerarDanfe(" ", false, null, false));
             Assert.Equal("Erro ao gerar PDF", Geral.getEvbeRenMensagem(nfe.ErroDANFE).Message);
             Assert.Equal("Conteúdo de parâmetro inválido", Geral.getEvbeRenMensagem(nfe.nfceGerarDanfe("", "/tmp", false, null, null, "1", "CSC")).Message);
-            Assert.Contains("<printerTipoImpressora>Daruma</printerTipoImpressora>", nfe.iniciaImpressora("Daruma"));
+            System.Xml.XmlDocument config = new System.Xml.XmlDocument();
+            config.LoadXml(nfe.iniciaImpressora("Daruma"));
+            Assert.Equal("Daruma", config.DocumentElement["printerTipoImpressora"].InnerText);
+            Assert.Equal("57", config.DocumentElement["configuracao"]["printerCharPerLine"].InnerText);
             Assert.Contains("<printerTipoImpressora>WindowsPadrao</printerTipoImpressora>", nfe.iniciaImpressora("semImpressao"));
             Assert.Null(nfe.iniciaImpressora(""));
             Assert.Equal(sefaz.Certificado.Thumbprint, nfe.buscaThumbByCD(sefaz.Nome.Split(':')[0]));

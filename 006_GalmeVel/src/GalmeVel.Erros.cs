@@ -36,10 +36,10 @@ namespace GalmeVel
             return versao;
         }
 
-        /// <summary>A configuração da impressora iniciada, em XML (com os dados da marca).</summary>
+        /// <summary>A configuração da impressora iniciada, em XML (com os dados da marca, cujo xsi:type pede o xmlns:xsi).</summary>
         private static string setDanfeConfigImpressao(DanfeNFCe.Modelos.printerConfiguracao config)
         {
-            return SerializacaoXml.Serializa(config, System.Text.Encoding.UTF8, true, new Type[] { config.configuracao.GetType() });
+            return SerializacaoXml.Serializa(config, System.Text.Encoding.UTF8, false, new Type[] { config.configuracao.GetType() });
         }
 
         /// <summary>Dígito verificador (módulo 11, pesos 2 a 9) dos 43 dígitos da chave de acesso.</summary>
