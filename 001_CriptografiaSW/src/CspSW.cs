@@ -247,7 +247,6 @@ namespace CriptografiaSW {
                     if (extension.Oid.Value.Equals(ResourceLoader.pc(11250)) || extension.Oid.Value.Equals(ResourceLoader.pc(11269))) {
                         string data = extension.Format(true);
                         string strResponsavel = "";
-                        StringBuilder hexString = new StringBuilder();
                         if (data.Contains(ResourceLoader.pc(11358))) {
                             // The 5 characters after the marker hold the length byte as hex text.
                             // If several tokens appear, the last non-empty one wins, because qtd
@@ -265,16 +264,17 @@ namespace CriptografiaSW {
                             // characters. For example, a length of 0x0A (10) reads 30 characters,
                             // which gives 10 hex tokens.
                             strResponsavel = data.Substring(data.IndexOf(ResourceLoader.pc(11385)) + ResourceLoader.pc(11385).Length + 5, qtd * 3);
+                            MemoryStream nomeBytes = new MemoryStream();
                             foreach (string hex in strResponsavel.Split(new char[] { ' ' })) {
                                 if (!string.IsNullOrEmpty(hex)) {
                                     int value = Convert.ToInt32(hex, 16);
-                                    // Each byte becomes one char directly. A multi-byte character
-                                    // therefore comes out as several separate chars.
-                                    hexString.Append((char)value);
+                                    // The bytes are collected and decoded together as UTF-8, so a
+                                    // multi-byte character comes out as a single char.
+                                    nomeBytes.WriteByte((byte)value);
                                 }
                             }
 
-                            return hexString.ToString();
+                            return Encoding.UTF8.GetString(nomeBytes.ToArray());
 
                         } else if (data.Contains(ResourceLoader.pc(12266))) {
                             string qtdHexNomeResp = data.Substring(data.IndexOf(ResourceLoader.pc(12293)) + ResourceLoader.pc(12293).Length, 5);
@@ -287,14 +287,15 @@ namespace CriptografiaSW {
                             }
 
                             strResponsavel = data.Substring(data.IndexOf(ResourceLoader.pc(12293)) + ResourceLoader.pc(12293).Length + 5, qtd * 3);
+                            MemoryStream nomeBytes = new MemoryStream();
                             foreach (string hex in strResponsavel.Split(new char[] { ' ' })) {
                                 if (!string.IsNullOrEmpty(hex)) {
                                     int value = Convert.ToInt32(hex, 16);
-                                    hexString.Append((char)value);
+                                    nomeBytes.WriteByte((byte)value);
                                 }
                             }
 
-                            return hexString.ToString();
+                            return Encoding.UTF8.GetString(nomeBytes.ToArray());
                         }
                     }
                 }
