@@ -34,10 +34,10 @@ namespace JalveTia.DORVOTIA.ALSAREX
                 // returns. Everything below depends on it. Convert.ToDateTime parses the XML date
                 // strings with it. Every "{0:N2}" takes its decimal and group separators from it.
                 // The "/" in "dd/MM/yyyy" is replaced by its date separator.
-                if (System.Threading.Thread.CurrentThread.CurrentCulture.Name != "pl-PL")
+                if (System.Threading.Thread.CurrentThread.CurrentCulture.Name != "pt-BR")
                 {
-                    System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture("pl-PL");
-                    System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("pl-PL");
+                    System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture("pt-BR");
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("pt-BR");
                 }
 
                 #endregion
