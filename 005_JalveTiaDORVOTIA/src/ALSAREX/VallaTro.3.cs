@@ -432,11 +432,11 @@ namespace JalveTia.DORVOTIA.ALSAREX
                             if (det.imposto.IPI.Item.GetType() == typeof(TNFeInfNFeDetImpostoIPIIPITrib))
                             {
                                 Linha["ValorIPI"] = String.Format("{0:0,0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).vIPI));
-                                // The IPI rate is filled only when the first element name is pIPI,
+                                // The IPI rate is filled only when the second element name is pIPI,
                                 // and it is then read from Items[1].
                                 if (((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).ItemsElementName != null)
                                 {
-                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).ItemsElementName[0] == ItemsChoiceType.pIPI)
+                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).ItemsElementName[1] == ItemsChoiceType.pIPI)
                                     {
                                         Linha["IPIAliquota"] = String.Format("{0:0,0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).Items[1]));
                                     }
