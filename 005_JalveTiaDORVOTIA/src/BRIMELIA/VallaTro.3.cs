@@ -620,7 +620,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                     if (ICMSRecolhidoVal != "")
                         if (valorSubstituicao != "0,00")
                             if (ICMSRecolhidoVal != "0,00")
-                                strAux2 = strAux2 + "\n\r" + "ICMS-Subst: " + valorSubstituicao + " BASEST: " + ICMSRecolhidoVal;
+                                strAux2 = strAux2 + "\n\r" + "ICMS-Subst: " + ICMSRecolhidoVal + " BASEST: " + valorSubstituicao;
 
                 // This compares the raw XML strings, not numbers. A value written as "10.00" in
                 // one field and "10.0000" in the other still adds the "Valor por" line.
