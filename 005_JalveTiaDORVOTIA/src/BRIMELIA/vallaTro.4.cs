@@ -397,7 +397,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                         if (((TNFeInfNFeDetImpostoIPIIPITrib)ItensNFe.imposto.IPI.Item).ItemsElementName != null)
                         {
                             if (((TNFeInfNFeDetImpostoIPIIPITrib)ItensNFe.imposto.IPI.Item).ItemsElementName[0] == ItemsChoiceType.vBC)
-                                drGeralEmitente["prodIPIBC"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)ItensNFe.imposto.IPI.Item).Items[1]));
+                                drGeralEmitente["prodIPIBC"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)ItensNFe.imposto.IPI.Item).Items[0]));
                         }
                     }
 
