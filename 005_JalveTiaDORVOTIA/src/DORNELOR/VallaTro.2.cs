@@ -149,9 +149,9 @@ namespace JalveTia.DORVOTIA.DORNELOR
                 aux2 += (NFeProc.NFe.infNFe.entrega == null) ? "" : "Local de entrega: " + NFeProc.NFe.infNFe.entrega.xLgr + " " + NFeProc.NFe.infNFe.entrega.nro + " " + NFeProc.NFe.infNFe.entrega.xCpl + " - " + NFeProc.NFe.infNFe.entrega.xBairro + " - " + NFeProc.NFe.infNFe.entrega.xMun + " - " + Conversao.EnumToString(NFeProc.NFe.infNFe.entrega.UF, Conversao.dropDownListTipoDado.UF) + "\r\n";
                 aux2 += (NFeProc.NFe.infNFe.retirada == null) ? "" : "Local de retirada: " + NFeProc.NFe.infNFe.retirada.xLgr + " " + NFeProc.NFe.infNFe.retirada.nro + " " + NFeProc.NFe.infNFe.retirada.xCpl + " - " + NFeProc.NFe.infNFe.retirada.xBairro + " - " + NFeProc.NFe.infNFe.retirada.xMun + " - " + Conversao.EnumToString(NFeProc.NFe.infNFe.retirada.UF, Conversao.dropDownListTipoDado.UF) + "\r\n";
                 aux2 += NFeProc.NFe.infNFe.infAdic != null ? NFeProc.NFe.infNFe.infAdic.infAdFisco != null ? "Adic Fisco: " + NFeProc.NFe.infNFe.infAdic.infAdFisco + "\r\n" : "" : "";
-                // Every "\r" becomes "\r\n" before the notes are stored and counted. The line
+                // Every bare "\r" becomes "\r\n" before the notes are stored and counted. The line
                 // count below splits on '\n', so it sees the text as stored.
-                aux2 = aux2.Replace("\r", "\r\n");
+                aux2 = aux2.Replace("\r\n", "\r").Replace("\r", "\r\n");
                 ldr["Obs"] = aux2;
 
                 //Quando tem um "caracter" somente \r ou \n para cada \r ou \n conta como uma linha
@@ -312,6 +312,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                                         {
                                             nFatCode += " / ";
                                         }
+                                        nFatCode += i1++ + "/" + NFeProc.NFe.infNFe.cobr.dup.Length + " " + Dups.nDup + " " + (Dups.dVenc != "" ? Convert.ToDateTime(Dups.dVenc).ToString("dd/MM/yyyy") : "") + " " + string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(Dups.vDup));
                                     }
                                 }
                                 ldr["nFatCode"] = nFatCode;
@@ -630,7 +631,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                             {
                                 if (aliqIPI != "0,00")
                                 {
-                                    aux2 += "\r\n ICMS ST retido anterior:" + aliqIPI + " Base de cálculo:" + ST_Calc;
+                                    aux2 += "\r\n ICMS ST retido anterior:" + ST_Calc + " Base de cálculo:" + aliqIPI;
                                 }
                             }
                         }
