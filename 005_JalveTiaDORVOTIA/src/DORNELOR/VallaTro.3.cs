@@ -458,7 +458,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                             {
                                 RowProd["vIPI"] = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)produto.imposto.IPI.Item).vIPI));
                                 if (((TNFeInfNFeDetImpostoIPIIPITrib)produto.imposto.IPI.Item).ItemsElementName != null)
-                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)produto.imposto.IPI.Item).ItemsElementName[0] == ItemsChoiceType.pIPI)
+                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)produto.imposto.IPI.Item).ItemsElementName[1] == ItemsChoiceType.pIPI)
                                         RowProd["pIPI"] = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)produto.imposto.IPI.Item).Items[1]));
                             }
                         }
@@ -470,7 +470,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                         if (vbcSt != "")
                             if (vBCOperacaoPropria != "0,00")
                                 if (vbcSt != "0,00")
-                                    xProd = xProd + "\r\n BC Operação Propria: " + vbcSt + " - Base ICMS ST: " + vBCOperacaoPropria;
+                                    xProd = xProd + "\r\n Base ICMS ST: " + vbcSt + " - Valor ICMS ST: " + vBCOperacaoPropria;
 
                     // This compares the raw XML strings, so the line is added whenever the two
                     // texts differ, even if they denote the same amount.
