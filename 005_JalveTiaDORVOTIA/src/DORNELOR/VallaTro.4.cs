@@ -40,7 +40,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                 // If dEmi is absent or not a date, the day comes from dhEmi.
                 try
                 {
-                    StrDiaEmissao = Convert.ToDateTime(dados.infNFe.ide.dEmi).Day.ToString().PadLeft(2, '0');
+                    StrDiaEmissao = Convert.ToDateTime(dados.infNFe.ide.dEmi ?? dados.infNFe.ide.dhEmi).Day.ToString().PadLeft(2, '0');
                 }
                 catch
                 {
