@@ -321,7 +321,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                             CondicaoVenda = "2-REMETENTE";
                             break;
                         case TNFeInfNFeTranspModFrete.Item9:
-                            CondicaoVenda = "3-TRANSPORTE";
+                            CondicaoVenda = "9-SEM FRETE";
                             break;
                     }
                     dr["ModFrete"] = CondicaoVenda;
@@ -397,8 +397,8 @@ namespace JalveTia.DORVOTIA.DORNELOR
                         dr["tipo"] = 1;
                         dr["codigo"] = item.prod.cProd;
                         dr["infProd"] = item.prod.xProd;
-                        dr["cfop"] = item.prod.NCM;
-                        dr["ncmProduto"] = Conversao.EnumToString(item.prod.CFOP);
+                        dr["cfop"] = Conversao.EnumToString(item.prod.CFOP);
+                        dr["ncmProduto"] = item.prod.NCM;
                         dr["unidadeMedida"] = item.prod.uCom;
                         dr["quantidadeProduto"] = FormatarNumero(item.prod.qCom);
                         dr["valorUnitario"] = FormatarNumero(item.prod.vUnCom);
