@@ -305,6 +305,7 @@ namespace JalveTia.DORVOTIA.GALRAVEX
                                     {
                                         if (dup_parcela_Left.Trim() != "")
                                         dup_parcela_Left += " - ";
+                                        dup_parcela_Left += pageBreak++ + "/" + NFeProc.NFe.infNFe.cobr.dup.Length + " " + item.nDup + " " + (item.dVenc != "" ? Convert.ToDateTime(item.dVenc).ToString("dd/MM/yyyy") : "") + " " + String.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(item.vDup));
                                     }
                                 }
                                 rowDANFE["dup_nDup_Left"] = dup_parcela_Left;
