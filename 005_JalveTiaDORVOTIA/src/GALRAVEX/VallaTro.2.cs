@@ -257,6 +257,9 @@ namespace JalveTia.DORVOTIA.GALRAVEX
                                     {
                                         if (numDups.Trim() != "")
                                             numDups += " \r\n ";
+                                        numDups += n++ + " de " + NFeProc.NFe.infNFe.cobr.dup.Length + " - " + d.nDup +
+                                                   " - " + (d.dVenc != "" ? Convert.ToDateTime(d.dVenc).ToString("dd/MM/yy") : "") +
+                                                   " - " + string.Format("{0:0.00}", Conversao.StringToDouble(d.vDup));
                                     }
                                 rowDANFE["DuplicataNumero"] = numDups;
                                 break;
