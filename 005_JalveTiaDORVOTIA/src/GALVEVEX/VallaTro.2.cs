@@ -485,8 +485,8 @@ namespace JalveTia.DORVOTIA.GALVEVEX
                                                                                             drCabecalh["BASEICMS"] = string.Format("{0:n}", Conversao.StringToDouble(Imposto.vBC));
                                                                                             drCabecalh["ALIQUOTAICMS"] = string.Format("{0:n}", Conversao.StringToDouble(Imposto.pICMS));
                                                                                             drCabecalh["VALORICMS"] = string.Format("{0:n}", Conversao.StringToDouble(Imposto.vICMS));
-                                                                                            drCabecalh["BASECSONICMS"] = (sBaseOper = string.Format("{0:n}", Conversao.StringToDouble(Imposto.vICMSST)));
-                                                                                            drCabecalh["VALORCSONICMS"] = (sValorOper = string.Format("{0:n}", Conversao.StringToDouble(Imposto.vBCST)));
+                                                                                            drCabecalh["BASECSONICMS"] = (sBaseOper = string.Format("{0:n}", Conversao.StringToDouble(Imposto.vBCST)));
+                                                                                            drCabecalh["VALORCSONICMS"] = (sValorOper = string.Format("{0:n}", Conversao.StringToDouble(Imposto.vICMSST)));
                                                                                         }
                     }
                     // The IPI group is read only from the second tax element, and only when it is
@@ -501,7 +501,7 @@ namespace JalveTia.DORVOTIA.GALVEVEX
                                 drCabecalh["VALORIPI"] = string.Format("{0:n}", Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)NFeProdutos.imposto.Items[1]).Item).vIPI));
                                 if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)NFeProdutos.imposto.Items[1]).Item).ItemsElementName != null)
                                 {
-                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)NFeProdutos.imposto.Items[1]).Item).ItemsElementName[0] == ItemsChoiceType.pIPI)
+                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)NFeProdutos.imposto.Items[1]).Item).ItemsElementName[1] == ItemsChoiceType.pIPI)
                                     {
                                         drCabecalh["ALIQUOTAIPI"] = string.Format("{0:n}", Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)NFeProdutos.imposto.Items[1]).Item).Items[1]));
                                     }
@@ -511,7 +511,7 @@ namespace JalveTia.DORVOTIA.GALVEVEX
                     }
                     if (sValorOper != "")
                         if (sBaseOper != "")
-                            if (sValorOper != "0.00" && sBaseOper != "0.00") Endereco = Endereco + "REDUÇÃO ICMS NA OPERAÇÃO BC: " + sValorOper + " ALIQ:" + sBaseOper;
+                            if (sValorOper != "0.00" && sBaseOper != "0.00") Endereco = Endereco + "REDUÇÃO ICMS NA OPERAÇÃO BC: " + sBaseOper + " ALIQ:" + sValorOper;
                     // Compares the raw strings, not the numbers. Values that differ only in
                     // decimal places, such as "10.00" and "10.0000", count as different and add
                     // the note.
