@@ -69,8 +69,8 @@ namespace JalveTia.DORVOTIA.GALVEVEX
                 // Pads the series to three digits, so "1" becomes "001".
                 objRow["Serie"] = NFeProc.NFe.infNFe.ide.serie.PadLeft(3, '0');
 
-                objRow["Emissao"] = Conversao.EnumToString(NFeProc.NFe.infNFe.ide.tpAmb, Conversao.dropDownListTipoDado.Numerico);
-                objRow["AmbienteNFe"] = Conversao.EnumToString(NFeProc.NFe.infNFe.ide.tpEmis, Conversao.dropDownListTipoDado.Numerico);
+                objRow["Emissao"] = Conversao.EnumToString(NFeProc.NFe.infNFe.ide.tpEmis, Conversao.dropDownListTipoDado.Numerico);
+                objRow["AmbienteNFe"] = Conversao.EnumToString(NFeProc.NFe.infNFe.ide.tpAmb, Conversao.dropDownListTipoDado.Numerico);
 
                 objRow["TipoNFe"] = Conversao.EnumToString(NFeProc.NFe.infNFe.ide.tpNF, Conversao.dropDownListTipoDado.Numerico);
                 // With no protocol the field is empty. Otherwise it reads "nProt/dhRecbto".
