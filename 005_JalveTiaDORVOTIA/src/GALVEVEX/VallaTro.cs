@@ -150,10 +150,9 @@ namespace JalveTia.DORVOTIA.GALVEVEX
                 texto += (NFeProc.NFe.infNFe.retirada != null ? "END. RETIRADA: " + NFeProc.NFe.infNFe.retirada.xLgr + ", " + NFeProc.NFe.infNFe.retirada.nro + ", " + NFeProc.NFe.infNFe.retirada.xCpl + " - " + NFeProc.NFe.infNFe.retirada.xBairro + " - " + NFeProc.NFe.infNFe.retirada.xMun + " - " + Conversao.EnumToString(NFeProc.NFe.infNFe.retirada.UF, Conversao.dropDownListTipoDado.String) + "\r\n" : "");
                 texto += (NFeProc.NFe.infNFe.infAdic != null ? (NFeProc.NFe.infNFe.infAdic.infAdFisco != null ? "INF. FISCO: " + NFeProc.NFe.infNFe.infAdic.infAdFisco + "\r\n" : "") : "");
                 
-                // Every \r gains a \n, including one already followed by \n, so each "\r\n"
-                // appended above becomes "\r\n\n". The Split('\n') below therefore counts two
-                // breaks for every line appended this way.
-                texto = texto.Replace("\r", "\r\n");
+                // Every lone \r gains a \n, while an existing "\r\n" is kept as it is. The
+                // Split('\n') below therefore counts one break for every line appended this way.
+                texto = texto.Replace("\r\n", "\r").Replace("\r", "\r\n");
 
                 dr["DadosAdicionais"] = texto;
                 
@@ -305,6 +304,8 @@ namespace JalveTia.DORVOTIA.GALVEVEX
                                     if (iDup <= 24)
                                     {
                                         if (dupNum1.Trim() != "") dupNum1 += " - ";
+                                        dupNum1 += dup.nDup;
+                                        iDup++;
                                     }
                                 }
                                 dr["NumeroDup"] = dupNum1;
