@@ -649,7 +649,7 @@ namespace JalveTia.DORVOTIA.GARNERIO
                                 {
                                     if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI)item.imposto.Items[1]).Item).ItemsElementName[0] == EnotaNFe.Modelos.MSEFAZ.PL_006s.ItemsChoiceType.vBC)
                                     {
-                                        linhaItem["item_imposto_IPI_vBC"] = string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI)item.imposto.Items[1]).Item).Items[1]));
+                                        linhaItem["item_imposto_IPI_vBC"] = string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPIIPITrib)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoIPI)item.imposto.Items[1]).Item).Items[0]));
                                     }
                                 }
                             }
