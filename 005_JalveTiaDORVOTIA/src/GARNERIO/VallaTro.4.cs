@@ -354,8 +354,8 @@ namespace JalveTia.DORVOTIA.GARNERIO
                         newRow["esp"] = NFeProc.NFe.infNFe.transp.vol[0].esp;
                         newRow["marca"] = NFeProc.NFe.infNFe.transp.vol[0].marca;
                         newRow["nVol"] = NFeProc.NFe.infNFe.transp.vol[0].nVol;
-                        newRow["PesoLiquido"] = String.Format("{0:n3}", Conversao.StringToDouble(NFeProc.NFe.infNFe.transp.vol[0].pesoB));
-                        newRow["PesoBruto"] = String.Format("{0:n3}", Conversao.StringToDouble(NFeProc.NFe.infNFe.transp.vol[0].pesoL));
+                        newRow["PesoLiquido"] = String.Format("{0:n3}", Conversao.StringToDouble(NFeProc.NFe.infNFe.transp.vol[0].pesoL));
+                        newRow["PesoBruto"] = String.Format("{0:n3}", Conversao.StringToDouble(NFeProc.NFe.infNFe.transp.vol[0].pesoB));
                     }
                 }                
                 objDs.Tables["Transportador"].Rows.Add(newRow);
@@ -483,10 +483,10 @@ namespace JalveTia.DORVOTIA.GARNERIO
                             if (det.imposto.IPI.Item.GetType() == typeof(TNFeInfNFeDetImpostoIPIIPITrib))
                             {
                                 newRow["IPIvIPI"] = String.Format("{0:n}", Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).vIPI));
-                                // The rate column is filled only when the first element name of
+                                // The rate column is filled only when the second element name of
                                 // the choice array is pIPI. Otherwise only the IPI value is shown.
                                 if (((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).ItemsElementName != null)
-                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).ItemsElementName[0] == ItemsChoiceType.pIPI)
+                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).ItemsElementName[1] == ItemsChoiceType.pIPI)
                                         newRow["pIPI"] = String.Format("{0:n}", Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).Items[1]));
                             }
                         }
