@@ -224,6 +224,8 @@ namespace JalveTia.DORVOTIA.JALBEZA
                                 if (numeroParcela <= 20) //quantidade maxima de Parcelas que cabem na DANFE modelo NFE
                                 {
                                     if (parcela.Trim() != "") parcela += "     ";
+                                    parcela += duplicata.nDup + " - " + (duplicata.dVenc != "" ? Convert.ToDateTime(duplicata.dVenc).ToString("dd/MM/yyyy") + " - " : "") + String.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(duplicata.vDup));
+                                    numeroParcela++;
                                 }
                             }
                             row["N_D_RETRATO"] = parcela;
