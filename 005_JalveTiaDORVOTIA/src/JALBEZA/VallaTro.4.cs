@@ -333,7 +333,7 @@ namespace JalveTia.DORVOTIA.JALBEZA
                         switch (NFeProc.NFe.infNFe.transp.modFrete)
                         {
                             case TNFeInfNFeTranspModFrete.Item0:
-                                modFrete = "Por conta de terceiros";
+                                modFrete = "Por conta do emitente";
                                 break;
                             case TNFeInfNFeTranspModFrete.Item1:
                                 modFrete = "Por conta do remetente";
@@ -500,7 +500,7 @@ namespace JalveTia.DORVOTIA.JALBEZA
                                     drow["totalIpi"] = String.Format("{0:##,000.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).vIPI));
                                     if(((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).ItemsElementName!=null)
                                     {
-                                        if(((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).ItemsElementName[0]==ItemsChoiceType.pIPI)
+                                        if(((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).ItemsElementName[1]==ItemsChoiceType.pIPI)
                                         {
                                     drow["itemPIpi"] = String.Format("{0:##,000.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)det.imposto.IPI.Item).Items[1]));
                                         }
@@ -615,7 +615,7 @@ namespace JalveTia.DORVOTIA.JALBEZA
                                     cnpjcpf += @" SERIAL CHASSI=" + car.chassi + @" NUMERO DO MOTOR=" + car.nMotor;
                                     cnpjcpf += @" NUMERO DE SERIE=" + car.nSerie + @" CILINDRADAS=" + car.CMKG;
                                     cnpjcpf += @" POTENCIA=" + car.pot + @" CM3=" + car.CM3;
-                                    cnpjcpf += @" PESO BRUTO=" + car.pesoL + @" PESO LIQUIDO=" + car.pesoB;
+                                    cnpjcpf += @" PESO BRUTO=" + car.pesoB + @" PESO LIQUIDO=" + car.pesoL;
                                     cnpjcpf += @" TIPO DE COMBUSTIVEL=" + car.tpComb + @" DISTANCIA ENTRE EIXOS=" + car.dist;
                                     cnpjcpf += @" COR=" + car.cCor + @" DESCRICAO DA COR=" + car.xCor;
                                     cnpjcpf += @" CONDICAO DO VEICULO=" + condVeic + @" VIN=" + car.VIN + @" TIPO DO VEICULO=" + car.tpVeic;
