@@ -298,6 +298,8 @@ namespace JalveTia.DORVOTIA.Padrao
                                         {
                                             pdup = pdup + ", ";
                                         }
+                                        pdup = pdup + dup.nDup + " " + (dup.dVenc == "" ? "" : Convert.ToDateTime(dup.dVenc).ToString("dd/MM/yyyy")) + " " + String.Format("{0:0,0.#0}", Conversao.StringToDouble(dup.vDup));
+                                        contador++;
                                     }
                                 }
                                 drow["numeroindupl"] = pdup;
