@@ -478,7 +478,7 @@ namespace JalveTia.DORVOTIA.RALLABEX
                                 dr["Imposto_Valor_IPI"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).vIPI));
                                 if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).ItemsElementName != null)
                                 {
-                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).ItemsElementName[0] == ItemsChoiceType.pIPI)
+                                    if (((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).ItemsElementName[1] == ItemsChoiceType.pIPI)
                                     {
                                         dr["Imposto_IPI_Aliq"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)((TNFeInfNFeDetImpostoIPI)det.imposto.Items[1]).Item).Items[1]));
                                     }
