@@ -657,8 +657,8 @@ namespace JalveTia.DORVOTIA.SELLETIX
                             ProdutoDescricao += " Cilindradas/KG: " + veic.CMKG;
                             ProdutoDescricao += "\n" + "Potênica: " + veic.pot;
                             ProdutoDescricao += " Cilindradas/CM3: " + veic.CM3;
-                            ProdutoDescricao += "\n" + "Peso Bruto: " + veic.pesoL;
-                            ProdutoDescricao += " Peso Liquido: " + veic.pesoB;
+                            ProdutoDescricao += "\n" + "Peso Bruto: " + veic.pesoB;
+                            ProdutoDescricao += " Peso Liquido: " + veic.pesoL;
                             ProdutoDescricao += "\n" + "Tipo Combustivel: " + veic.tpComb;
                             ProdutoDescricao += " Distância entre eixo: " + veic.dist;
                             ProdutoDescricao += "\n" + "Cód. cor DENATRAN: " + veic.cCor;
