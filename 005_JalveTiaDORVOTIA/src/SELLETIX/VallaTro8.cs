@@ -147,9 +147,9 @@ namespace JalveTia.DORVOTIA.SELLETIX
                 drDanfe["vTotalIcmsST"] = string.Format("{0:###,###,###,##0.00##}", Convert.StringToDouble(NFeProc.NFe.infNFe.total.ICMSTot.vST));
                 drDanfe["vTotalValorProduto"] = string.Format("{0:###,###,###,##0.00##}", Convert.StringToDouble(NFeProc.NFe.infNFe.total.ICMSTot.vProd));
                 drDanfe["vTotalFrete"] = string.Format("{0:###,###,###,##0.00##}", Convert.StringToDouble(NFeProc.NFe.infNFe.total.ICMSTot.vFrete));
-                drDanfe["vOutrasDespesas"] = string.Format("{0:###,###,###,##0.00##}", Convert.StringToDouble(NFeProc.NFe.infNFe.total.ICMSTot.vSeg));
+                drDanfe["vOutrasDespesas"] = string.Format("{0:###,###,###,##0.00##}", Convert.StringToDouble(NFeProc.NFe.infNFe.total.ICMSTot.vOutro));
                 drDanfe["vTotalDesconto"] = string.Format("{0:###,###,###,##0.00##}", Convert.StringToDouble(NFeProc.NFe.infNFe.total.ICMSTot.vDesc));
-                drDanfe["vTotalSeguro"] = string.Format("{0:###,###,###,##0.00##}", Convert.StringToDouble(NFeProc.NFe.infNFe.total.ICMSTot.vOutro));
+                drDanfe["vTotalSeguro"] = string.Format("{0:###,###,###,##0.00##}", Convert.StringToDouble(NFeProc.NFe.infNFe.total.ICMSTot.vSeg));
                 drDanfe["vTotalIpi"] = string.Format("{0:###,###,###,##0.00##}", Convert.StringToDouble(NFeProc.NFe.infNFe.total.ICMSTot.vIPI));
                 drDanfe["vTotalNota"] = string.Format("{0:###,###,###,##0.00##}", Convert.StringToDouble(NFeProc.NFe.infNFe.total.ICMSTot.vNF));
 
@@ -737,7 +737,7 @@ namespace JalveTia.DORVOTIA.SELLETIX
                                 {
                                     if (((TNFeInfNFeDetImpostoIPIIPITrib)(((TNFeInfNFeDetImpostoIPI)(itemNota.imposto.Items[1])).Item)).ItemsElementName[0] == ItemsChoiceType.vBC)
                                     {
-                                        drDanfe["vBaseCalculoIpi"] = string.Format("{0:###,###,###,##0.00##}", Convert.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)(((TNFeInfNFeDetImpostoIPI)(itemNota.imposto.Items[1])).Item)).Items[1]));
+                                        drDanfe["vBaseCalculoIpi"] = string.Format("{0:###,###,###,##0.00##}", Convert.StringToDouble(((TNFeInfNFeDetImpostoIPIIPITrib)(((TNFeInfNFeDetImpostoIPI)(itemNota.imposto.Items[1])).Item)).Items[0]));
                                     }
                                 }
                             }
@@ -834,13 +834,13 @@ namespace JalveTia.DORVOTIA.SELLETIX
                             switch (veicProd.condVeic)
                             {
                                 case TNFeInfNFeDetProdVeicProdCondVeic.Item1:
-                                    vCondVeic = "0-Venda Concessionária";
+                                    vCondVeic = "1-Acabado";
                                     break;
                                 case TNFeInfNFeDetProdVeicProdCondVeic.Item2:
-                                    vCondVeic = "1-Faturamento Direto";
+                                    vCondVeic = "2-Inacabado";
                                     break;
                                 case TNFeInfNFeDetProdVeicProdCondVeic.Item3:
-                                    vCondVeic = "2-Venda Direta";
+                                    vCondVeic = "3-Semi-acabado";
                                     break;
                                 default:
                                     break;
