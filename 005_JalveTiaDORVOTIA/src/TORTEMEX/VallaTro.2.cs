@@ -350,8 +350,8 @@ namespace JalveTia.DORVOTIA.TORTEMEX
                         especie += volume.esp + "\n";
                         marca += volume.marca + "\n";
                         numeracao += volume.nVol + "\n";
-                        liquido += string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(volume.pesoB)) + "\n";
-                        bruto += string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(volume.pesoL)) + "\n";
+                        liquido += string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(volume.pesoL)) + "\n";
+                        bruto += string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(volume.pesoB)) + "\n";
                     }
                     dr["quantidade"] = quantidade;
                     dr["especie"] = especie;
