@@ -68,7 +68,7 @@ namespace JalveTia.DORVOTIA.ZALNERO
                 dr["TPNF"] = QuaneVia.Conversao.EnumToString(NFeProc.NFe.infNFe.ide.tpNF, QuaneVia.Conversao.dropDownListTipoDado.numeroString);
                 // With no protocol the field is empty. Otherwise it is the protocol number, " - ",
                 // and the receipt time.
-                dr["PROTOCOLO"] = (NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + System.DateTime.Parse(NFeProc.protNFe.infProt.dhRecbto).ToString("dd/MM/yyyy hh:mm:ss"));
+                dr["PROTOCOLO"] = (NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + System.DateTime.Parse(NFeProc.protNFe.infProt.dhRecbto).ToString("dd/MM/yyyy HH:mm:ss"));
 
                 String Chave = GerarChaveNG(NFeProc.NFe);
                 // Each Insert shifts the rest of the string by one, so a step of 5 is four
@@ -83,10 +83,10 @@ namespace JalveTia.DORVOTIA.ZALNERO
                 dr["NATUREZA_OP"] = NFeProc.NFe.infNFe.ide.natOp;
                 // If the text carries a UTC offset, Parse converts it to the machine's local time
                 // before formatting.
-                dr["DATA_EMISSAO"] = System.DateTime.Parse(NFeProc.NFe.infNFe.ide.dhEmi).ToString("dd/MM/yyyy hh:mm:ss");
+                dr["DATA_EMISSAO"] = System.DateTime.Parse(NFeProc.NFe.infNFe.ide.dhEmi).ToString("dd/MM/yyyy HH:mm:ss");
                 // A blank exit date leaves both the date and the time fields empty.
                 dr["DATA_SAIDA"] = (string.IsNullOrWhiteSpace(NFeProc.NFe.infNFe.ide.dhSaiEnt) ? "" : System.Convert.ToDateTime(NFeProc.NFe.infNFe.ide.dhSaiEnt).ToString("dd/MM/yyyy"));
-                dr["DATA_SAIDAHORA"] = (string.IsNullOrWhiteSpace(NFeProc.NFe.infNFe.ide.dhSaiEnt) ? "" : System.Convert.ToDateTime(NFeProc.NFe.infNFe.ide.dhSaiEnt).ToString("hh:mm"));
+                dr["DATA_SAIDAHORA"] = (string.IsNullOrWhiteSpace(NFeProc.NFe.infNFe.ide.dhSaiEnt) ? "" : System.Convert.ToDateTime(NFeProc.NFe.infNFe.ide.dhSaiEnt).ToString("HH:mm"));
                 String id = NFeProc.NFe.infNFe.Id.Replace("NFe", "");
                 // Ten inserts at 4, 9, …, 49 group the first 40 characters in fours, so a
                 // 44-character key becomes eleven groups of four. The key must be at least 40
