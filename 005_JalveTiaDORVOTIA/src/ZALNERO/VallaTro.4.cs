@@ -383,10 +383,10 @@ namespace JalveTia.DORVOTIA.ZALNERO
                     switch (NFeProc.NFe.infNFe.transp.modFrete)
                     {
                         case TNFeInfNFeTranspModFrete.Item0: // Emitente
-                            modF = "0 - Por conta de terceiros";
+                            modF = "0 - Por conta do emitente";
                             break;
-                        case TNFeInfNFeTranspModFrete.Item1: // Transportadora
-                            modF = "1 - Por conta do emitente";
+                        case TNFeInfNFeTranspModFrete.Item1: // Destinatário
+                            modF = "1 - Por conta do destinatário";
                             break;
                     }
 
