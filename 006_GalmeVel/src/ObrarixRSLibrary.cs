@@ -317,7 +317,7 @@ namespace GalmeVel
 
                 if (Util.StrVazia(Path))
                     return Excecoes.AvaliarExcecao(new EvbeRen(ESTR.ERRO_PDF_GERAR_CAMINHO_VAZIO, null, ESTR.PARAM_CAMINHO_PDF_EXEMPLO, ESTR.MENSAGEM_CAMINHO_PDF_VAZIO, ESTR.SOLUCAO_CAMINHO_PDF_VAZIO));
-                else if (Path.ToLower().Contains("pdf"))
+                else if (Path.ToLower().EndsWith(".pdf"))
                     dir = Path;
                 else
                 {
@@ -513,13 +513,16 @@ namespace GalmeVel
         
         private void SSLCheck (bool usarIP = false)
         {
+            ServicePointManager.ServerCertificateValidationCallback -= SSLCheckBypass;
             if (usarIP) 
                 ServicePointManager.ServerCertificateValidationCallback += SSLCheckBypass;
         }
 
         private static bool SSLCheckBypass(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
-            bool result = sslPolicyErrors == SslPolicyErrors.None || sslPolicyErrors == SslPolicyErrors.RemoteCertificateNameMismatch;
+            HttpWebRequest req = sender as HttpWebRequest;
+            bool porIp = req != null && (req.RequestUri.HostNameType == UriHostNameType.IPv4 || req.RequestUri.HostNameType == UriHostNameType.IPv6);
+            bool result = sslPolicyErrors == SslPolicyErrors.None || (porIp && sslPolicyErrors == SslPolicyErrors.RemoteCertificateNameMismatch);
             return result;
         }
         #endregion
