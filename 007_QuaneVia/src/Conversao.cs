@@ -333,18 +333,19 @@ namespace QuaneVia
         public static string DoubleToString(Double valor, int casasDecimais)
         {
             string strDecimal = "0";
-            // "F" uses the culture's default number of decimals. Any comma is then turned into a
-            // dot, so the cut below can always find the point.
-            strDecimal = valor.ToString("F").Replace(",", ".");
+            // "F" with casasDecimais rounds to that many decimals. Any comma is then turned into a
+            // dot, so the cut below can find the point.
+            strDecimal = valor.ToString("F" + casasDecimais).Replace(",", ".");
 
             // Zeros are added so the cut below never runs past the end of the string.
             for (int i = 0; i < casasDecimais; i++)
                 strDecimal += "0";
 
             // This keeps the integer part, the point and exactly casasDecimais characters. For
-            // example, 3.14159 with 3 gives "3.14" + "000", which is cut to "3.140". Digits beyond
-            // the "F" precision come out as zeros.
-            strDecimal = strDecimal.Substring(0, strDecimal.IndexOf(".") + casasDecimais + 1);
+            // example, 3.14159 with 3 gives "3.142" + "000", which is cut to "3.142". With zero
+            // places there is no point and nothing is cut.
+            if (casasDecimais > 0)
+                strDecimal = strDecimal.Substring(0, strDecimal.IndexOf(".") + casasDecimais + 1);
             return strDecimal;
         }
 
@@ -1457,20 +1458,20 @@ namespace QuaneVia
             for (int i = 0; i < pisDestino.Length; i++)
             {
                 pi = pisOrigem.FirstOrDefault(p => p.Name == pisDestino[i].Name);
-                codPropriedadeDestino = pisDestino[i].PropertyType.Name.Trim().ToLower();
+                codPropriedadeDestino = pisDestino[i].PropertyType.FullName.Trim().ToLower();
                 codPropriedadeOrigem = "";
 
                 // This holds the lowercased name of the destination property type's base type. It
                 // is compared below with the tax record names.
-                if (pisDestino[i].PropertyType.BaseType != null) codPropriedadeOrigem = pisDestino[i].PropertyType.BaseType.Name.Trim().ToLower();
+                if (pisDestino[i].PropertyType.BaseType != null) codPropriedadeOrigem = pisDestino[i].PropertyType.BaseType.FullName.Trim().ToLower();
 
                 if (pi != null)
                 {
                     // Properties whose type name is in this list are copied directly, or rebuilt
-                    // element by element for arrays. All other properties are converted
-                    // recursively.
+                    // element by element for arrays. Value types and strings are also copied
+                    // directly. All other properties are converted recursively.
                     if (codPropriedadeDestino == "quanevia.ge.taxrecord" || codPropriedadeDestino == "quanevia.ge.taxrecordcollection" || codPropriedadeDestino == "quanevia.ge.taxrecordcollections"
-                        || codPropriedadeDestino == "quanevia.ge.taxrecordcollections[]" || codPropriedadeOrigem == "quanevia.ge.taxrecord[]" || codPropriedadeOrigem == "quanevia.ge.taxrecordcollection[]" || codPropriedadeDestino == "quanevia.ge.taxrecordcollection[]")
+                        || codPropriedadeDestino == "quanevia.ge.taxrecordcollections[]" || codPropriedadeOrigem == "quanevia.ge.taxrecord[]" || codPropriedadeOrigem == "quanevia.ge.taxrecordcollection[]" || codPropriedadeDestino == "quanevia.ge.taxrecordcollection[]" || pisDestino[i].PropertyType.IsValueType || pisDestino[i].PropertyType == typeof(string))
                     {
                         if (!pisDestino[i].PropertyType.IsArray)
                         {
@@ -1508,8 +1509,11 @@ namespace QuaneVia
                     {
                         // The destination type needs a public parameterless constructor for
                         // Activator.CreateInstance.
-                        valorInsert = Activator.CreateInstance(pisDestino[i].PropertyType);
-                        pisDestino[i].SetValue(objDestino, Conversao.AbstractToObject(pi.ReflectedType.BaseType.GetProperty(pisDestino[i].Name).GetValue(objOrigem, null), valorInsert), null);
+                        if (pi.ReflectedType.BaseType.GetProperty(pisDestino[i].Name).GetValue(objOrigem, null) != null)
+                        {
+                            valorInsert = Activator.CreateInstance(pisDestino[i].PropertyType);
+                            pisDestino[i].SetValue(objDestino, Conversao.AbstractToObject(pi.ReflectedType.BaseType.GetProperty(pisDestino[i].Name).GetValue(objOrigem, null), valorInsert), null);
+                        }
                     }
 
                     pi = null;
@@ -1543,15 +1547,15 @@ namespace QuaneVia
             for (int i = 0; i < pisDestino.Length; i++)
             {
                 pi = pisOrigem.FirstOrDefault(p => p.Name == pisDestino[i].Name);
-                codPropriedadeDestino = pisDestino[i].PropertyType.Name.Trim().ToLower();
+                codPropriedadeDestino = pisDestino[i].PropertyType.FullName.Trim().ToLower();
                 codPropriedadeOrigem = "";
 
-                if (pisDestino[i].PropertyType.BaseType != null) codPropriedadeOrigem = pisDestino[i].PropertyType.BaseType.Name.Trim().ToLower();
+                if (pisDestino[i].PropertyType.BaseType != null) codPropriedadeOrigem = pisDestino[i].PropertyType.BaseType.FullName.Trim().ToLower();
 
                 if (pi != null)
                 {
                     if (codPropriedadeDestino == "quanevia.ge.taxrecord" || codPropriedadeDestino == "quanevia.ge.taxrecordcollection" || codPropriedadeDestino == "quanevia.ge.taxrecordcollections"
-                        || codPropriedadeDestino == "quanevia.ge.taxrecordcollections[]" || codPropriedadeOrigem == "quanevia.ge.taxrecord[]" || codPropriedadeOrigem == "quanevia.ge.taxrecordcollection[]" || codPropriedadeDestino == "quanevia.ge.taxrecordcollection[]")
+                        || codPropriedadeDestino == "quanevia.ge.taxrecordcollections[]" || codPropriedadeOrigem == "quanevia.ge.taxrecord[]" || codPropriedadeOrigem == "quanevia.ge.taxrecordcollection[]" || codPropriedadeDestino == "quanevia.ge.taxrecordcollection[]" || pisDestino[i].PropertyType.IsValueType || pisDestino[i].PropertyType == typeof(string))
                     {
                         if (!pisDestino[i].PropertyType.IsArray)
                         {
