@@ -182,11 +182,11 @@ namespace QuaneVia
         {
             if (a != null)
             {
-                if (a.GetType().Equals(typeof(EvbeRen)))
+                if (a is EvbeRen)
                     b = this.getMensagemInner(b, ((EvbeRen)a));
-                else if (a.GetType().Equals(typeof(System.Exception)))
+                else if (a is System.Exception)
                     b = this.getMensagemInner(b, ((System.Exception)a));
-                else if (a.GetType().Equals(typeof(string)))
+                else if (a is string)
                     b = this.getMensagemInner(b, ((string)a));
             }
             return b;
@@ -234,7 +234,7 @@ namespace QuaneVia
 
                 if (a.ToUpper().StartsWith("<!DOCTYPE HTML"))
                 {
-                    EvbeRen c = new EvbeRen(a);
+                    EvbeRen c = new EvbeRen("", null, "", "", a);
                     return this.getMensagemInner(b, (EvbeRen)c);
                 }
             }
