@@ -424,13 +424,13 @@ namespace QuaneVia
         {
             if (obj != null)
             {
-                // Types are compared exactly, so a subclass such as ArgumentException matches no
-                // branch and adds nothing to the text, not even its message.
-                if (obj.GetType().Equals(typeof(EvbeRen)))
+                // Derived types are matched too, so a subclass such as ArgumentException is
+                // formatted through the Exception overload.
+                if (obj is EvbeRen)
                 {
                     mensagem = getMensagemDetalhesFormatadaFromException(mensagem, (EvbeRen)obj);
                 }
-                else if (obj.GetType().Equals(typeof(Exception)))
+                else if (obj is Exception)
                 {
                     mensagem = getMensagemDetalhesFormatadaFromException(mensagem, (Exception)obj);
                 }
@@ -524,8 +524,8 @@ namespace QuaneVia
                     if (exception.InnerException != null)
                     {
                         mensagem += Environment.NewLine + "[InnerException] " + Environment.NewLine + "---------------" + Environment.NewLine;
-                        // The inner exception is dispatched by exact runtime type, so only
-                        // Exception, EvbeRen or string add text here.
+                        // The inner exception is dispatched by runtime type, so Exception,
+                        // EvbeRen, their subclasses or string add text here.
                         mensagem = getMensagemDetalhesFormatadaFromException(mensagem, (object)exception.InnerException) + Environment.NewLine;
                     }
                 }
