@@ -65,19 +65,19 @@ namespace QuaneVia
                     ((TextBlock)obj).Background = Brushes.LightGray;
                 }
             }
-            else if (obj is System.Web.UI.WebControls.Label)
+            else if (obj is System.Windows.Controls.Label)
             {
-                // Enabled is set along with the background colour here, so this branch also
+                // IsEnabled is set along with the background colour here, so this branch also
                 // changes whether the control is enabled.
                 if (enabled == true)
                 {
                     ((dynamic)obj).Background = (SolidColorBrush)Brushes.White;
-                    ((dynamic)obj).Enabled = true;
+                    ((dynamic)obj).IsEnabled = true;
                 }
                 else
                 {
                     ((dynamic)obj).Background = (SolidColorBrush)Brushes.LightGray;
-                    ((dynamic)obj).Enabled = false;
+                    ((dynamic)obj).IsEnabled = false;
                 }
             }
         }
