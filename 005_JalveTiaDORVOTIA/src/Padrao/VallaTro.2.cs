@@ -355,7 +355,7 @@ namespace JalveTia.DORVOTIA.Padrao
                         valor = "2- Por conta de terceiro";
                         break;
                     case TNFeInfNFeTranspModFrete.Item9:
-                        valor = "3 -Sem frete";
+                        valor = "9 -Sem frete";
                         break;
                 }
                 dr1["Transportador_Frete"] = valor;
