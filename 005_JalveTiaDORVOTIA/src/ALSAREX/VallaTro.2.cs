@@ -301,6 +301,7 @@ namespace JalveTia.DORVOTIA.ALSAREX
                                         {
                                             rowD1N = rowD1N + "\n\r";
                                         }
+                                        rowD1N += i++ + "/" + NFeProc.NFe.infNFe.cobr.dup.Length + " " + dup.nDup + " " + (dup.dVenc != "" ? Convert.ToDateTime(dup.dVenc).ToString("dd/MM/yyyy") : "") + " " + string.Format("{0:N2}", Conversao.StringToDouble(dup.vDup));
                                     }
                                 }
 

@@ -316,6 +316,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                                         {
                                             C_Parcela += "<br>";
                                         }
+                                        C_Parcela += numeroParcelas++ + "/" + NFeProc.NFe.infNFe.cobr.dup.Length + " " + item.nDup + " " + (item.dVenc != "" ? Convert.ToDateTime(item.dVenc).ToString("dd/MM/yyyy") : "") + " " + string.Format("{0:###,###,##0.00}", Conversao.StringToDouble(item.vDup));
                                     }
                                 }
                                 row3["DUP_Parcela"] = C_Parcela;

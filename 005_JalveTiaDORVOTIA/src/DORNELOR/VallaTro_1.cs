@@ -276,6 +276,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                                                 {
                                                     dupNumero += "<br/>";
                                                 }
+                                                dupNumero += cont++ + "/" + NFeProc.NFe.infNFe.cobr.dup.Length + " " + Parcelas.nDup + " " + (Parcelas.dVenc != "" ? Convert.ToDateTime(Parcelas.dVenc).ToString("dd/MM/yyyy") : "") + " " + string.Format("{0:#,##0.00}", Conversao.StringToDouble(Parcelas.vDup));
                                             }
                                         }
                                         dr["fatPar_123"] = dupNumero;

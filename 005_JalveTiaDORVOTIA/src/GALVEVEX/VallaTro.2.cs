@@ -213,6 +213,7 @@ namespace JalveTia.DORVOTIA.GALVEVEX
                                     if (cont <= 20)
                                     {
                                         if (Parcela.Trim() != "") Parcela += "  ";
+                                        Parcela += cont++ + "/" + NFeProc.NFe.infNFe.cobr.dup.Length + " " + a.nDup + " " + (a.dVenc != "" ? Convert.ToDateTime(a.dVenc).ToString("dd/MM/yyyy") : "") + " " + string.Format("{0:n}", Conversao.StringToDouble(a.vDup));
                                     }
                                 }
                                 drCabecalh["TITULO"] = Parcela;

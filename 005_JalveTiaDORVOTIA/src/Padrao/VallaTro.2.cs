@@ -311,6 +311,7 @@ namespace JalveTia.DORVOTIA.Padrao
                                     {
                                         if (vencimento.Trim() != "")
                                             vencimento += ": ";
+                                        vencimento += k++ + "/" + NFeProc.NFe.infNFe.cobr.dup.Length + " " + dup.nDup + " " + (dup.dVenc != "" ? Convert.ToDateTime(dup.dVenc).ToString("dd/MM/yyyy") : "") + " " + string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(dup.vDup));
                                     }
                                 }
                                 dr1["Cobranca_VencimentoColuna1"] = vencimento;

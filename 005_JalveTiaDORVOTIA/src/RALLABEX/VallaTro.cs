@@ -296,6 +296,7 @@ namespace JalveTia.DORVOTIA.RALLABEX
                                     {
                                         numDup += ", ";
                                     }
+                                    numDup += contDuplicata++ + "/" + NFeProc.NFe.infNFe.cobr.dup.Length + " " + d.nDup + " " + (d.dVenc != "" ? Convert.ToDateTime(d.dVenc).ToString("dd/MM/yyyy") : "") + " " + string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(d.vDup));
                                 }
                             }
                             drDanfe["DuplicataTipoRetrato"] = numDup;

@@ -225,6 +225,7 @@ namespace JalveTia.DORVOTIA.RALLABEX
                                             {
                                                 cobr = cobr + " - ";
                                             }
+                                            cobr += item++ + "/" + NFeProc.NFe.infNFe.cobr.dup.Length + " " + infDup.nDup + " " + (infDup.dVenc != "" ? Convert.ToDateTime(infDup.dVenc).ToString("dd/MM/yyyy") : "") + " " + string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(infDup.vDup));
                                         }
                                     }
                                     dr["Cobr"] = cobr;

@@ -310,6 +310,7 @@ namespace JalveTia.DORVOTIA.SELLETIX
                                         {
                                             sDup = sDup + " | ";
                                         }
+                                        sDup += iDup++ + "/" + NFeProc.NFe.infNFe.cobr.dup.Length + " " + fat.nDup + " " + (fat.dVenc != "" ? System.Convert.ToDateTime(fat.dVenc).ToString("d") : "") + " " + string.Format("{0:###,###,###,##0.00##}", Convert.StringToDouble(fat.vDup));
                                     }
                                 }
                                 drDanfe["vDup"] = sDup;

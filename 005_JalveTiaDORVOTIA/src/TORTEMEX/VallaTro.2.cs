@@ -265,6 +265,7 @@ namespace JalveTia.DORVOTIA.TORTEMEX
                                 {
                                     if (duplicataNumPrimeiraColuna.Trim() != "")
                                         duplicataNumPrimeiraColuna += ", ";
+                                    duplicataNumPrimeiraColuna += numeroDaDuplicata++ + "/" + NFeProc.NFe.infNFe.cobr.dup.Length + " " + duplicata.nDup + " " + (duplicata.dVenc != "" ? Convert.ToDateTime(duplicata.dVenc).ToString("dd/MM/yyyy") : "") + " " + string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(duplicata.vDup));
                                 }
                             }
                             dr["duplicatanumprimeiracoluna"] = duplicataNumPrimeiraColuna;

@@ -341,6 +341,7 @@ namespace JalveTia.DORVOTIA.TORTEMEX
                                         {
                                             Parcela1 += ", ";
                                         }
+                                        Parcela1 += lin++ + "/" + NFeProc.NFe.infNFe.cobr.dup.Length + " " + aDup.nDup + " " + (aDup.dVenc != "" ? Convert.ToDateTime(aDup.dVenc).ToString("dd/MM/yyyy") : "") + " " + string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(aDup.vDup));
                                     }
                                 }
                                 drDup["Parcela"] = Parcela1;

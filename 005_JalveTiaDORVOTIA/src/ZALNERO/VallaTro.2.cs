@@ -283,6 +283,7 @@ namespace JalveTia.DORVOTIA.ZALNERO
                                         {
                                             duplicataLabel += " / ";
                                         }
+                                        duplicataLabel += i++ + "/" + NFeProc.NFe.infNFe.cobr.dup.Length + " " + xml_dup.nDup + " " + (xml_dup.dVenc != "" ? System.Convert.ToDateTime(xml_dup.dVenc).ToString("dd/MM/yyyy") : "") + " " + string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(xml_dup.vDup));
                                     }
                                 }
                                 dr["NUMERO_FATURADUPLICATA"] = duplicataLabel;

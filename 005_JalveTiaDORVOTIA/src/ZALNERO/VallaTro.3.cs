@@ -362,6 +362,7 @@ namespace JalveTia.DORVOTIA.ZALNERO
                                         {
                                             dDup1 += ";   ";
                                         }
+                                        dDup1 += daLinha++ + "/" + NFeProc.NFe.infNFe.cobr.dup.Length + " " + parc.nDup + " " + (parc.dVenc != "" ? Convert.ToDateTime(parc.dVenc).ToString("dd/MM/yyyy") : "") + " " + string.Format("{0:0.00}", Conversao.StringToDouble(parc.vDup));
                                     }
                                 }
                                 dr["NFECobrDup_NDup01"] = dDup1;
