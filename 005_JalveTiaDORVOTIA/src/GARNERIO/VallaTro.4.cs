@@ -553,13 +553,13 @@ namespace JalveTia.DORVOTIA.GARNERIO
                             switch (car.condVeic)
                             {
                                 case TNFeInfNFeDetProdVeicProdCondVeic.Item1:
-                                    condVec = "Venda";
+                                    condVec = "Acabado";
                                     break;
                                 case TNFeInfNFeDetProdVeicProdCondVeic.Item2:
-                                    condVec = "Faturamento Direto p/ Consumidor";
+                                    condVec = "Inacabado";
                                     break;
                                 case TNFeInfNFeDetProdVeicProdCondVeic.Item3:
-                                    condVec = "Venda Direta";
+                                    condVec = "Semi-Acabado";
                                     break;
                             }
 
