@@ -83,6 +83,15 @@ namespace Tests
             Assert.StartsWith("JalveTia.DORVOTIA.Padrao.Danfe", Danfe(Nota("3.10", tpNF: tpNF)));
         }
 
+        // The print mode that lists the instalments on one line: landscape for 3.10, portrait for 2.00.
+        [Theory]
+        [InlineData("3.10", "2", "Cobranca_VencimentoColuna1: 1/1 1234-1 14/01/2027 2.057,04")]
+        [InlineData("2.00", "1", "numeroindupl: 1234-1 14/01/2027 2.057,04")]
+        public void GeraDANFE_ParcelasNumaLinha(string versao, string tpImp, string esperado)
+        {
+            Assert.Contains(esperado, Danfe(Nota(versao).Replace("<tpImp>1</tpImp>", "<tpImp>" + tpImp + "</tpImp>")));
+        }
+
         // Only an entry note (tpNF 0) has its tpEmis set to VALIDA_TPNF (normal emission).
         [Theory]
         [InlineData("0", "IdentificacaoNFe_FormaEmissao: 1;")]

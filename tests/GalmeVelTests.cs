@@ -322,6 +322,10 @@ namespace Tests
             Assert.Equal("/S /P " + pdf + " Impressora 2\n", Impresso(System.IO.Path.Combine(pasta, "printto.txt")));
             Assert.Equal("", nfse.imprimeRPS(rps, pasta + "logo.pdf", false, false, new byte[] { 1, 2, 3 }));
             Assert.Contains("[Logo] 1 row", DacteTests.Texto(Convert.ToBase64String(System.IO.File.ReadAllBytes(pasta + "logo.pdf"))));
+            // A folder whose name holds "pdf" is a folder: the file goes into it.
+            System.IO.Directory.CreateDirectory(pasta + "pdfs");
+            Assert.Equal("", nfse.imprimeRPS(rps, pasta + "pdfs/", false, false, (string)null));
+            Assert.True(System.IO.File.Exists(pasta + "pdfs/RPS_57.pdf"));
             System.IO.Directory.Delete(pasta, true);
         }
 

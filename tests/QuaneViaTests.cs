@@ -162,6 +162,8 @@ namespace Tests
             Assert.Equal("7", lido.InformacaoSuporte);
             // Text with the EvbeRen prefix that is not XML ends in getEvbeRenMensagemStackTrace.
             Assert.Contains("[Err]", Geral.getMensagemFormatadaFromException(new Exception("EvbeRen: {quebrado")));
+            // A web server's error page as the message is formatted, not expanded again and again.
+            Assert.Contains("Erro 500", new EvbeRen("<!DOCTYPE html><html><body>Erro 500<br></body></html>").getMensagemFormatadaFromEvbeRen());
         }
 
         [Fact]
