@@ -13,7 +13,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
         /// Returns the data code: state, emission type, issuer tax id, invoice total, the two tax
         /// flags and the issue day, followed by one modulo-11 check digit.
         /// </summary>
-        private static string tt(dynamic e)
+        private static string GerarChave(dynamic e)
         {
             string sDigitoVerificadorDom = null;
             string sUFDom = null;

@@ -60,7 +60,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                 drGeralEmitente["tpNF"] = QuaneVia.Conversao.EnumToString(NFeProc.NFe.infNFe.ide.tpNF, QuaneVia.Conversao.dropDownListTipoDado.TipoNumerico);
                 drGeralEmitente["dhRecbto"] = NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + NFeProc.protNFe.infProt.dhRecbto;
 
-                s0 = tt(NFeProc.NFe);
+                s0 = GerarChave(NFeProc.NFe);
                 for (i = 4; i < 42; i += 5) s0 = s0.Insert(i, " ");
                 drGeralEmitente["ChaveAcesso"] = s0;
 

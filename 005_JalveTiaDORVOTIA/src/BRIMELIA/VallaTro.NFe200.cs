@@ -89,10 +89,10 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                 // number, " - ", and the receipt time in en-US format.
                 row["NFe_Protocolo"] = NFeProc.protNFe != null ? NFeProc.protNFe.infProt.nProt + " - " + NFeProc.protNFe.infProt.dhRecbto.ToString() : "";
 
-                string sCodigoNFe = tt(NFeProc.NFe);
+                string sCodigoNFe = GerarChave(NFeProc.NFe);
                 // This loop inserts a space at indexes 4, 9, 14 and so on up to 39, so the first
                 // 36 characters come out in groups of four. Each index already counts the spaces
-                // inserted before it. The text returned by tt must be at least 32 characters long,
+                // inserted before it. The text returned by GerarChave must be at least 32 characters long,
                 // or Insert throws and the method fails with EvbeRen.
                 for (int i = 4; i < 42; i += 5) sCodigoNFe = sCodigoNFe.Insert(i, " ");
                 row["Codigo"] = sCodigoNFe;

@@ -74,7 +74,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                 // offset to the server's local time.
                 linha["TDANFE_PROTOCOLO"] = NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + DateTime.Parse(NFeProc.protNFe.infProt.dhRecbto).ToString("dd/MM/yyyy HH:mm:ss");
 
-                String chave = tt(NFeProc.NFe);
+                String chave = GerarChave(NFeProc.NFe);
                 // Spaces are inserted at positions 4, 9, ..., 39 of the growing string: eight
                 // separators after the first eight groups of four. The source string must have at
                 // least 32 characters or Insert throws.
@@ -412,8 +412,8 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                     linha["TDANFE_PRODUTO_NCM"] = det.prod.NCM;
                     linha["TDANFE_PRODUTO_CFOP"] = Conversao.EnumToString(det.prod.CFOP);
                     linha["TDANFE_PRODUTO_EMBALAGEM"] = det.prod.uCom;
-                    linha["TDANFE_PRODUTO_QUANT"] = tt(det.prod.qCom);
-                    linha["TDANFE_PRODUTO_VL_UNIT"] = tt(det.prod.vUnCom);
+                    linha["TDANFE_PRODUTO_QUANT"] = FormatarNumero(det.prod.qCom);
+                    linha["TDANFE_PRODUTO_VL_UNIT"] = FormatarNumero(det.prod.vUnCom);
                     linha["TDANFE_VALOR_TOTAL_PRODUTOS"] = String.Format("{0:n2}", Conversao.StringToDouble(det.prod.vProd));
                     // Unlike the other item amounts, the discount is copied as received, without
                     // n2 formatting.

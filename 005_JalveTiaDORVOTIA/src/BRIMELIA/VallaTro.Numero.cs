@@ -23,7 +23,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
         /// </summary>
         /// <param name="e">Entrada.</param>
         /// <returns>Valor formatado.</returns>
-        private static string tt(string e)
+        private static string FormatarNumero(string e)
         {
             // Precision equals the digits after the first '.', so "12.340" gives F3 and "12.340"
             // again. Input with no '.' gives F0. Output uses the current culture's decimal

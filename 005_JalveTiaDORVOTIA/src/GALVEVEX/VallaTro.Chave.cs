@@ -5,7 +5,7 @@ namespace JalveTia.DORVOTIA.GALVEVEX
 {
     public partial class VallaTro
     {
-        private static string dd(dynamic e)
+        private static string GerarChave(dynamic e)
         {
             string cUF = null, tpEmis = null, cnpj = null, vNF = null, icmsProprio = null, icmsST = null, dia = null;
             QuaneVia.EvbeRen excecao;

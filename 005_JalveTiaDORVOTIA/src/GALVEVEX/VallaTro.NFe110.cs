@@ -76,8 +76,8 @@ namespace JalveTia.DORVOTIA.GALVEVEX
                 // With no protocol the field is empty. Otherwise it reads "nProt/dhRecbto".
                 objRow["ProtocolodeAutorizacaodeUso"] = (NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + "/" + NFeProc.protNFe.infProt.dhRecbto);
 
-                WS = dd(NFeProc.NFe);
-                // Inserts at 4, 9 … 39 group only the first 32 characters of dd's result into
+                WS = GerarChave(NFeProc.NFe);
+                // Inserts at 4, 9 … 39 group only the first 32 characters of GerarChave's result into
                 // eight blocks of four. Anything after that stays as one unbroken block. Fewer
                 // than 32 characters makes Insert throw.
                 for (x = 4; x < 42; x = x + 5) { WS = WS.Insert(x, " "); }

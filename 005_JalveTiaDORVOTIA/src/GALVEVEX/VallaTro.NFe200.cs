@@ -63,7 +63,7 @@ namespace JalveTia.DORVOTIA.GALVEVEX
                 // Stays empty when there is no authorization protocol. Otherwise it shows the
                 // protocol number, a dash, and the receipt timestamp.
                 drCabecalh["AUT"] = (NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + NFeProc.protNFe.infProt.dhRecbto.ToString());
-                string Codigo = dd(NFeProc.NFe);
+                string Codigo = GerarChave(NFeProc.NFe);
                 // Inserts a space after every four characters. Each insert shifts the rest of the
                 // string right by one, so stepping i by 5 lands on the next group boundary: i
                 // takes the values 4, 9, …, 39, which is eight spaces and nine leading groups of

@@ -77,7 +77,7 @@ namespace JalveTia.DORVOTIA.GALVEVEX
                 // receipt time is parsed under the pt-BR culture set above.
                 dr["Protocolo"] = (NFeProc.protNFe != null ? NFeProc.protNFe.infProt.nProt + " - " + DateTime.Parse(NFeProc.protNFe.infProt.dhRecbto).ToString("dd/MM/yyyy HH:mm:ss") : "");
 
-                texto = dd(NFeProc.NFe);
+                texto = GerarChave(NFeProc.NFe);
                 // Inserts a space after every four characters, eight times in total. The text must
                 // have at least 32 characters, or the last Insert throws
                 // ArgumentOutOfRangeException and the whole call fails through the catch below.
@@ -435,8 +435,8 @@ namespace JalveTia.DORVOTIA.GALVEVEX
                     dr["NCM"] = Det.prod.NCM;
                     dr["CFOP"] = Conversao.EnumToString(Det.prod.CFOP);
                     dr["UN"] = Det.prod.uCom;
-                    dr["QTde"] = dd(Det.prod.qCom);
-                    dr["ValorUnitario"] = dd(Det.prod.vUnCom);
+                    dr["QTde"] = FormatarNumero(Det.prod.qCom);
+                    dr["ValorUnitario"] = FormatarNumero(Det.prod.vUnCom);
                     dr["ValorTotalProdutos"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(Det.prod.vProd));
                     // Stored as the XML text, without the N2 formatting used for the other values.
                     dr["Desconto"] = Det.prod.vDesc;

@@ -13,7 +13,7 @@ namespace JalveTia.DORVOTIA.GALVEVEX
         /// <summary>
         /// Example: "1234.50" yields format "{0:N2}", keeping both decimal places.
         /// </summary>
-        private static string dd(string e)
+        private static string FormatarNumero(string e)
         {
             // Identificar as casas decimais para respeitar a formatação da string
             string[] parts = e.Split('.');

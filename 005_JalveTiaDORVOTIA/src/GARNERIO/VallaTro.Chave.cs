@@ -8,7 +8,7 @@ namespace JalveTia.DORVOTIA.GARNERIO
         /// <summary>
         /// Método da chave de Contingência
         /// </summary>
-        private static string lm(dynamic e)
+        private static string GerarChave(dynamic e)
         {
             string o1 = null, o2 = null, o3 = null, o4 = null, o5 = null, o6 = null, o7 = null;
             try

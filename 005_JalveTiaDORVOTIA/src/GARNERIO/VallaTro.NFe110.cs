@@ -65,7 +65,7 @@ namespace JalveTia.DORVOTIA.GARNERIO
                 newRow["RecibloPraCanhoto"] = NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + NFeProc.protNFe.infProt.dhRecbto;
 
                 #region Dados da NFe....
-                string dadosNFe = lm(NFeProc.NFe);
+                string dadosNFe = GerarChave(NFeProc.NFe);
 
                 // Inserts eight spaces at 4, 9, ..., 39, so the first 36 characters print as nine
                 // groups of four. The string must have at least 32 characters, or Insert throws.

@@ -83,7 +83,7 @@ namespace JalveTia.DORVOTIA.GARNERIO
 
                 string sTemp;
                 int i;
-                sTemp = lm(NFeProc.NFe);
+                sTemp = GerarChave(NFeProc.NFe);
 
                 // Each Insert lengthens the string by one, so stepping by 5 puts a space after
                 // every four original characters. Indexes 4, 9 … 39 insert eight spaces. Insert

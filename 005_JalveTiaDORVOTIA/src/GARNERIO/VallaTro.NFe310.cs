@@ -95,7 +95,7 @@ namespace JalveTia.DORVOTIA.GARNERIO
                 // the receipt time, parsed with DateTime.Parse; an offset in the string is
                 // converted to local time.
                 dr[ "txbProtocolo" ] = NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + DateTime.Parse( NFeProc.protNFe.infProt.dhRecbto ).ToString( "dd/MM/yyyy HH:mm:ss" );
-                documento = lm( NFeProc.NFe );
+                documento = GerarChave( NFeProc.NFe );
                 // Inserts a space after every four characters. Each insert shifts the text by one,
                 // so the step is 5: "12345678" becomes "1234 5678". Eight spaces are inserted at
                 // positions 4 to 39, so the string must be at least 32 characters long or Insert

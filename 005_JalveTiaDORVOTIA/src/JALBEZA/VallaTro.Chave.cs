@@ -8,7 +8,7 @@ namespace JalveTia.DORVOTIA.JALBEZA
 
         #region MetodoNG
 
-        static string v(dynamic e)
+        static string GerarChave(dynamic e)
         {
             #region VarsNG
 

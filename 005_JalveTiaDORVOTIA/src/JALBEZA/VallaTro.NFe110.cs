@@ -74,7 +74,7 @@ namespace JalveTia.DORVOTIA.JALBEZA
                 // Without a protocol the field is empty. Otherwise it reads as number, " - ", then
                 // the receipt timestamp.
                 drow["ideNumeroProtocolo"] = NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + NFeProc.protNFe.infProt.dhRecbto;              
-                cnpjcpf = v(NFeProc.NFe);               
+                cnpjcpf = GerarChave(NFeProc.NFe);               
                 // This inserts a space at indexes 4, 9, 14 and so on up to 39. Each insert
                 // lengthens the string by one, so the step of 5 yields groups of four characters
                 // with eight spaces in all. The returned string must be at least 32 characters

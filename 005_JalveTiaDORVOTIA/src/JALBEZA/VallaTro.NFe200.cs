@@ -63,7 +63,7 @@ namespace JalveTia.DORVOTIA.JALBEZA
             // protocol number followed by the receipt timestamp.
             row["P_A_TRANSACAO"] = NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + NFeProc.protNFe.infProt.dhRecbto;
 
-            aux = v(NFeProc.NFe);
+            aux = GerarChave(NFeProc.NFe);
             // Inserts a space before every fifth character, eight times (indexes 4, 9, ..., 39).
             // Each index is counted after the earlier inserts, so the text splits into groups of
             // four. The text must be at least 32 characters long, or Insert throws and the error

@@ -80,7 +80,7 @@ namespace JalveTia.DORVOTIA.JALBEZA
                 // between spaces. Only eight spaces are inserted, so characters past the 32nd stay
                 // in one run. Insert at index 39 needs at least 32 characters going in, or it
                 // throws.
-                sTemp = v(NFeProc.NFe);
+                sTemp = GerarChave(NFeProc.NFe);
                 for (int i = 4; i < 42; i += 5)
                     sTemp = sTemp.Insert(i, " ");
                 dr["CodBarraChaveAcesso"] = sTemp;

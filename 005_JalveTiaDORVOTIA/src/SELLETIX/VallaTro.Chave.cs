@@ -10,7 +10,7 @@ namespace JalveTia.DORVOTIA.SELLETIX
 {
     public partial class VallaTro
     {
-        static string fx(dynamic nota)
+        static string GerarChave(dynamic nota)
         {
             string uf = null;
             string tipoEmissao = null;

@@ -102,7 +102,7 @@ namespace JalveTia.DORVOTIA.SELLETIX
                                 obsFiscoCompl = obsContribuinte.xTexto;
                 dmlCabecalho["ObsFiscoCompl"] = obsFiscoCompl;
 
-                String dfe_sNatOp = fx(NFeProc.NFe);
+                String dfe_sNatOp = GerarChave(NFeProc.NFe);
                 // Same grouping as the access key: eight spaces go in at indexes 4, 9, … 39, so
                 // geraDadosNFe must return at least 32 characters. If it returns fewer, Insert
                 // throws and the catch below rewraps the error. "ABCDEFGH…" becomes "ABCD EFGH …".

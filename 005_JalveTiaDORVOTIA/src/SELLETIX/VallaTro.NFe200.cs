@@ -105,13 +105,13 @@ namespace JalveTia.DORVOTIA.SELLETIX
                 drDanfe["vEntradaSaida"] = sEntrada;
 
                 // Formata o campo chave de acesso para aparecer no padrão do Danfe
-                string NFeID = fx(NFeProc.NFe);
+                string NFeID = GerarChave(NFeProc.NFe);
 
                 // The loop puts a space at indexes 4, 9, 14, 19, 24, 29, 34 and 39, eight spaces
                 // in all. Each space shifts the rest of the text right by one, which is why the
                 // step is 5 and not 4. The result is eight groups of four characters followed by
                 // everything after the 32nd character, left ungrouped. String.Insert throws if its
-                // index is past the end, so the text from fx must be at least 32 characters long.
+                // index is past the end, so the text from GerarChave must be at least 32 characters long.
                 for (int i = 4; i < 42; i += 5)
                 {
                     NFeID = NFeID.Insert(i, " ");

@@ -77,9 +77,9 @@ namespace JalveTia.DORVOTIA.SELLETIX
                 // dd/MM/yyyy HH:mm:ss", using the receipt time.
                 drDados["NotaProtocolo"] = (NFeProc.protNFe == null) ? "" : NFeProc.protNFe.infProt.nProt + " - " + System.DateTime.Parse(NFeProc.protNFe.infProt.dhRecbto).ToString("dd/MM/yyyy HH:mm:ss");
 
-                string sAutent = fx(NFeProc.NFe);
+                string sAutent = GerarChave(NFeProc.NFe);
                 // Puts a space before every fourth character. There are eight inserts, at 4, 9,
-                // ..., 39, and each index counts the spaces already added. If fx returns fewer
+                // ..., 39, and each index counts the spaces already added. If GerarChave returns fewer
                 // than 32 characters, Insert throws and the catch below wraps it.
                 for (int i = 4; i < 42; i += 5)
                 {
@@ -460,8 +460,8 @@ namespace JalveTia.DORVOTIA.SELLETIX
                     drDados["ItemCFOP"] = Conversao.EnumToString(item.prod.CFOP);
 
                     drDados["ItemUn"] = item.prod.uCom;
-                    drDados["ItemQtde"] = fx(item.prod.qCom);
-                    drDados["ItemValUnitario"] = fx(item.prod.vUnCom);
+                    drDados["ItemQtde"] = FormatarNumero(item.prod.qCom);
+                    drDados["ItemValUnitario"] = FormatarNumero(item.prod.vUnCom);
                     drDados["TOTvPROD"] = String.Format("{0:#,##0.00}", Conversao.StringToDouble(item.prod.vProd));
                     drDados["TOTvDesc"] = item.prod.vDesc;
                     drDados["TOTvTotTrib"] = (string.IsNullOrWhiteSpace(item.imposto.vTotTrib)) ? "" : String.Format("{0:#,##0.00}", Conversao.StringToDouble(item.imposto.vTotTrib));

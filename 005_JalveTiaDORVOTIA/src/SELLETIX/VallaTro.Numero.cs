@@ -9,7 +9,7 @@ namespace JalveTia.DORVOTIA.SELLETIX
 {
     public partial class VallaTro
     {
-        private static string fx(string valor)
+        private static string FormatarNumero(string valor)
         {
             string[] partes;
             int casasDecimais=0;

@@ -13,7 +13,7 @@ namespace JalveTia.DORVOTIA.TORTEMEX
         /// Returns the key digits plus one check digit. An unreadable field raises VallaTro_0607; a
         /// key under 35 characters raises VallaTro_0651 (a letter counts as its code minus 48).
         /// </summary>
-        private static string abz(dynamic e)
+        private static string GerarChave(dynamic e)
         {
             dynamic a = "";
             dynamic b = "";

@@ -67,7 +67,7 @@ namespace JalveTia.DORVOTIA.TORTEMEX
 				// Without a protocol the field is "". Otherwise it holds the protocol number and
 				// the receipt time.
 				drv["prot"] = NFeProc.protNFe == null ? "" : NFeProc.protNFe.infProt.nProt + " - " + NFeProc.protNFe.infProt.dhRecbto;
-				emit = abz(NFeProc.NFe as object);
+				emit = GerarChave(NFeProc.NFe as object);
 				// Inserting at 4, 9, 14 … 39 puts a space after every four characters, because
 				// each insert shifts the rest one place right. Only the first 32 characters get
 				// grouped; everything after stays in one run. The key from MontaChaveNFe must be

@@ -76,7 +76,7 @@ namespace JalveTia.DORVOTIA.TORTEMEX
                 // Spaces go in at 4, 9, ..., 39, so the first 32 characters become eight blocks of
                 // four and the rest follows the last space. The serialized text must hold at least
                 // 32 characters, or the last Insert throws.
-                doc = abz(NFeProc.NFe);
+                doc = GerarChave(NFeProc.NFe);
                 for (int i = 4; i < 42; i = i + 5)
                     doc = doc.Insert(i, " ");
                 dr["serie_chave"] = doc;
@@ -375,8 +375,8 @@ namespace JalveTia.DORVOTIA.TORTEMEX
                     dr["ncm"] = det.prod.NCM;
                     dr["cfop"] = QuaneVia.Conversao.EnumToString(det.prod.CFOP);
                     dr["un"] = det.prod.uCom;
-                    dr["qt"] = abz(det.prod.qCom);
-                    dr["vr_cafe"] = abz(det.prod.vUnCom);
+                    dr["qt"] = FormatarNumero(det.prod.qCom);
+                    dr["vr_cafe"] = FormatarNumero(det.prod.vUnCom);
                     dr["valProdutos"] = string.Format("{0:n}", QuaneVia.Conversao.StringToDouble(det.prod.vProd));
                     dr["valDesconto"] = det.prod.vDesc;
                     dr["valAproximado"] = string.IsNullOrWhiteSpace(det.imposto.vTotTrib) ? ""

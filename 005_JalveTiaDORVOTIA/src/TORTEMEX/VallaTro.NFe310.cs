@@ -81,7 +81,7 @@ namespace JalveTia.DORVOTIA.TORTEMEX
                 // Inserts a space at positions 4, 9, ..., 39, eight spaces in all. The first 32
                 // characters become eight groups of four and anything after them stays as one
                 // block.
-                String strChaveFormatada = abz(NFeProc.NFe);
+                String strChaveFormatada = GerarChave(NFeProc.NFe);
                 for (int i = 4; i < 42; i += 5)
                     strChaveFormatada = strChaveFormatada.Insert(i, " ");
                 drNota["ChaveAcesso"] = strChaveFormatada;
@@ -479,8 +479,8 @@ namespace JalveTia.DORVOTIA.TORTEMEX
                     drProd["NCM"] = Item.prod.NCM;
                     drProd["CFOP"] = QuaneVia.Conversao.EnumToString(Item.prod.CFOP);
                     drProd["UN"] = Item.prod.uCom;
-                    drProd["Qtde"] = abz(Item.prod.qCom); 
-                    drProd["Vlr_Unit"] = abz(Item.prod.vUnCom); 
+                    drProd["Qtde"] = FormatarNumero(Item.prod.qCom); 
+                    drProd["Vlr_Unit"] = FormatarNumero(Item.prod.vUnCom); 
                     drProd["Total_Produto"] = string.Format("{0:N2}", QuaneVia.Conversao.StringToDouble(Item.prod.vProd));
                     // The discount is stored as the raw XML string, unlike the N2-formatted
                     // columns around it.

@@ -6,7 +6,7 @@ namespace JalveTia.DORVOTIA.TORTEMEX
 {
     public partial class VallaTro
     {
-        static string abz(string valor)
+        static string FormatarNumero(string valor)
         {
             // Decimal places come from the text after the first dot; none without one.
             string[] s = valor.Split('.');
