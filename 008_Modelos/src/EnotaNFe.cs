@@ -41,9 +41,9 @@ namespace EnotaNFe
         public const string DIR_VIEWER_CLIENTE = "JalveTia.DORVOTIA.";
         public const string SUFIXO_VIEWER = ".VallaTro";
         public const string DIR_DLL = "JalveTia.DORVOTIA.Padrao.Danfe";
-        public const string Ifs = "";
-        public const string DELL_RESILLAR_TEAXAS = "JalveTia.DORVOTIA.Padrao.VallaTro";
+        public const string SUFIXO_SAIDA = "";
+        public const string LEIAUTE_PADRAO = "JalveTia.DORVOTIA.Padrao.VallaTro";
         public const string CARREGA_LOGOTIPO = "geraDanfeDataSet";
-        public const string LETRA_J = "LogoInteiro";
+        public const string PARAM_LOGO_INTEIRO = "LogoInteiro";
     }
 }

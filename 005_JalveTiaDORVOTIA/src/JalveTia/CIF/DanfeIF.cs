@@ -128,10 +128,10 @@ namespace JalveTia.CIF
                 }
 
                 // Pega a pasta do diretoriuo onde está o DANFE
-                Assembly controloWeb = Assembly.GetExecutingAssembly();
-                Type cacheTaxas = null, DanfeViewer = null;
+                Assembly assembly = Assembly.GetExecutingAssembly();
+                Type tipoRelatorio = null, tipoLeiaute = null;
 
-                // Only tpImp 0 and 1 resolve a report type. Any other value leaves cacheTaxas
+                // Only tpImp 0 and 1 resolve a report type. Any other value leaves tipoRelatorio
                 // null, so CreateInstance throws and the generic catch wraps it as EvbeRen.
                 int tipoImpressao = (int)Propriedades.NfeProc.NFe.infNFe.ide.tpImp;
                 switch (tipoImpressao)
@@ -141,49 +141,49 @@ namespace JalveTia.CIF
                         // The issuer layout is keyed by the first 8 CNPJ characters: CNPJ
                         // "12345678000195" looks up DIR_DLL_CLIENTE + "12345678" + SUFIXO_DANFE. A
                         // CNPJ shorter than 8 characters throws.
-                        cacheTaxas = controloWeb.GetType(DireitosAutorais.DIR_DLL_CLIENTE + Propriedades.NfeProc.NFe.infNFe.emit.CNPJ.Substring(0, 8) + DireitosAutorais.SUFIXO_DANFE);
-                        DanfeViewer = controloWeb.GetType(DireitosAutorais.DIR_VIEWER_CLIENTE + Propriedades.NfeProc.NFe.infNFe.emit.CNPJ.Substring(0, 8) + DireitosAutorais.SUFIXO_VIEWER);
+                        tipoRelatorio = assembly.GetType(DireitosAutorais.DIR_DLL_CLIENTE + Propriedades.NfeProc.NFe.infNFe.emit.CNPJ.Substring(0, 8) + DireitosAutorais.SUFIXO_DANFE);
+                        tipoLeiaute = assembly.GetType(DireitosAutorais.DIR_VIEWER_CLIENTE + Propriedades.NfeProc.NFe.infNFe.emit.CNPJ.Substring(0, 8) + DireitosAutorais.SUFIXO_VIEWER);
 
                         // Only a missing report type triggers the default pair. The viewer type is
                         // looked up on its own and is not checked here.
-                        if (cacheTaxas == null)
+                        if (tipoRelatorio == null)
                         {
                             // tpNF 0 uses the default type name with no suffix. Any other tpNF
-                            // appends the Ifs suffix.
-                            string SimboloCifraoR = ((int)Propriedades.NfeProc.NFe.infNFe.ide.tpNF) == 0 ? String.Empty : DireitosAutorais.Ifs;
+                            // appends the SUFIXO_SAIDA suffix.
+                            string sufixo = ((int)Propriedades.NfeProc.NFe.infNFe.ide.tpNF) == 0 ? String.Empty : DireitosAutorais.SUFIXO_SAIDA;
 
-                            cacheTaxas = controloWeb.GetType(DireitosAutorais.DIR_DLL + SimboloCifraoR);
-                            DanfeViewer = controloWeb.GetType(DireitosAutorais.DELL_RESILLAR_TEAXAS);
+                            tipoRelatorio = assembly.GetType(DireitosAutorais.DIR_DLL + sufixo);
+                            tipoLeiaute = assembly.GetType(DireitosAutorais.LEIAUTE_PADRAO);
                         }
                         break;
                 }
 
                 // The resolved type must derive from ReportDocument and have a public
                 // parameterless constructor.
-                ReportDocument cachetTaxs = (ReportDocument)Activator.CreateInstance(cacheTaxas);
+                ReportDocument relatorio = (ReportDocument)Activator.CreateInstance(tipoRelatorio);
 
                 // Carrega o logotipo
-                Object ppdsCheckV = DanfeViewer.InvokeMember(DireitosAutorais.CARREGA_LOGOTIPO,
+                Object dadosDanfe = tipoLeiaute.InvokeMember(DireitosAutorais.CARREGA_LOGOTIPO,
                                                                   BindingFlags.InvokeMethod,
                                                                   null,
                                                                   null,
                                                                   new object[] { Propriedades.NfeProc, clienteLogotipo, cliente });
                 // Jogo o DataSet no report passado que é a Proposidades 
-                cachetTaxs.SetDataSource(((DataSet)ppdsCheckV));
+                relatorio.SetDataSource(((DataSet)dadosDanfe));
                  
-                cachetTaxs.SetParameterValue(DireitosAutorais.LETRA_J, LogoInteiro);
+                relatorio.SetParameterValue(DireitosAutorais.PARAM_LOGO_INTEIRO, LogoInteiro);
                 // Gera o pdf
-                MemoryStream check_DSPNomeCertificado = ((MemoryStream)cachetTaxs.ExportToStream(ExportFormatType.PortableDocFormat));
+                MemoryStream pdf = ((MemoryStream)relatorio.ExportToStream(ExportFormatType.PortableDocFormat));
 
-                ((DataSet)ppdsCheckV).Dispose();
+                ((DataSet)dadosDanfe).Dispose();
 
                 // The PDF bytes are already in the MemoryStream, so the report can be released
                 // before encoding.
-                cachetTaxs.Close();
-                cachetTaxs.Dispose();
+                relatorio.Close();
+                relatorio.Dispose();
 
                 //retorna o pdf codificado
-                return Convert.ToBase64String(check_DSPNomeCertificado.ToArray());
+                return Convert.ToBase64String(pdf.ToArray());
             }
             catch (EvbeRen)
             {
