@@ -459,7 +459,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                 row6["Produto_ValorUnitario"] = string.Format("{0:###,###,##0.00}", Conversao.StringToDouble(item.prod.vUnCom));
                 row6["Tot_Valor"] = string.Format("{0:###,###,##0.00}", Conversao.StringToDouble(item.prod.vProd));
                 row6["Tot_ValorDesconto"] = string.Format("{0:###,###,##0.00}", Conversao.StringToDouble(item.prod.vDesc));
-                string valorSubstituicao = "";
+                string baseSubstituicao = "";
                 string ICMSRecolhidoVal = "";
 
                 //ICMS//IPI
@@ -488,7 +488,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                         // note can be added to the description. Both locals are declared inside
                         // the loop, so one item's values never carry into the next.
                         row6["Produto_VICMSST"] = ICMSRecolhidoVal = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vICMSST));
-                        row6["Tot_BaseICMSSub"] = valorSubstituicao = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vBCST));
+                        row6["Tot_BaseICMSSub"] = baseSubstituicao = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS10)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vBCST));
                     }
 
                     else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS20))
@@ -504,7 +504,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                         //ICMS//ICMS30
                         row6["Produto_Origem"] = Conversao.EnumToString((Enum)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).orig, Conversao.dropDownListTipoDado.Valor) + Conversao.EnumToString((Enum)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).CST, Conversao.dropDownListTipoDado.Valor);
                         row6["Produto_VICMSST"] = ICMSRecolhidoVal = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vICMSST));
-                        row6["Tot_BaseICMSSub"] = valorSubstituicao = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vBCST));
+                        row6["Tot_BaseICMSSub"] = baseSubstituicao = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS30)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vBCST));
                     }
                     else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS40))
                     {
@@ -532,7 +532,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                         row6["Produto_ICMS"] = string.Format("{0:###,###,##0.00}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).pICMS));
                         row6["Tot_ValorICMS"] = string.Format("{0:###,###,##0.00}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vICMS));
                         row6["Produto_VICMSST"] = ICMSRecolhidoVal = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vICMSST));
-                        row6["Tot_BaseICMSSub"] = valorSubstituicao = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vBCST));
+                        row6["Tot_BaseICMSSub"] = baseSubstituicao = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS70)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vBCST));
                     }
                     else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90))
                     {
@@ -542,7 +542,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                         row6["Produto_ICMS"] = string.Format("{0:###,###,##0.00}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).pICMS));
                         row6["Tot_ValorICMS"] = string.Format("{0:###,###,##0.00}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vICMS));
                         row6["Produto_VICMSST"] = ICMSRecolhidoVal = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vICMSST));
-                        row6["Tot_BaseICMSSub"] = valorSubstituicao = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vBCST));
+                        row6["Tot_BaseICMSSub"] = baseSubstituicao = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMS90)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vBCST));
                     }
                     else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart))
                     {
@@ -552,7 +552,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                         row6["Produto_ICMS"] = string.Format("{0:###,###,##0.00}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).pICMS));
                         row6["Tot_ValorICMS"] = string.Format("{0:###,###,##0.00}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vICMS));
                         row6["Produto_VICMSST"] = ICMSRecolhidoVal = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vICMSST));
-                        row6["Tot_BaseICMSSub"] = valorSubstituicao = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vBCST));
+                        row6["Tot_BaseICMSSub"] = baseSubstituicao = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSPart)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vBCST));
                     }
                     else if (((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item.GetType() == typeof(EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSST))
                     {
@@ -592,7 +592,7 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                         row6["Produto_ICMS"] = string.Format("{0:###,###,##0.00}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).pICMS));
                         row6["Tot_ValorICMS"] = string.Format("{0:###,###,##0.00}", Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vICMS));
                         row6["Produto_VICMSST"] = ICMSRecolhidoVal = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vICMSST));
-                        row6["Tot_BaseICMSSub"] = valorSubstituicao = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vBCST));
+                        row6["Tot_BaseICMSSub"] = baseSubstituicao = string.Format("{0:###,###,##0.00}",Conversao.StringToDouble(((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMSICMSSN900)((EnotaNFe.Modelos.MSEFAZ.PL_006s.TNFeInfNFeDetImpostoICMS)((object[])item.imposto.Items)[0]).Item).vBCST));
                     }
                 }
 
@@ -617,11 +617,11 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                     }
                 }
                 /* Juntando os dados adicionais do produto */
-                if (valorSubstituicao != "")
+                if (baseSubstituicao != "")
                     if (ICMSRecolhidoVal != "")
-                        if (valorSubstituicao != "0,00")
+                        if (baseSubstituicao != "0,00")
                             if (ICMSRecolhidoVal != "0,00")
-                                strAux2 = strAux2 + "\n\r" + "ICMS-Subst: " + ICMSRecolhidoVal + " BASEST: " + valorSubstituicao;
+                                strAux2 = strAux2 + "\n\r" + "ICMS-Subst: " + ICMSRecolhidoVal + " BASEST: " + baseSubstituicao;
 
                 // This compares the raw XML strings, not numbers. A value written as "10.00" in
                 // one field and "10.0000" in the other still adds the "Valor por" line.

@@ -365,7 +365,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
 
                     // These are reset for each item so ST values never carry over from the
                     // previous item. Only groups 10, 30, 60, 70 and 90 set them.
-                    string vBCOperacaoPropria = "";
+                    string vicmsSt = "";
                     string vbcSt = "";
                     if (produto.imposto.ICMS != null)
                     {
@@ -391,7 +391,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                                 RowProd["aliquotaICM"] = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS10)produto.imposto.ICMS.Item).pICMS));
                                 RowProd["vICMS"] = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS10)produto.imposto.ICMS.Item).vICMS));
                                 RowProd["vBCST"] = vbcSt = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS10)produto.imposto.ICMS.Item).vBCST));
-                                RowProd["vICMSST"] = vBCOperacaoPropria = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS10)produto.imposto.ICMS.Item).vICMSST));
+                                RowProd["vICMSST"] = vicmsSt = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS10)produto.imposto.ICMS.Item).vICMSST));
                             }
                             else if (produto.imposto.ICMS.Item.GetType() == typeof(TNFeInfNFeDetImpostoICMSICMS20))
                             {
@@ -405,7 +405,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                             {
                                 string ICMSSituTrib = QuaneVia.Conversao.EnumToString(((TNFeInfNFeDetImpostoICMSICMS30)produto.imposto.ICMS.Item).orig, QuaneVia.Conversao.dropDownListTipoDado.TipoNumero);
                                 RowProd["CST_ICMS"] = ICMSSituTrib + QuaneVia.Conversao.EnumToString(((TNFeInfNFeDetImpostoICMSICMS30)produto.imposto.ICMS.Item).CST, QuaneVia.Conversao.dropDownListTipoDado.TipoNumero);
-                                RowProd["vICMSST"] = vBCOperacaoPropria = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS30)produto.imposto.ICMS.Item).vICMSST));
+                                RowProd["vICMSST"] = vicmsSt = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS30)produto.imposto.ICMS.Item).vICMSST));
                                 RowProd["vBCST"] = vbcSt = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS30)produto.imposto.ICMS.Item).vBCST));
                             }
                             else if (produto.imposto.ICMS.Item.GetType() == typeof(TNFeInfNFeDetImpostoICMSICMS40))
@@ -425,7 +425,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                             {
                                 string ICMSSituTrib = QuaneVia.Conversao.EnumToString(((TNFeInfNFeDetImpostoICMSICMS60)produto.imposto.ICMS.Item).orig, QuaneVia.Conversao.dropDownListTipoDado.TipoNumero);
                                 RowProd["CST_ICMS"] = ICMSSituTrib + QuaneVia.Conversao.EnumToString(((TNFeInfNFeDetImpostoICMSICMS60)produto.imposto.ICMS.Item).CST, QuaneVia.Conversao.dropDownListTipoDado.TipoNumero);
-                                RowProd["vICMSST"] = vBCOperacaoPropria = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS60)produto.imposto.ICMS.Item).vICMSST));
+                                RowProd["vICMSST"] = vicmsSt = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS60)produto.imposto.ICMS.Item).vICMSST));
                                 RowProd["vBCST"] = vbcSt = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS60)produto.imposto.ICMS.Item).vBCST));
                             }
                             else if (produto.imposto.ICMS.Item.GetType() == typeof(TNFeInfNFeDetImpostoICMSICMS70))
@@ -435,7 +435,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                                 RowProd["vBCOperacaoPropria"] = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS70)produto.imposto.ICMS.Item).vBC));
                                 RowProd["aliquotaICM"] = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS70)produto.imposto.ICMS.Item).pICMS));
                                 RowProd["vICMS"] = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS70)produto.imposto.ICMS.Item).vICMS));
-                                RowProd["vICMSST"] = vBCOperacaoPropria = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS70)produto.imposto.ICMS.Item).vICMSST));
+                                RowProd["vICMSST"] = vicmsSt = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS70)produto.imposto.ICMS.Item).vICMSST));
                                 RowProd["vBCST"] = vbcSt = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS70)produto.imposto.ICMS.Item).vBCST));
                             }
                             else if (produto.imposto.ICMS.Item.GetType() == typeof(TNFeInfNFeDetImpostoICMSICMS90))
@@ -445,7 +445,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                                 RowProd["vBCOperacaoPropria"] = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS90)produto.imposto.ICMS.Item).vBC));
                                 RowProd["aliquotaICM"] = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS90)produto.imposto.ICMS.Item).pICMS));
                                 RowProd["vICMS"] = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS90)produto.imposto.ICMS.Item).vICMS));
-                                RowProd["vICMSST"] = vBCOperacaoPropria = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS90)produto.imposto.ICMS.Item).vICMSST));
+                                RowProd["vICMSST"] = vicmsSt = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS90)produto.imposto.ICMS.Item).vICMSST));
                                 RowProd["vBCST"] = vbcSt = String.Format("{0:n}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS90)produto.imposto.ICMS.Item).vBCST));
                             }
                         }
@@ -466,11 +466,11 @@ namespace JalveTia.DORVOTIA.DORNELOR
                     // The extra line appears only when both strings are present and neither equals
                     // "0,00". That literal matches the "{0:n}" text only under a culture whose
                     // decimal separator is a comma.
-                    if (vBCOperacaoPropria != "")
+                    if (vicmsSt != "")
                         if (vbcSt != "")
-                            if (vBCOperacaoPropria != "0,00")
+                            if (vicmsSt != "0,00")
                                 if (vbcSt != "0,00")
-                                    xProd = xProd + "\r\n Base ICMS ST: " + vbcSt + " - Valor ICMS ST: " + vBCOperacaoPropria;
+                                    xProd = xProd + "\r\n Base ICMS ST: " + vbcSt + " - Valor ICMS ST: " + vicmsSt;
 
                     // This compares the raw XML strings, so the line is added whenever the two
                     // texts differ, even if they denote the same amount.

@@ -451,7 +451,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                     // A missing approximate tax value prints blank rather than "0,00".
                     ldr["vTotTrib"] = string.IsNullOrWhiteSpace(PROD.imposto.vTotTrib) ? "" : string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(PROD.imposto.vTotTrib));
 
-                    string aliqIPI = "";
+                    string baseST = "";
                     string ST_Calc = "";
 
                     #region Imposto
@@ -479,11 +479,11 @@ namespace JalveTia.DORVOTIA.DORNELOR
                             ldr["vBC"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS10)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBC));
                             ldr["AliqICMS"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS10)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).pICMS));
                             ldr["vICMS"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS10)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vICMS));
-                            // ST_Calc and aliqIPI keep the formatted ST amounts of this item for
+                            // ST_Calc and baseST keep the formatted ST amounts of this item for
                             // the extra-information note after the IPI block. Branches that do not
                             // set them leave the note out.
                             ldr["ICMS_ST_Vlr"] = ST_Calc = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS10)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vICMSST));
-                            ldr["vBcST"] = aliqIPI = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS10)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
+                            ldr["vBcST"] = baseST = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS10)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
                         }
                         else if (((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item.GetType() == typeof(TNFeInfNFeDetImpostoICMSICMS20))
                         {
@@ -498,7 +498,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                             string codigo = Conversao.EnumToString(((TNFeInfNFeDetImpostoICMSICMS30)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).orig, Conversao.dropDownListTipoDado.NFe_01);
                             ldr["CST"] = (codigo + Conversao.EnumToString(((TNFeInfNFeDetImpostoICMSICMS30)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).CST, Conversao.dropDownListTipoDado.NFe_01));
                             ldr["ICMS_ST_Vlr"] = ST_Calc = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS30)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vICMSST));
-                            ldr["vBcST"] = aliqIPI = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS30)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
+                            ldr["vBcST"] = baseST = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS30)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
                         }
                         else if (((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item.GetType() == typeof(TNFeInfNFeDetImpostoICMSICMS40))
                         {
@@ -526,7 +526,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                             ldr["AliqICMS"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS70)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).pICMS));
                             ldr["vICMS"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS70)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vICMS));
                             ldr["ICMS_ST_Vlr"] = ST_Calc = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS70)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vICMSST));
-                            ldr["vBcST"] = aliqIPI = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS70)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
+                            ldr["vBcST"] = baseST = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS70)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
                         }
                         else if (((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item.GetType() == typeof(TNFeInfNFeDetImpostoICMSICMS90))
                         {
@@ -536,7 +536,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                             ldr["AliqICMS"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS90)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).pICMS));
                             ldr["vICMS"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS90)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vICMS));
                             ldr["ICMS_ST_Vlr"] = ST_Calc = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS90)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vICMSST));
-                            ldr["vBcST"] = aliqIPI = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS90)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
+                            ldr["vBcST"] = baseST = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMS90)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
                         }
                         else if (((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item.GetType() == typeof(TNFeInfNFeDetImpostoICMSICMSPart))
                         {
@@ -546,7 +546,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                             ldr["AliqICMS"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSPart)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).pICMS));
                             ldr["vICMS"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSPart)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vICMS));
                             ldr["ICMS_ST_Vlr"] = ST_Calc = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSPart)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vICMSST));
-                            ldr["vBcST"] = aliqIPI = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSPart)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
+                            ldr["vBcST"] = baseST = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSPart)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
                         }
                         else if (((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item.GetType() == typeof(TNFeInfNFeDetImpostoICMSICMSST))
                         {
@@ -568,14 +568,14 @@ namespace JalveTia.DORVOTIA.DORNELOR
                             string codigo = Conversao.EnumToString(((TNFeInfNFeDetImpostoICMSICMSSN201)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).orig, Conversao.dropDownListTipoDado.NFe_01);
                             ldr["CST"] = (codigo + Conversao.EnumToString(((TNFeInfNFeDetImpostoICMSICMSSN201)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).CSOSN, Conversao.dropDownListTipoDado.NFe_01));
                             ldr["ICMS_ST_Vlr"] = ST_Calc = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSSN201)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vICMSST));
-                            ldr["vBcST"] = aliqIPI = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSSN201)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
+                            ldr["vBcST"] = baseST = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSSN201)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
                         }
                         else if (((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item.GetType() == typeof(TNFeInfNFeDetImpostoICMSICMSSN202))
                         {
                             string codigo = Conversao.EnumToString(((TNFeInfNFeDetImpostoICMSICMSSN202)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).orig, Conversao.dropDownListTipoDado.NFe_01);
                             ldr["CST"] = (codigo + Conversao.EnumToString(((TNFeInfNFeDetImpostoICMSICMSSN202)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).CSOSN, Conversao.dropDownListTipoDado.NFe_01));
                             ldr["ICMS_ST_Vlr"] = ST_Calc = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSSN202)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vICMSST));
-                            ldr["vBcST"] = aliqIPI = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSSN202)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
+                            ldr["vBcST"] = baseST = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSSN202)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
                         }
                         else if (((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item.GetType() == typeof(TNFeInfNFeDetImpostoICMSICMSSN500))
                         {
@@ -590,7 +590,7 @@ namespace JalveTia.DORVOTIA.DORNELOR
                             ldr["AliqICMS"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSSN900)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).pICMS));
                             ldr["vICMS"] = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSSN900)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vICMS));
                             ldr["ICMS_ST_Vlr"] = ST_Calc = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSSN900)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vICMSST));
-                            ldr["vBcST"] = aliqIPI = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSSN900)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
+                            ldr["vBcST"] = baseST = string.Format("{0:#,##0.00}", QuaneVia.Conversao.StringToDouble(((TNFeInfNFeDetImpostoICMSICMSSN900)((TNFeInfNFeDetImpostoICMS)(PROD.imposto.Items[0])).Item).vBCST));
                         }
                     }
                     #endregion
@@ -625,13 +625,13 @@ namespace JalveTia.DORVOTIA.DORNELOR
                     // the pt-BR decimal comma set at the start.
                     if (ST_Calc != "")
                     {
-                        if (aliqIPI != "")
+                        if (baseST != "")
                         {
                             if (ST_Calc != "0,00")
                             {
-                                if (aliqIPI != "0,00")
+                                if (baseST != "0,00")
                                 {
-                                    aux2 += "\r\n ICMS ST retido anterior:" + ST_Calc + " Base de cálculo:" + aliqIPI;
+                                    aux2 += "\r\n ICMS ST retido anterior:" + ST_Calc + " Base de cálculo:" + baseST;
                                 }
                             }
                         }
