@@ -163,19 +163,19 @@ namespace JalveTia.CIF
                 ReportDocument relatorio = (ReportDocument)Activator.CreateInstance(tipoRelatorio);
 
                 // Carrega o logotipo
-                Object dadosDanfe = tipoLeiaute.InvokeMember(DireitosAutorais.CARREGA_LOGOTIPO,
+                DataSet dadosDanfe = (DataSet)tipoLeiaute.InvokeMember(DireitosAutorais.CARREGA_LOGOTIPO,
                                                                   BindingFlags.InvokeMethod,
                                                                   null,
                                                                   null,
                                                                   new object[] { Propriedades.NfeProc, clienteLogotipo, cliente });
                 // Jogo o DataSet no report passado que é a Proposidades 
-                relatorio.SetDataSource(((DataSet)dadosDanfe));
+                relatorio.SetDataSource(dadosDanfe);
                  
                 relatorio.SetParameterValue(DireitosAutorais.PARAM_LOGO_INTEIRO, LogoInteiro);
                 // Gera o pdf
-                MemoryStream pdf = ((MemoryStream)relatorio.ExportToStream(ExportFormatType.PortableDocFormat));
+                MemoryStream pdf = (MemoryStream)relatorio.ExportToStream(ExportFormatType.PortableDocFormat);
 
-                ((DataSet)dadosDanfe).Dispose();
+                dadosDanfe.Dispose();
 
                 // The PDF bytes are already in the MemoryStream, so the report can be released
                 // before encoding.
