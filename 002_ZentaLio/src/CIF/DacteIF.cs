@@ -69,18 +69,18 @@ namespace ZentaLio.CIF
 
                 Assembly a = Assembly.GetExecutingAssembly();
                 Type t = null;
-                Type tDSCidade = null;
+                Type tipoDacteNG = null;
 
                 string local = "";
                 t = a.GetType("SWRelatorio" + local);
-                tDSCidade = a.GetType("ZentaLio.DORVOTIA.Padrao.DacteNG");
+                tipoDacteNG = a.GetType("ZentaLio.DORVOTIA.Padrao.DacteNG");
                 Type tipo = a.GetType("SWConfig.ParametrosRelatorioSW");
 
                 ReportDocument report_document = (ReportDocument)Activator.CreateInstance(t);
                 // monta is a static method found by name, so the null target and InvokeMethod
                 // flags must match its signature; any exception it throws arrives wrapped in
                 // TargetInvocationException.
-                DataSet ds = (DataSet)tDSCidade.InvokeMember("monta", BindingFlags.InvokeMethod, null, null, new object[] { config.Objeto, clienteLogotipo, cliente });
+                DataSet ds = (DataSet)tipoDacteNG.InvokeMember("monta", BindingFlags.InvokeMethod, null, null, new object[] { config.Objeto, clienteLogotipo, cliente });
                 report_document.SetDataSource(ds);
                 report_document.Refresh();
 

@@ -72,20 +72,20 @@ namespace DamdfeSW.CIF
                 Type GeraReportType = GeraNotaAssembly.GetType(CanName.cNomeReportDocument + ".Reportt");
                 // The report class is resolved by name at runtime, so a rename of the report type
                 // surfaces here as a null type.
-                ReportDocument SsrsReport = (ReportDocument)Activator.CreateInstance(GeraReportType);
+                ReportDocument relatorio = (ReportDocument)Activator.CreateInstance(GeraReportType);
 
                 dsDamdfe ds = DamdfeNG.geraDamdfeDataSet(MDFeProc, clienteLogotipo, cliente);
-                SsrsReport.SetDataSource(ds);
+                relatorio.SetDataSource(ds);
 
-                SsrsReport.Refresh();
+                relatorio.Refresh();
 
                 // The cast assumes the export stream is a MemoryStream; another stream type throws
                 // InvalidCastException.
-                MemoryStream oStream = (MemoryStream)SsrsReport.ExportToStream(CrystalDecisions.Shared.ExportFormatType.PortableDocFormat);
+                MemoryStream oStream = (MemoryStream)relatorio.ExportToStream(CrystalDecisions.Shared.ExportFormatType.PortableDocFormat);
 
                 ds.Dispose();
-                SsrsReport.Dispose();
-                SsrsReport.Close();
+                relatorio.Dispose();
+                relatorio.Close();
 
                 // The stream is read after the report is disposed, so the PDF bytes must already
                 // be held in memory.
