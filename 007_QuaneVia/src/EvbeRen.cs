@@ -234,7 +234,7 @@ namespace QuaneVia
 
                 if (a.ToUpper().StartsWith("<!DOCTYPE HTML"))
                 {
-                    EvbeRen c = new EvbeRen("", null, "", "", a);
+                    EvbeRen c = getEvbeRenMensagemStackTrace(a);
                     return this.getMensagemInner(b, (EvbeRen)c);
                 }
             }
