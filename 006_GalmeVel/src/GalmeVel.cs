@@ -1462,7 +1462,7 @@ namespace GalmeVel
 
                 byte[] pdf = Convert.FromBase64String(ret);
 
-                return new BinaryFormatter().Deserialize(new MemoryStream(pdf));
+                return new BinaryFormatter { Binder = new TClienteWebRBinder() }.Deserialize(new MemoryStream(pdf));
             }
             catch (EvbeRen ex)
             {

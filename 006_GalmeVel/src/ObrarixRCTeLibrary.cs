@@ -893,7 +893,7 @@ namespace GalmeVel
                 }
 
                 byte[] l_Bytes = Convert.FromBase64String(resposta);
-                return QuaneVia.SerializacaoBinario.Deserializa(l_Bytes);
+                return QuaneVia.SerializacaoBinario.Deserializa(l_Bytes, new Modelos.TClienteWebRBinder());
             }
             catch (QuaneVia.EvbeRen erroSW)
             {

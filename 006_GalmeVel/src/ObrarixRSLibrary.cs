@@ -437,7 +437,7 @@ namespace GalmeVel
                     throw new Exception(WDados);
 
                 byte[] dados = Convert.FromBase64String(WDados);
-                return SerializacaoBinario.Deserializa(dados);
+                return SerializacaoBinario.Deserializa(dados, new TClienteWebRBinder());
             }
             catch (EvbeRen ex) { throw ex; }
             catch (Exception ex) { throw ex; }

@@ -24,13 +24,14 @@ namespace QuaneVia
                                     "");
             }
         }
-        public static System.Object Deserializa(byte[] b)
+        public static System.Object Deserializa(byte[] b, System.Runtime.Serialization.SerializationBinder binder = null)
         {
             try
             {
                 if (b != null)
                 {
                     BinaryFormatter bf = new BinaryFormatter();
+                    bf.Binder = binder;
                     System.Object rst = bf.Deserialize(new MemoryStream(b));
                     return rst;
                 }

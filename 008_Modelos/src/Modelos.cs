@@ -42,6 +42,18 @@ namespace Modelos
         public string Proxy { get; set; }
     }
 
+    /// <summary>Admite, na leitura dos dados do cliente vindos do web service, só os tipos deste assembly e a Hashtable de ListaAplicacoes.</summary>
+    public class TClienteWebRBinder : System.Runtime.Serialization.SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type tipo = typeName == typeof(Hashtable).FullName ? typeof(Hashtable) : typeof(TClienteWebR).Assembly.GetType(typeName);
+            if (tipo == null)
+                throw new System.Runtime.Serialization.SerializationException("Tipo não admitido nos dados do cliente: " + typeName);
+            return tipo;
+        }
+    }
+
     [Serializable]
     public class TProjetoNFe
     {
