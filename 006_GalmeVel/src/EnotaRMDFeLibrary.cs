@@ -749,7 +749,7 @@ namespace GalmeVel
 
                 byte[] clienteBytes = Convert.FromBase64String(retorno);
 
-                return SerializacaoBinario.Deserializa(clienteBytes);
+                return SerializacaoBinario.Deserializa(clienteBytes, new TClienteWebRBinder());
             }
             catch (EvbeRen exsw)
             {
@@ -880,7 +880,10 @@ namespace GalmeVel
         /// <returns></returns>
         private static bool RemoteCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
-            bool ok = (sslPolicyErrors & ~SslPolicyErrors.RemoteCertificateNameMismatch) == SslPolicyErrors.None;
+            // Só a divergência de nome é aceita, e só na conexão pelo IP a um certificado emitido para o servidor
+            HttpWebRequest requisicao = sender as HttpWebRequest;
+            bool ok = sslPolicyErrors == SslPolicyErrors.None || (sslPolicyErrors == SslPolicyErrors.RemoteCertificateNameMismatch && requisicao != null && requisicao.RequestUri.Host == IP
+                && string.Equals(new System.Security.Cryptography.X509Certificates.X509Certificate2(certificate).GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.DnsName, false), "sefaz.example", StringComparison.OrdinalIgnoreCase));
 
             return ok;
         }
