@@ -286,7 +286,7 @@ namespace Tests
             Assert.Equal("", cte.cteGerarDacte(Repo("examples/data/cteProc_200.xml"), pasta, false, true, (byte[])null, false, 1, Repo("stubs/PrintTo/printto.sh"), false, "Impressora 1"));
             string pdf = System.IO.Path.Combine(pasta, "DACTE_11222333000181123.pdf");
             Assert.Contains("TRANSPORTADORA EXEMPLO LTDA", DacteTests.Texto(Convert.ToBase64String(System.IO.File.ReadAllBytes(pdf))));
-            Assert.Equal("/t " + pdf + " Impressora 1 /s\n", Impresso(System.IO.Path.Combine(pasta, "printto.txt")));
+            Assert.Equal("[/t][" + pdf + "][Impressora 1][/s]\n", Impresso(System.IO.Path.Combine(pasta, "printto.txt")));
             Assert.Contains("TRANSPORTADORA EXEMPLO LTDA", DacteTests.Texto(Convert.ToBase64String(cte.cteGerarDacte(System.IO.File.ReadAllText(Repo("examples/data/cteProc_200.xml")), false, null, false))));
             Assert.StartsWith("<Erro>", cte.cteGerarDacte("", pasta, false, false, (byte[])null, false));
             Assert.StartsWith("<Erro>", cte.cteGerarDacte(Repo("examples/data/cteProc_200.xml"), "", false, false, (byte[])null, false));
@@ -295,6 +295,9 @@ namespace Tests
             mdfe.definirCertificadoUsuario(sefaz.Certificado.Thumbprint, false);
             Assert.Equal("", mdfe.MDFeGerarDaMDFe(Repo("examples/data/mdfeProc_100.xml"), pasta, false, false, (byte[])null, false));
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(pasta, "Def-145.pdf")));
+            System.IO.File.Delete(System.IO.Path.Combine(pasta, "printto.txt"));
+            Assert.Equal("", mdfe.MDFeGerarDaMDFe(Repo("examples/data/mdfeProc_100.xml"), pasta + "Def 1.pdf", false, true, (byte[])null, false, 1, Repo("stubs/PrintTo/printto.sh"), false, "Impressora 1"));
+            Assert.Equal("[/h][" + pasta + "Def 1.pdf][/t][Impressora 1]\n", Impresso(System.IO.Path.Combine(pasta, "printto.txt")));
             Assert.NotNull(mdfe.MDFeGerarDaMDFe(System.IO.File.ReadAllText(Repo("examples/data/mdfeProc_100.xml")), false, null, false));
             Assert.StartsWith("<Erro>", mdfe.MDFeGerarDaMDFe(Repo("examples/data/mdfeProc_100.xml"), "", false, false, (byte[])null, false));
             // The logo overloads: a file path (CT-e), Base64 text (MDF-e).
@@ -319,7 +322,7 @@ namespace Tests
             Assert.Equal("", nfse.imprimeRPS(rps, pasta, true, false, (string)null, 1, Repo("stubs/PrintTo/printto.sh"), "", "Impressora 2"));
             string pdf = System.IO.Path.Combine(pasta, "RPS_57.pdf");
             Assert.Contains("Discriminacao: Suporte tecnico", DacteTests.Texto(Convert.ToBase64String(System.IO.File.ReadAllBytes(pdf))));
-            Assert.Equal("/S /P " + pdf + " Impressora 2\n", Impresso(System.IO.Path.Combine(pasta, "printto.txt")));
+            Assert.Equal("[/S][/P][" + pdf + "][Impressora 2]\n", Impresso(System.IO.Path.Combine(pasta, "printto.txt")));
             Assert.Equal("", nfse.imprimeRPS(rps, pasta + "logo.pdf", false, false, new byte[] { 1, 2, 3 }));
             Assert.Contains("[Logo] 1 row", DacteTests.Texto(Convert.ToBase64String(System.IO.File.ReadAllBytes(pasta + "logo.pdf"))));
             // A folder whose name holds "pdf" is a folder: the file goes into it.

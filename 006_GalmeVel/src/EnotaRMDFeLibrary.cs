@@ -465,7 +465,7 @@ namespace GalmeVel
                         proc.StartInfo.FileName = "AcroRd32.exe";
                         if (PathAcrobat != "")
                             proc.StartInfo.FileName = PathAcrobat;
-                        proc.StartInfo.Arguments = "/h " + cminhoarquivo + " /t " + printer + "";
+                        proc.StartInfo.Arguments = "/h \"" + cminhoarquivo.Replace("\"", "") + "\" /t \"" + (printer ?? "").Replace("\"", "") + "\"";
 
                         // Impressão de copias
                         for (varredura = 0; varredura < NumCopias; varredura++)
