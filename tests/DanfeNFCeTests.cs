@@ -115,6 +115,16 @@ namespace Tests
 
         static string Regex(string texto) { return System.Text.RegularExpressions.Regex.Escape(texto); }
 
+        // Daruma markup: a formatting tag opens enabled and closes disabled; the cutter element is closed.
+        [Fact]
+        public void DarumaMarcacao()
+        {
+            Type daruma = typeof(DanfeNFCe.DanfeNFCe).Assembly.GetType("DanfeNFCe.Daruma.DarumaFrameWork");
+            var configuracao = new printerConfiguracao { configuracao = new printerConfiguracaoDaruma { printerCharPerLine = 1 } };
+            Assert.Equal("<enableEmphasized>A</disableEmphasized>", daruma.GetMethod("getTextoLayout").Invoke(null, new object[] { "A", configuracao }));
+            Assert.Equal("<Guilhotina><Sangria Modo=\"1\" Comandos=\"00\" Quantidade=\"0\" /></Guilhotina>", daruma.GetMethod("getGuilhotina").Invoke(null, new object[] { 1 }));
+        }
+
         [Fact]
         public void RecusaLarguraZeroEXmlVazio()
         {

@@ -165,11 +165,11 @@ namespace DanfeNFCe.Daruma
             // At most one of these three branches applies. A printerCharPerLine outside 1 to 3
             // (including the default 0) adds no tag here.
             if (((printerConfiguracaoDaruma)(dynamic)configuracao.configuracao).printerCharPerLine == 1)
-                result = "<disableEmphasized>" + result + "</enableEmphasized>";
+                result = "<enableEmphasized>" + result + "</disableEmphasized>";
             else if (((printerConfiguracaoDaruma)(dynamic)configuracao.configuracao).printerCharPerLine == 2)
-                result = "<disableExpanded>" + result + "</enableExpanded>";
+                result = "<enableExpanded>" + result + "</disableExpanded>";
             else if (((printerConfiguracaoDaruma)(dynamic)configuracao.configuracao).printerCharPerLine == 3)
-                result = "<disableBold>" + result + "</enableBold>";
+                result = "<enableBold>" + result + "</disableBold>";
 
             // Each later check wraps the result built so far, so later tags end up outermost. With
             // negrito = 1 and italico = 1, "A" becomes
@@ -210,7 +210,7 @@ namespace DanfeNFCe.Daruma
 
         /// <summary>
         /// Returns the cutter markup for tipoAcionamento 0 or 1. Any other value leaves result
-        /// empty, so only "&lt;/Guilhotina&gt;" is returned.
+        /// empty, so only "&lt;Guilhotina&gt;&lt;/Guilhotina&gt;" is returned.
         /// </summary>
         public static string getGuilhotina(int tipoAcionamento)
         {
@@ -222,10 +222,10 @@ namespace DanfeNFCe.Daruma
             }
             else if (tipoAcionamento == 1)
             {
-                result = "<Sangria Modo=\"1\" Comandos=\"00\" Quantidade=\"0\">";
+                result = "<Sangria Modo=\"1\" Comandos=\"00\" Quantidade=\"0\" />";
             }
 
-            result = result + "</Guilhotina>";
+            result = "<Guilhotina>" + result + "</Guilhotina>";
 
             return result;
         }
