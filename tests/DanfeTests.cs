@@ -147,6 +147,13 @@ namespace Tests
             }
         }
 
+        // The contingency data flags own ICMS (1) and ST (2) from the totals, whatever the layout.
+        [Fact]
+        public void Leiaute_ChaveDeContingencia()
+        {
+            Assert.Contains(Leiaute("BRIMELIA", "1.10", "PL_005a"), x => x.Replace(" ", "").StartsWith("351123456780001950000000020570412"));
+        }
+
         // An issuer whose CNPJ root is an 8-letter folder name gets that folder's report and layout;
         // any other root, letters or not, gets Padrao's.
         [Theory]

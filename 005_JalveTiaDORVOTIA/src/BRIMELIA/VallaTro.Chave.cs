@@ -35,9 +35,9 @@ namespace JalveTia.DORVOTIA.BRIMELIA
                 // becomes "123450", which is then padded to "00000000123450".
                 sValorNFDom = e.infNFe.total.ICMSTot.vNF.Replace(".", "").PadLeft(14, '0');
 
-                sICMSProprioDom = e.infNFe.total.ICMSTot.vICMS == "S" ? "1" : "2";
+                sICMSProprioDom = e.infNFe.total.ICMSTot.vICMS == "0.00" ? "2" : "1";
 
-                sICMSSTDom = e.infNFe.total.ICMSTot.vST == "S" ? "1" : "2";
+                sICMSSTDom = e.infNFe.total.ICMSTot.vST == "0.00" ? "2" : "1";
 
                 // If dEmi is absent or not a date, the day comes from dhEmi instead. A failure
                 // there falls to the outer catch.
