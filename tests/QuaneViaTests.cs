@@ -111,6 +111,7 @@ namespace Tests
             Assert.False(Validacao.isEanGtin("78910003155a7"));
             Assert.True(Validacao.isInteiroPositivo("123"));
             Assert.False(Validacao.isInteiroPositivo("abc"));
+            Assert.False(Validacao.isInteiroPositivo("-5"));
         }
 
         [Fact]

@@ -1719,7 +1719,7 @@ namespace QuaneVia
         /// <returns>Retorna true se válido</returns>
         public static bool isInteiroPositivo(string strValor)
         {
-            Regex reg = new Regex("[0-9]{1,9}");
+            Regex reg = new Regex("^[0-9]{1,9}$");
             return reg.IsMatch(strValor) ? true : false;
         }
 
